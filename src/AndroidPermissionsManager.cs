@@ -1,0 +1,12 @@
+using UnityEngine;
+using System;
+using UnityEngine.UI;
+
+
+public class AndroidPermissionsManager : MonoBehaviour
+{
+
+    static Action GotWritePermission;
+    static Action DeniedWritePermission;
+
+}

@@ -1,0 +1,36 @@
+using UnityEngine;
+using SollaVik;
+using UnityEngine.UI;
+
+public class CommunityBtn : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+{
+    /// <summary>
+    /// One shared message for every instance, built when the class is first used.
+    /// </summary>
+    static Zalvivo.CShowPanel openPanelMsg = new Zalvivo.CShowPanel(null,Zalvivo.UI.UIPanelType.COMMUNITY);
+
+    Button button;
+
+    void Start()
+    {
+        button = GetComponent<UnityEngine.UI.Button>();
+        if (button != null)
+        {
+            button.onClick.AddListener(OnClick);
+        }
+    }
+
+    private void OnClick()
+    {
+        Messenger.Dispatch(openPanelMsg);
+    }
+
+    /// <summary>
+    /// Both the Button listener and this handler dispatch, so a click on a Button object can open
+    /// the panel twice.
+    /// </summary>
+    public void OnPointerClick (UnityEngine.EventSystems.PointerEventData eventData)
+    {
+        Messenger.Dispatch(openPanelMsg);
+    }
+}

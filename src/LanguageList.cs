@@ -1,0 +1,17 @@
+using UnityEngine;
+using SollaVik;
+
+public class LanguageList : MonoBehaviour
+{
+	public GameObject languageBtnPrefab;
+
+	void Start()
+	{
+		var languages = Loc.GetLanguages();
+		foreach(var l in languages){
+			// Each button is named after its language and parented under this list.
+			var label = GOAssembler.Instantiate(languageBtnPrefab).SetName(l.language.ToString()).SetParent(transform, true).gameObject.GetComponent<LanguageBtn>();
+			label.SetLanguage(l);
+		}
+	}
+}

@@ -1,0 +1,73 @@
+using System;
+using Assets.Scripts.UI;
+using SollaVik.Editor;
+using Zalvivo.Data;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+/// <summary>
+/// Editor panel that passes slider and field changes out through the callbacks and shows level
+/// values through UpdateData.
+/// </summary>
+public class LevelEditorConfigPanel : MonoBehaviour
+{
+		public Slider EventSlider;
+		public IntegerInputField transformerInput;
+		public IntegerInputField smallInput;
+		public IntegerInputField mediumInput;
+		public IntegerInputField largeInput;
+		public Button alert;
+
+		/// <summary>
+		/// Empty defaults mean listeners fire safely before the owner assigns real handlers.
+		/// </summary>
+		public Action<int> OnSetEventCount = i => { };
+		public Action<CurrencyType, int> OnSetCurrency = (type, i) => { };
+		public Action OnClickAlert = () => { };
+
+		private void Awake()
+		{
+				EventSlider.onValueChanged.AddListener(n => { OnSetEventCount((int)n); });
+
+				// int.Parse throws on text that is not a whole number, including an empty field.
+				transformerInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSFORMER, int.Parse(n)));
+				smallInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_SMALL, int.Parse(n)));
+				mediumInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_MEDIUM, int.Parse(n)));
+				largeInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_LARGE, int.Parse(n)));
+				
+				alert.onClick.AddListener(ClickAlert);
+
+				// The alert starts hidden until ShowAlert is called.
+				HideAlert();
+		}
+
+		private void ClickAlert()
+		{
+				OnClickAlert();
+		}
+
+		/// <summary>
+		/// Setting these values can fire the change listeners above, so loading a level may echo
+		/// its own values back through the callbacks.
+		/// </summary>
+		public void UpdateData(Level level)
+		{
+				EventSlider.value = level.timeLine.TimeLineEntries.Count;
+
+				transformerInput.value = level.GetCurrencyValue(CurrencyType.TRANSFORMER);
+				smallInput.value = level.GetCurrencyValue(CurrencyType.TRANSMISSION_TOWER_SMALL);
+				mediumInput.value = level.GetCurrencyValue(CurrencyType.TRANSMISSION_TOWER_MEDIUM);
+				largeInput.value = level.GetCurrencyValue(CurrencyType.TRANSMISSION_TOWER_LARGE);
+		}
+
+		public void ShowAlert()
+		{
+				alert.gameObject.SetActive(true);
+		}
+
+		public void HideAlert()
+		{
+				alert.gameObject.SetActive(false);
+		}
+}

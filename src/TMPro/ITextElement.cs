@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+namespace TMPro
+{
+    public interface ITextElement
+    {
+        Material sharedMaterial { get; }
+        void Rebuild(CanvasUpdate update);
+        /// <summary>
+        /// Matches UnityEngine.Object.GetInstanceID, so Unity components implement it without extra
+        /// code.
+        /// </summary>
+        int GetInstanceID();
+    }
+}

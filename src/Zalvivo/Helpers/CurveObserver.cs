@@ -1,0 +1,41 @@
+namespace Zalvivo.Helpers {
+	/// <summary>
+	/// Records the last peak and trough of a sampled value as the curve changes direction.
+	/// </summary>
+	public class CurveObserver {
+		private float prevValue;
+		private float tempThrough;
+		private float currentThrough;
+		private float tempPeak;
+		private float currentPeak;
+		private bool goingUp;
+
+		public float Peak { get { return currentPeak; } }
+		public float Through { get { return currentThrough; } }
+
+		public CurveObserver() {}
+
+		public void Update(float value) {
+			// Equal values count as falling, so a plateau after a rise records a peak.
+			if (value > prevValue) {
+				if (!goingUp) {
+					goingUp = true;
+					currentThrough = prevValue;
+				}
+				// tempPeak and tempThrough are updated but not read; Peak and Through come from
+				// the turning points.
+				if (value > tempPeak)
+					tempPeak = value;
+			} else {
+				if (goingUp) {
+					currentPeak = prevValue;
+					goingUp = false;
+				}
+				if (value < tempThrough)
+					tempThrough = value;
+			}
+
+			prevValue = value;
+		}
+	}
+}

@@ -1,0 +1,57 @@
+using UnityEngine;
+using Zalvivo.Interfaces;
+using Zalvivo.Data;
+
+namespace Zalvivo.Managers
+{
+    public class ConsumerUpdater
+    {
+		private EntityUpdater entityUpdater;
+        private NConsumerHappynessChanged happyness;
+
+        public ConsumerUpdater(EntityUpdater entityUpdater)
+		{
+			this.entityUpdater = entityUpdater;
+            this.happyness = new NConsumerHappynessChanged();
+		}
+
+		public void Update(IConsumer consumer)
+        {
+            if(!consumer.Data.On)
+            {
+                return;
+            }
+
+            // Sync circuit element power
+            consumer.CircuitElement.NominalPower = consumer.Data.Consumption;
+
+            // Update "consumption" tension based on difference in power
+            consumer.ConsumptionTension.Difference(consumer.ActualConsumption, consumer.Data.Consumption, 1F);
+
+            this.happyness.entity = consumer;
+            // Happiness is the met share of demand, clamped to 0..1. It is 0 when demand is zero,
+            // which avoids dividing by zero.
+            this.happyness.value = (consumer.Data.Consumption == 0F) ? 0F : Mathf.Clamp01(consumer.ActualConsumption / consumer.Data.Consumption);
+            SollaVik.Messenger.Dispatch(this.happyness);
+
+            // HACK - cast to IGameEntityBehaviour to read/write notification property
+            IGameEntityBehaviour behaviour = consumer as IGameEntityBehaviour;
+
+            // Show notification if something is wrong
+            if ((float)consumer.ConsumptionTension >= 1F && (consumer.Data.Consumption - consumer.ActualConsumption) > 0F) 
+            {
+                if (behaviour.Notification == null || behaviour.Notification.notificationType != EntityNotificationType.POWER_SHORTAGE)
+                {
+                    entityUpdater.Notify(behaviour, true, EntityNotificationType.POWER_SHORTAGE);
+                }
+            }
+            else
+            {
+                if (behaviour.Notification == null || behaviour.Notification.notificationType == EntityNotificationType.POWER_SHORTAGE)
+                {
+                    entityUpdater.Notify(consumer as IGameEntityBehaviour, false, EntityNotificationType.NONE);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using Zalvivo.Behaviours.Entities;
+using Zalvivo.Data;
+using Zalvivo.Interfaces;
+using Zalvivo.Sim;
+using UnityEngine;
+
+namespace Zalvivo.Managers
+{
+    /// <summary>
+    /// Adds a SwedenBehaviour and gives it its own copy of the footprint for its type.
+    /// </summary>
+    public class SwedenFactory : IEntityFactory
+    {
+        public IGameEntityBehaviour CreateInstance(GameObject go, IGameEntityDefinition def)
+        {
+            var inst = FactoryHelper.AddSingleComponent<SwedenBehaviour>(go);
+            inst.Data = ((SwedenDefinition)def);
+            
+			inst.Data.Tiles = MapRects.CopyFrom(inst.Data.Type);
+
+            return inst;
+        }
+    }
+}

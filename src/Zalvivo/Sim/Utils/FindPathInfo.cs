@@ -1,0 +1,152 @@
+using System;
+using Zalvivo.Sim.Elements;
+using UnityEngine;
+
+namespace Zalvivo.Sim.Utils
+{
+    /// <summary>
+    /// Depth-first search over circuit nodes from n1 toward dest, never passing through firstElm.
+    /// Init must run before Reset, because Reset reads circuit.NodeList.
+    /// </summary>
+    public class FindPathInfo
+    {
+        private static Circuit circuit;
+        private bool[] used;
+        private int dest;
+        private CircuitElement firstElm;
+        private FindPathType type;
+        private Branch<int, int> checkDest;
+        private Branch<int, int> checkDepth;
+        private Branch<int, int> checkUsed;
+
+        public FindPathInfo()
+        {
+            // Starts at 100 entries; Reset enlarges it to the node count when needed.
+            used = new bool[100];
+            // The three branches are chained: checkDest runs first, its Right hands over to
+            // checkDepth, whose Right hands over to checkUsed, and only checkUsed reaches
+            // OtherCalc.
+            checkUsed = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
+            {
+                return Convert.ToInt32(used[n1]);
+            })).Left((Func<int, int, bool>)((n1, depth) =>
+            {
+                return true;
+            })).Right((Func<int, int, bool>)((n1, depth) =>
+            {
+                return OtherCalc(n1, depth);
+            }));
+            checkDepth = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
+            {
+                depth--;
+                // For integer depth this selector is 0 only when depth == 1. For example, depth -1
+                // gives |-2| = 2, clamped to 1.
+                return (int)Mathf.Clamp01((float)Mathf.Abs(depth));
+            })).Left((Func<int, int, bool>)((n1, depth) =>
+            {
+                return false;
+            })).Right((Func<int, int, bool>)checkUsed.Validate);
+            checkDest = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
+            {
+                // Selector is 0 only when n1 == dest; any other node gives 1.
+                return (int)Mathf.Clamp01((float)Mathf.Abs(n1 - dest));
+            })).Left((Func<int, int, bool>)((n1, depth) =>
+            {
+                return true;
+            })).Right((Func<int, int, bool>)checkDepth.Validate);
+        }
+
+        public static void Init(Circuit p_circuit)
+        {
+            circuit = p_circuit;
+        }
+
+        public void Reset(FindPathType t, CircuitElement e, int d)
+        {
+            dest = d;
+            type = t;
+            firstElm = e;
+            // The array only grows and is never shrunk.
+            if (used.Length < circuit.NodeList.Count)
+            {
+                used = new bool[circuit.NodeList.Count];
+            }
+        }
+
+        public bool FindPath(int n1)
+        {
+            return FindPath(n1, -1);
+        }
+
+        public bool FindPath(int n1, int depth)
+        {
+            return checkDest.Validate(n1, depth);
+        }
+
+        private bool OtherCalc(int n1, int depth)
+        {
+            // Marks n1 as being on the current path before recursing, and clears it before every
+            // return, so used is all false again after each search.
+            used[n1] = true;
+            for (int i = 0; i < circuit.Elements.Count; i++)
+            {
+                CircuitElement ce = circuit.Elements[i];
+                // Non-short-circuit operators: ce.type is read even when ce is firstElm. Current
+                // sources are skipped only for INDUCT searches.
+                if (ce == firstElm | (type == FindPathType.INDUCT & ce.type == ElementType.CURRENT))
+                {
+                    continue;
+                }
+
+                int k;
+                int count = ce.GetPostCount();
+                int index = -1;
+                for (k = 0; k < count; k++)
+                {
+                    int m = ce.GetNode(k);
+                    // Clamp01 of n1 is nonzero only for n1 >= 1, so ground node 0 never takes this
+                    // branch. Since & does not short-circuit, FindPath(m, depth) recurses for
+                    // every post either way.
+                    if (Convert.ToBoolean(Mathf.Clamp01((float)n1)) & ce.HasGroundConnection(k) & FindPath(m, depth))
+                    {
+                        used[n1] = false;
+                        return true;
+                    }
+
+                    if (m == n1)
+                    {
+                        index = k;
+                    }
+                }
+
+                if (index == count)
+                {
+                    continue;
+                }
+
+                if (ce.HasGroundConnection(k) & FindPath(0, depth))
+                {
+                    used[n1] = false;
+                    return true;
+                }
+
+                for (int j = 0; j < count; j++)
+                {
+                    if (k == j)
+                    {
+                        continue;
+                    }
+
+                    if (ce.GetConnection(k, j) & FindPath(ce.GetNode(j), depth))
+                    {
+                        used[n1] = false;
+                        return true;
+                    }
+                }
+            }
+
+            used[n1] = false;
+            return false;
+        }
+    }
+}
