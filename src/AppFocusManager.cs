@@ -4,7 +4,6 @@ using SollaVik;
 
 using Zalvivo;
 using Zalvivo.UI;
-using Zalvivo.Commands;
 
 public class AppFocusManager : MonoBehaviour
 {
@@ -16,7 +15,7 @@ public class AppFocusManager : MonoBehaviour
     {
         if (focusStatus && BackButtonManager.state == BackButtonManager.State.GAME)
         {
-            Messenger.Dispatch(new CShowPanel(panelType: UIPanelType.MENU_PAUSE));
+            Messenger.Dispatch(new CShowPanel(null, UIPanelType.MENU_PAUSE));
         }
     }
 
@@ -24,7 +23,7 @@ public class AppFocusManager : MonoBehaviour
     {     
         if (pauseStatus && BackButtonManager.state == BackButtonManager.State.GAME)
         {
-            Messenger.Dispatch(new CShowPanel(panelType: UIPanelType.MENU_PAUSE));
+            Messenger.Dispatch(new CShowPanel(null, UIPanelType.MENU_PAUSE));
         }
 
     }

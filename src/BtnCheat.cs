@@ -1,7 +1,7 @@
 using Zalvivo.Data;
 using UnityEngine;
 using UnityEngine.UI;
-using Messenger = Zalvivo.Messenger;
+using Messenger = SollaVik.Messenger;
 
 [RequireComponent(typeof(Button))]
 public class BtnCheat : MonoBehaviour {

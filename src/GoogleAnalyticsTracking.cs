@@ -9,8 +9,8 @@ public class GoogleAnalyticsTracking {
 	private Level currentLevel;
 
 	public GoogleAnalyticsTracking () {
-		Zalvivo.Messenger.AddListener<Zalvivo.NLevelLoaded>(OnLevelLoaded);
-		Zalvivo.Messenger.AddListener<Zalvivo.NGameOver>(OnGameOver);
+		SollaVik.Messenger.AddListener<Zalvivo.NLevelLoaded>(OnLevelLoaded);
+		SollaVik.Messenger.AddListener<Zalvivo.NGameOver>(OnGameOver);
 	}
 
 	public void OnInitAds(string groupName) {

@@ -1,4 +1,5 @@
 using Zalvivo;
+using Messenger = SollaVik.Messenger;
 using UnityEngine;
 
  /// <summary>

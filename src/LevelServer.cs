@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using SollaVik;
 using Zalvivo;
-using System.Runtime.Remoting.Contexts;
 
 using System.Security.Cryptography;
 using Hyper.ABTest;
@@ -57,7 +56,7 @@ public class LevelServer : MonoBehaviour
     /// an empty path.
     /// </summary>
     public static void UploadLevel(Action<bool, string> callback = null) {
-        SelvaLin.WaitForInternet(hasInternet => {
+        SelvaLin.SelvaLin.WaitForInternet(hasInternet => {
             if (hasInternet) {
                 Instance.StartCoroutine(Instance.UploadLevelRoutine((success, path) => {
                     if (success)
@@ -180,7 +179,7 @@ public class LevelServer : MonoBehaviour
     {           
         float startTime = Time.time;        
 
-        if (string.IsNullOrEmpty(SelvaLin.sessionID))
+        if (string.IsNullOrEmpty(SelvaLin.SelvaLin.sessionID))
         {
             bool isAuth = false;
             bool failed = false;
@@ -207,7 +206,7 @@ public class LevelServer : MonoBehaviour
         }
 
         // Also catches the 10-second timeout, where failed stays false but no session was set.
-        if (string.IsNullOrEmpty(SelvaLin.sessionID))
+        if (string.IsNullOrEmpty(SelvaLin.SelvaLin.sessionID))
         {
             Debug.LogError("Failed to authenticate user");
             if (callback != null)

@@ -4,7 +4,6 @@ using SollaVik;
 
 using Zalvivo;
 using Zalvivo.UI;
-using Zalvivo.Commands;
 
 using ZendaTra;
 

@@ -1,4 +1,3 @@
-using History;
 using SollaVik;
 using UnityEngine;
 using UnityEngine.UI;

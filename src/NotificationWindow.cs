@@ -562,7 +562,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		if ((!(_on && flag) && !flag2) || hzColor == ColorManager.instance.black)
 		{
 			hzDisplay.color = ColorManager.instance.black;
-			iconOnly.Color = ColorManager.instance.black;
+			this.iconOnly.Color = ColorManager.instance.black;
 			isFlashing = false;
 			return;
 		}

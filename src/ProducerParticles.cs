@@ -1,7 +1,6 @@
 using UnityEngine;
 using Zalvivo;
 using Zalvivo.Behaviours.Entities;
-using UnityEngine.Serialization;
 using SollaVik;
 
 /// <summary>

@@ -3,10 +3,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zalvivo;
-using Zalvivo.Content;
 using Zalvivo.Sim;
 using SollaVik;
-using Zalvivo.Player;
 
 /// <summary>
 /// Screen-space marker that follows a world entity, a world point or a UI element, re-placed on
@@ -71,13 +69,13 @@ public class SwipeHinter : UIBehaviour
 			{
 				targetWorld = msg.entity.transform;
 				calculator = CalcTargetWorldPos;
-				modules.level.Grid.ConvertWorldSpaceToReal(targetWorld.position.x, targetWorld.position.z, out coord);
+				modules.level.Grid.ConvertWorldSpaceToReal(targetWorld.position.x, targetWorld.position.z, ref coord);
 			}
 			else
 			{
 				targetWorldVector = msg.targetVector;
 				calculator = CalcTargetWorldVectorPos;
-				modules.level.Grid.ConvertWorldSpaceToReal(targetWorldVector.x, targetWorldVector.z, out coord);
+				modules.level.Grid.ConvertWorldSpaceToReal(targetWorldVector.x, targetWorldVector.z, ref coord);
 			}
 
 			if (msg.uiElement != null)

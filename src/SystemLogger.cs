@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using CodeStage.AdvancedFPSCounter;
-using CodeStage.AdvancedFPSCounter.Label;
 using UnityEngine;
 
 /// <summary>

@@ -3,10 +3,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zalvivo;
-using Zalvivo.Content;
 using Zalvivo.Sim;
 using SollaVik;
-using Zalvivo.Player;
 
 /// <summary>
 /// Tap marker, same following rules as the swipe marker but without an animator direction.
@@ -67,13 +65,13 @@ public class TappHinter : UIBehaviour
             {
                 targetWorld = msg.entity.transform;
                 calculator = CalcTargetWorldPos;
-                modules.level.Grid.ConvertWorldSpaceToReal(targetWorld.position.x, targetWorld.position.z, out coord);
+                modules.level.Grid.ConvertWorldSpaceToReal(targetWorld.position.x, targetWorld.position.z, ref coord);
             }
             else
             {
                 targetWorldVector = msg.targetVector;
                 calculator = CalcTargetWorldVectorPos;
-                modules.level.Grid.ConvertWorldSpaceToReal(targetWorldVector.x, targetWorldVector.z, out coord);
+                modules.level.Grid.ConvertWorldSpaceToReal(targetWorldVector.x, targetWorldVector.z, ref coord);
             }
 
             if (msg.uiElement != null)

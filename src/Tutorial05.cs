@@ -6,7 +6,6 @@ using Zalvivo.Interfaces;
 using SollaVik;
 using Zalvivo;
 using Zalvivo.Managers;
-using Zalvivo.Abstracts;
 using Assets.Scripts.EventSystem.Events;
 
 /// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Zalvivo.Interfaces;
 using SollaVik;
 using Zalvivo;
-using Zalvivo.Abstracts;
 using Zalvivo.Managers;
 using Assets.Scripts.EventSystem.Events;
 

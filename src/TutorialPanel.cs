@@ -1,6 +1,5 @@
 using SollaVik;
 using Zalvivo;
-using Zalvivo.Content;
 using Zalvivo.UI;
 using UnityEngine;
 

@@ -16,7 +16,7 @@ namespace Mandarin {
             // than clamps.
             return minb + (maxb - minb) * ((val - mina) / (maxa - mina));
         }
-        public static int GetDegrees(int rotation) {
+        public static int GetDegrees(this int rotation) {
             // rotation counts quarter turns. Values outside 1..3 map to 0.
             switch (rotation) {
                 case 1:

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 #if UNITY_IOS
-using UnityEngine.iOS;
 #endif
 
 namespace SelvaLin

@@ -12,9 +12,9 @@ namespace SelvaLin
     public static class SelvaLin
     {
         public static ItunesReceipt.Receipt receipt;
-        public static SelvaLin.GameCenter.GameCenterAuth gameCenter;
-        public static SelvaLin.GooglePlay.GooglePlayAuth googlePlay;
-        public static SelvaLin.GooglePlayAppLicense.GoogleLicenseAuth googleLicenseAuth;
+        public static GameCenter.GameCenterAuth gameCenter;
+        public static GooglePlay.GooglePlayAuth googlePlay;
+        public static GooglePlayAppLicense.GoogleLicenseAuth googleLicenseAuth;
         public static FirebaseManager.FirebaseAuthObj firebaseAuth;
         public static DeviceID.DeviceAuth deviceId;
 
@@ -99,7 +99,7 @@ namespace SelvaLin
             }
             else
             {
-                CoroutineHelper.Instance.StartCoroutine(WaitForInternetRoutine(callback, forceRetry));
+                CoroutineHelper.instance.StartCoroutine(WaitForInternetRoutine(callback, forceRetry));
             }
         }
 

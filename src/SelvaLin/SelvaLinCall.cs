@@ -53,7 +53,7 @@ namespace SelvaLin
         /// Starts Init if needed without waiting for it, so the call may go out before the internet
         /// check or device auth is done.
         /// </summary>
-        public static void Call(string page = "", Action<BackendResponse> callBack = null, WWWForm form = null, bool forceAuthenticate = false, bool important = false)
+        public static void Call(string page = "", Action<BackendResponse> callBack = null, WWWForm form = null, bool forceAuthenticate = false, bool important = false, bool retryOnInternet = false)
         {
             if (SelvaLinSettings.instance.IsVerbose)
             {
@@ -91,7 +91,7 @@ namespace SelvaLin
 
         private static void StartCall(string page, WWWForm form, Action<BackendResponse> callBack = null, bool authenticate = false, bool important = false, int attempt = 0)
         {
-            CoroutineHelper.Instance.StartCoroutine(CallRoutine(page, form, callBack, authenticate, important, attempt));
+            CoroutineHelper.instance.StartCoroutine(CallRoutine(page, form, callBack, authenticate, important, attempt));
         }
 
         private static IEnumerator CallRoutine(string page, WWWForm form, Action<BackendResponse> callBack = null, bool authenticate = false, bool important = false, int attempt = 0)
@@ -301,7 +301,7 @@ namespace SelvaLin
             }
             else
             {
-                CoroutineHelper.Instance.StartCoroutine(WaitForAuthRoutine(callback));
+                CoroutineHelper.instance.StartCoroutine(WaitForAuthRoutine(callback));
             }
         }
 

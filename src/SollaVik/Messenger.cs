@@ -166,6 +166,10 @@ namespace SollaVik {
 			Dispatch(msg, null);
 		}
 
+		public static void Dispatch<T>(T msg) where T : Message {
+			Dispatch(msg, null);
+		}
+
 		/// <summary>
 		/// Dispatch the specified msg and filter.
 		/// 

@@ -4,8 +4,6 @@ using System;
 using Hyper;
 using Zalvivo.UI;
 using SollaVik;
-using HyperAds;
-using Hyper.Ads;
 
 namespace Zalvivo 
 {

@@ -6,7 +6,6 @@ using Zalvivo.Behaviours.Entities;
 using Zalvivo.Grids;
 using Zalvivo.Helpers;
 using Zalvivo.InputSystem;
-using Zalvivo.Loaders;
 using Zalvivo.Managers;
 using Zalvivo.Sim;
 using Zalvivo.UI;
@@ -118,7 +117,7 @@ public class GameBehaviour : MonoBehaviour
 		this.modules.mobileTouchCamera = Camera.main.GetComponent<MobileTouchCamera>();
 		this.modules.input = InputModes.Create(transform.parent, this.modules.mobileTouchCamera);
 
-		SelvaLin.Init();
+		SelvaLin.SelvaLin.Init();
 	}
 
 	private void OnDefaultsLoaded(NDefaultDataLoaded msg)

@@ -4,7 +4,7 @@ using Zalvivo.InputSystem;
 using Zalvivo.Sim;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Messenger = Zalvivo.Messenger;
+using Messenger = SollaVik.Messenger;
 
 namespace Zalvivo.Helpers {
 	/// <summary>

@@ -5,7 +5,7 @@ using Zalvivo.Data;
 using Zalvivo.Managers;
 using Zalvivo.Utils;
 using UnityEngine;
-using Messenger = Zalvivo.Messenger;
+using Messenger = SollaVik.Messenger;
 
 namespace Zalvivo.Helpers {
 	/// <summary>

@@ -4,7 +4,7 @@ using Zalvivo.Data;
 using Zalvivo.Managers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Messenger = Zalvivo.Messenger;
+using Messenger = SollaVik.Messenger;
 
 namespace Zalvivo.Helpers {
 	/// <summary>

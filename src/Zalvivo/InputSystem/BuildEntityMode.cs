@@ -79,7 +79,7 @@ namespace Zalvivo.InputSystem
             thisDown = false;
 
             // Clears the EventSystem selection on every release that follows a press handled here.
-            EventSystem.current.SetSelectedGameObject(null);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
 
             pointerUp.pointerData = data;
             Messenger.Dispatch(pointerUp);

@@ -37,7 +37,7 @@ namespace Zalvivo.InputSystem
 
         protected bool CurrentGameObjectIsSelected(PointerEventData data)
         {
-            return data.pointerCurrentRaycast.gameObject == EventSystem.current.currentSelectedGameObject;
+            return data.pointerCurrentRaycast.gameObject == UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
         }
     }
 }

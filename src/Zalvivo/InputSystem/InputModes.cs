@@ -51,7 +51,7 @@ namespace Zalvivo.InputSystem
         {
            var assembler = SollaVik.GOAssembler.Create().SetParent(parent, true)
             .SetName("Input")
-            .AddComponent<EventSystem>(null)
+            .AddComponent<UnityEngine.EventSystems.EventSystem>(null)
             .AddComponent<StandaloneInputModule>(null)
             .AddComponent<TouchInputModule>(null)
             .AddComponent<InputModes>(null);

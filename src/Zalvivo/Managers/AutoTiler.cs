@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SollaVik.UI;
 using UnityEngine;
 
 using Zalvivo.Sim;

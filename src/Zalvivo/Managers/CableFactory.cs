@@ -1,6 +1,5 @@
 using System;
 using Zalvivo.Behaviours.Entities;
-using Zalvivo.Controls;
 using Zalvivo.Data;
 using Zalvivo.Interfaces;
 using Zalvivo.Sim;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Base;
-using Zalvivo.Sim.Ridges;
 using Zalvivo.Sim;
 using Zalvivo.Sim.Elements;
 

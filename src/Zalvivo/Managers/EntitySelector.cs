@@ -6,7 +6,6 @@ using Zalvivo.Data;
 using Zalvivo.Utils;
 using Zalvivo.Grids;
 using Zalvivo.Interfaces;
-using Zalvivo.Data.Descriptors;
 using Zalvivo.Sim;
 
 using SollaVik;

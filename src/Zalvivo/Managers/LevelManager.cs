@@ -2,8 +2,6 @@ using SollaVik;
 using Zalvivo.Data;
 using Zalvivo.Grids;
 using Zalvivo.Interfaces;
-using Zalvivo.Net.Responses;
-using Zalvivo.Previews;
 using Zalvivo.Sim;
 using Zalvivo.UI;
 using Zalvivo.Utils;

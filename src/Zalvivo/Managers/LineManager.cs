@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using DG.Tweening;
-using SuperSplines;
 using Zalvivo.Interfaces;
 using Zalvivo.Data;
 using Zalvivo.Sim;

@@ -5,7 +5,6 @@ using Zalvivo.Data;
 using Zalvivo.Behaviours.Entities;
 using Zalvivo.Interfaces;
 using Zalvivo.Sim;
-using Zalvivo.Simulator;
 
 namespace Zalvivo.Managers
 {

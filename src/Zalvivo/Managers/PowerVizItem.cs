@@ -28,9 +28,9 @@ namespace Zalvivo.Managers
 
         #region Static Variables
 
-        public static int CABLE_SMALL_TYPE  = Zalvivo.Data.EntityType.CABLE.GetHashCode() + Zalvivo.Data.EntityType.SMALL.GetHashCode();
-        public static int CABLE_MEDIUM_TYPE = Zalvivo.Data.EntityType.CABLE.GetHashCode() + Zalvivo.Data.EntityType.MEDIUM.GetHashCode();
-        public static int CABLE_LARGE_TYPE  = Zalvivo.Data.EntityType.CABLE.GetHashCode() + Zalvivo.Data.EntityType.LARGE.GetHashCode();
+        public const int CABLE_SMALL_TYPE  = (int)Zalvivo.Data.EntityType.CABLE + (int)Zalvivo.Data.EntityType.SMALL;
+        public const int CABLE_MEDIUM_TYPE = (int)Zalvivo.Data.EntityType.CABLE + (int)Zalvivo.Data.EntityType.MEDIUM;
+        public const int CABLE_LARGE_TYPE  = (int)Zalvivo.Data.EntityType.CABLE + (int)Zalvivo.Data.EntityType.LARGE;
         private const float CABLE_LARGE_SCALE = 0.25f;
         private const float CABLE_BUILDING_MIN_SCALE = 0.25f;
         private const float CABLE_BUILDING_LARGE_SCALE = 0.8f;

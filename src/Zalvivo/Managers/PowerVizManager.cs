@@ -3,7 +3,6 @@ using SollaVik;
 using System.IO;
 using System.Collections.Generic;
 using Zalvivo.Sim;
-using Zalvivo.Simulator;
 using Zalvivo.Behaviours.Entities;
 using Zalvivo.Interfaces;
 using Zalvivo.Behaviours;

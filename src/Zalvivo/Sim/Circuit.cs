@@ -1177,7 +1177,7 @@ namespace Zalvivo.Sim
 		//e.g. x = y = Matrix size
 		public void ResizeOrigMatrix(int x, int y)
 		{
-			if (x > this.origMatrix.Length * 0.5f)
+			if (x > this.origMatrix.GetLength(0))
 			{
 				this.origMatrix = new float[x, y];
 			}

@@ -1,4 +1,3 @@
-using Smooth.Slinq;
 
 namespace Zalvivo.UI
 {

@@ -168,7 +168,7 @@ namespace Zalvivo.UI
 
                 if (!exists)
                 {
-                    arrowPool.Spawn(out arrow);
+                    arrowPool.Spawn(ref arrow);
 
                     arrows.Add(entity, arrow);
                 }

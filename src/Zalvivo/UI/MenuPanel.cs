@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zalvivo.Data;
 using Zalvivo.UI;
-using Zalvivo.Levels;
 using Zalvivo.Managers;
 using Zalvivo;
 using System.Collections;

@@ -136,13 +136,13 @@ namespace Zalvivo.UI
 	            {
 		            targetWorld = msg.entity.transform;
 		            calculator = CalcTargetWorldPos;
-		            modules.level.Grid.ConvertWorldSpaceToReal(targetWorld.position.x, targetWorld.position.z, out coord);
+		            modules.level.Grid.ConvertWorldSpaceToReal(targetWorld.position.x, targetWorld.position.z, ref coord);
 	            }
 	            else
 	            {
 		            targetWorldVector = msg.targetVector;
 		            calculator = CalcTargetWorldVectorPos;
-		            modules.level.Grid.ConvertWorldSpaceToReal(targetWorldVector.x, targetWorldVector.z, out coord);
+		            modules.level.Grid.ConvertWorldSpaceToReal(targetWorldVector.x, targetWorldVector.z, ref coord);
 	            }
 
 	            // Only world targets get a camera zoom to their grid coordinate; UI targets do not

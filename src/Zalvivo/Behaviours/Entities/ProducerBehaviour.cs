@@ -4,8 +4,6 @@ using UnityEngine;
 using Zalvivo.Data;
 using Zalvivo.Interfaces;
 using Zalvivo.Managers;
-using Zalvivo.Modules;
-using Zalvivo.Simulator;
 using Zalvivo.Sim;
 using Zalvivo.Sim.Elements;
 

@@ -7,7 +7,6 @@ using Zalvivo.Managers;
 using Zalvivo.Sim;
 using Zalvivo.Sim.Elements;
 using UnityEngine.UI;
-using Zalvivo.Simulator;
 
 namespace Zalvivo.Behaviours.Entities
 {

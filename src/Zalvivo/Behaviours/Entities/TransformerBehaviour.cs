@@ -4,7 +4,6 @@ using Zalvivo.Interfaces;
 using Zalvivo.Managers;
 using Zalvivo.Sim.Elements;
 using System.Collections.Generic;
-using Zalvivo.Loaders;
 using UnityEngine;
 
 namespace Zalvivo.Behaviours.Entities

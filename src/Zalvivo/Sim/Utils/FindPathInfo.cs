@@ -28,10 +28,10 @@ namespace Zalvivo.Sim.Utils
             // OtherCalc.
             checkUsed = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
             {
-                return Convert.ToInt32(used[n1]);
+                return Convert.ToInt32(!used[n1]);
             })).Left((Func<int, int, bool>)((n1, depth) =>
             {
-                return true;
+                return false;
             })).Right((Func<int, int, bool>)((n1, depth) =>
             {
                 return OtherCalc(n1, depth);
@@ -71,6 +71,7 @@ namespace Zalvivo.Sim.Utils
             {
                 used = new bool[circuit.NodeList.Count];
             }
+            Array.Clear(used, 0, used.Length);
         }
 
         public bool FindPath(int n1)
@@ -85,8 +86,7 @@ namespace Zalvivo.Sim.Utils
 
         private bool OtherCalc(int n1, int depth)
         {
-            // Marks n1 as being on the current path before recursing, and clears it before every
-            // return, so used is all false again after each search.
+            // Marks n1 as visited before recursing; Reset clears the marks for the next search.
             used[n1] = true;
             for (int i = 0; i < circuit.Elements.Count; i++)
             {
@@ -104,10 +104,9 @@ namespace Zalvivo.Sim.Utils
                 for (k = 0; k < count; k++)
                 {
                     int m = ce.GetNode(k);
-                    // Clamp01 of n1 is nonzero only for n1 >= 1, so ground node 0 never takes this
-                    // branch. Since & does not short-circuit, FindPath(m, depth) recurses for
-                    // every post either way.
-                    if (Convert.ToBoolean(Mathf.Clamp01((float)n1)) & ce.HasGroundConnection(k) & FindPath(m, depth))
+                    // From ground node 0 the path may go on through any post with a ground
+                    // connection.
+                    if (n1 == 0 && ce.HasGroundConnection(k) && FindPath(m, depth))
                     {
                         used[n1] = false;
                         return true;
@@ -119,12 +118,12 @@ namespace Zalvivo.Sim.Utils
                     }
                 }
 
-                if (index == count)
+                if (index == -1)
                 {
                     continue;
                 }
 
-                if (ce.HasGroundConnection(k) & FindPath(0, depth))
+                if (ce.HasGroundConnection(index) && FindPath(0, depth))
                 {
                     used[n1] = false;
                     return true;
@@ -132,12 +131,12 @@ namespace Zalvivo.Sim.Utils
 
                 for (int j = 0; j < count; j++)
                 {
-                    if (k == j)
+                    if (index == j)
                     {
                         continue;
                     }
 
-                    if (ce.GetConnection(k, j) & FindPath(ce.GetNode(j), depth))
+                    if (ce.GetConnection(index, j) && FindPath(ce.GetNode(j), depth))
                     {
                         used[n1] = false;
                         return true;
@@ -145,7 +144,7 @@ namespace Zalvivo.Sim.Utils
                 }
             }
 
-            used[n1] = false;
+            // A node that leads nowhere stays marked, so no search walks it twice.
             return false;
         }
     }

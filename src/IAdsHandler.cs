@@ -1,0 +1,9 @@
+/// <summary>
+/// Told how a shown ad ended.
+/// </summary>
+public interface IAdsHandler
+{
+	void OnAdFailed();
+	void OnAdSkipped();
+	void OnAdFinished();
+}

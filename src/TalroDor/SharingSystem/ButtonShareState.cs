@@ -1,0 +1,6 @@
+namespace TalroDor.SharingSystem
+{
+	public enum ButtonShareState
+	{
+	}
+}

@@ -1,0 +1,12 @@
+namespace Zalvivo.Data
+{
+	public enum CurrencyType
+	{
+		DEFAULT,
+		WORKER,
+		TRANSFORMER,
+		TRANSMISSION_TOWER_SMALL,
+		TRANSMISSION_TOWER_MEDIUM,
+		TRANSMISSION_TOWER_LARGE
+	}
+}

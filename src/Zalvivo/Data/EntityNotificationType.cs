@@ -1,0 +1,14 @@
+namespace Zalvivo.Data
+{
+	public enum EntityNotificationType
+	{
+		NONE,
+		BREAKDOWN,
+		HAPPY,
+		NOT_CONNECTED,
+		OVERLOADED,
+		POWER_SHORTAGE,
+		PRODUCER,
+		UNDER_CONSTRUCTION
+	}
+}

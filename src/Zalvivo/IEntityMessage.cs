@@ -1,0 +1,13 @@
+using SollaVik;
+using Zalvivo.Interfaces;
+
+namespace Zalvivo
+{
+	/// <summary>
+	/// A message about one entity.
+	/// </summary>
+	public interface IEntityMessage : Message
+	{
+		IGameEntityBehaviour entity { get; }
+	}
+}

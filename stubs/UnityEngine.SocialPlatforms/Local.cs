@@ -1,0 +1,70 @@
+// Stand-in for the Unity engine (UnityEngine.SocialPlatforms: ISocialPlatform, ILocalUser, Local): signs a local player in and keeps the scores and achievements reported to it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SocialPlatforms {
+	public interface ILocalUser {
+		string userName { get; }
+		bool authenticated { get; }
+		void Authenticate(Action<bool> callback);
+	}
+
+	public interface ISocialPlatform {
+		ILocalUser localUser { get; }
+		void ReportScore(long score, string board, Action<bool> callback);
+		void ReportProgress(string achievementID, double progress, Action<bool> callback);
+		void ShowAchievementsUI();
+		void ShowLeaderboardUI();
+	}
+
+	public class LocalUser : ILocalUser {
+		public string userName { get { return "LocalPlayer"; } }
+		public bool authenticated { get; private set; }
+
+		/// <summary>Answers at once: fails while Local.signInFails is set, else signs in.</summary>
+		public void Authenticate(Action<bool> callback) {
+			authenticated = authenticated || !Local.signInFails;
+			Console.WriteLine("[Social] sign-in of " + userName + (authenticated ? " succeeded" : " failed"));
+			if (callback != null) callback(authenticated);
+		}
+	}
+
+	public class Local : ISocialPlatform {
+		/// <summary>A test's own setting: every sign-in fails while it is set.</summary>
+		public static bool signInFails;
+
+		/// <summary>Best score per leaderboard.</summary>
+		public readonly Dictionary<string, long> scores = new Dictionary<string, long>();
+		/// <summary>Highest progress (0..100) per achievement.</summary>
+		public readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
+
+		protected LocalUser user = new LocalUser();
+
+		public ILocalUser localUser { get { return user; } }
+
+		public void ReportScore(long score, string board, Action<bool> callback) {
+			bool ok = user.authenticated;
+			long best;
+			if (ok && (!scores.TryGetValue(board, out best) || score > best)) scores[board] = score;
+			Console.WriteLine("[Social] score " + score + " to " + board + (ok ? "" : " refused: not signed in"));
+			if (callback != null) callback(ok);
+		}
+
+		public void ReportProgress(string achievementID, double progress, Action<bool> callback) {
+			bool ok = user.authenticated;
+			double had;
+			if (ok && (!achievements.TryGetValue(achievementID, out had) || progress > had)) achievements[achievementID] = progress;
+			Console.WriteLine("[Social] achievement " + achievementID + " " + progress + "%" + (ok ? "" : " refused: not signed in"));
+			if (callback != null) callback(ok);
+		}
+
+		public void ShowAchievementsUI() {
+			Console.WriteLine("[Social] achievements: " + string.Join(", ", achievements.Select(a => a.Key + " " + a.Value + "%")));
+		}
+
+		public void ShowLeaderboardUI() {
+			Console.WriteLine("[Social] leaderboards: " + string.Join(", ", scores.Select(s => s.Key + " " + s.Value)));
+		}
+	}
+}
