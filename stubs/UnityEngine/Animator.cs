@@ -19,7 +19,8 @@ namespace UnityEngine
 	}
 
 	// The states stand in for the controller's graph (set by the start or a prefab's "fields"): the first is the
-	// default state; SetTrigger(t) enters the state whose trigger is t; after `length` seconds a state moves to `next`.
+	// default state; SetTrigger(t) enters the state whose trigger is t at the animator's next update; after `length`
+	// seconds a state moves to `next`.
 	// Entering a state calls OnStateEnter of its behaviours (StateMachineBehaviour class names).
 	public class Animator : Behaviour
 	{
@@ -36,6 +37,7 @@ namespace UnityEngine
 
 		State m_Current;
 		float m_Time;
+		string m_Trigger;
 		readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
 		readonly Dictionary<string, StateMachineBehaviour[]> m_Behaviours = new Dictionary<string, StateMachineBehaviour[]>();
 
@@ -45,19 +47,20 @@ namespace UnityEngine
 			return new AnimatorStateInfo { m_Tag = s.tag };
 		}
 
-		public void SetTrigger(string name)
-		{
-			foreach (var s in states) if (s.trigger == name) { Enter(s); return; }
-		}
+		public void SetTrigger(string name) { if (isActiveAndEnabled) m_Trigger = name; }
 
 		public void SetBool(string name, bool value) { m_Bools[name] = value; }
 
-		public void Rebind() { m_Bools.Clear(); Enter(states.Length > 0 ? states[0] : null); }
+		public void Rebind() { m_Bools.Clear(); m_Trigger = null; Enter(states.Length > 0 ? states[0] : null); }
 
 		void OnEnable() { Rebind(); }
 
 		void Update()
 		{
+			var trigger = m_Trigger;
+			m_Trigger = null;
+			if (trigger != null)
+				foreach (var s in states) if (s.trigger == trigger) { Enter(s); return; }
 			if (m_Current == null) return;
 			m_Time += Time.deltaTime;
 			if (m_Current.length > 0f && m_Time >= m_Current.length && m_Current.next != "")

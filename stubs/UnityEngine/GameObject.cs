@@ -109,6 +109,13 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+		{
+			var list = new List<Component>();
+			Collect(this, includeInactive, list);
+			return list.FindAll(type.IsInstanceOfType).ToArray();
+		}
+
 		static void Collect<T>(GameObject go, bool includeInactive, List<T> list)
 		{
 			if (!includeInactive && !go.activeInHierarchy) return;

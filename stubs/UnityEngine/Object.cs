@@ -43,14 +43,16 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays, null, null); }
 
 		public static T FindObjectOfType<T>() where T : Object { var all = FindObjectsOfType<T>(); return all.Length > 0 ? all[0] : null; }
-		public static T[] FindObjectsOfType<T>() where T : Object
+		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType<T>(false); }
+
+		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
 		{
 			var list = new List<T>();
 			foreach (var go in EngineLoop.SceneObjects())
-				if (go.activeInHierarchy)
+				if (includeInactive || go.activeInHierarchy)
 				{
 					if (go is T g) list.Add(g);
-					foreach (var c in go.components) if (c is T t && (!(c is Behaviour b) || b.enabled)) list.Add(t);
+					foreach (var c in go.components) if (c is T t && (includeInactive || !(c is Behaviour b) || b.enabled)) list.Add(t);
 				}
 			return list.ToArray();
 		}

@@ -1,0 +1,36 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Game.Tests
+{
+	// Runs the start (player/) in its own process with typed commands, as a player would, and returns what it printed.
+	public static class PlayerRun
+	{
+		public static string Run(string saveDir, params string[] commands)
+		{
+			var dir = AppContext.BaseDirectory;
+			var psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(dir, "Player.dll") + "\" \"" + saveDir + "\"")
+			{
+				RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+				UseShellExecute = false, WorkingDirectory = dir,
+			};
+			using (var p = Process.Start(psi))
+			{
+				var err = p.StandardError.ReadToEndAsync();
+				p.StandardInput.Write(string.Join("\n", commands) + "\nquit\n");
+				p.StandardInput.Close();
+				var output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				return output + err.Result;
+			}
+		}
+
+		public static string NewSaveDir()
+		{
+			var dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+	}
+}
