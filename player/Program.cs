@@ -22,6 +22,8 @@ namespace Player
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			if (args.Length > 0) Application.persistentDataPath = args[0];
 			Application.quitting += () => quit = true;
+			var server = Environment.GetEnvironmentVariable("SELVALIN_SERVER");
+			if (!string.IsNullOrEmpty(server)) SelvaLin.SelvaLinSettings.instance.productionServer = SelvaLin.SelvaLinSettings.instance.stagingServer = server;
 			Scenes.Register();
 			EngineLoop.LoadScene("Game");
 			EngineLoop.Run(1f);
@@ -48,11 +50,18 @@ namespace Player
 				case "dtap": Tap(new Vector2(F(a[1]), F(a[2]))); Tap(new Vector2(F(a[1]), F(a[2]))); break;
 				case "hold": Press(new Vector2(F(a[1]), F(a[2]))); EngineLoop.Run(F(a[3])); Release(new Vector2(F(a[1]), F(a[2]))); break;
 				case "drag": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4]))); break;
+				case "dragto": DragTo(a[1], int.Parse(a[2]), int.Parse(a[3])); break;
+				case "dragcell": Drag(CellPoint(int.Parse(a[1]), int.Parse(a[2])), CellPoint(int.Parse(a[3]), int.Parse(a[4]))); break;
+				case "holdcell": { var p = CellPoint(int.Parse(a[1]), int.Parse(a[2])); Press(p); EngineLoop.Run(F(a[3])); Release(p); } break;
+				case "set": Set(a[1], a.Length > 2 ? line.Substring(line.IndexOf(a[1]) + a[1].Length + 1) : ""); break;
 				case "pinch": Pinch(new Vector2(F(a[1]), F(a[2])), F(a[3]), F(a[4])); break;
 				case "click": Click(line.Substring(6).Trim()); break;
 				case "cell": Tap(CellPoint(int.Parse(a[1]), int.Parse(a[2]))); break;
+				case "dcell": Tap(CellPoint(int.Parse(a[1]), int.Parse(a[2]))); Tap(CellPoint(int.Parse(a[1]), int.Parse(a[2]))); break;
 				case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); break;
 				case "wait": EngineLoop.Run(F(a[1])); break;
+				case "focus": Focus(a[1] == "on"); break;
+				case "alert": PressAlert(line.Substring(6).Trim()); break;
 				case "show": Console.Write(Show()); break;
 				case "quit": quit = true; break;
 				default: Console.WriteLine("! unknown command " + a[0]); break;
@@ -61,12 +70,13 @@ namespace Player
 
 		static void Frame() { EngineLoop.Step(); }
 
-		static void Press(Vector2 p)
+		static void Press(Vector2 p, GameObject on = null)
 		{
 			Input.SetMousePosition(p);
 			Input.SetMouseButton(0, true);
 			Input.SetTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Began });
-			EventSystem.current?.PointerDown(p);
+			if (on != null) EventSystem.current?.PointerDown(on);
+			else EventSystem.current?.PointerDown(p);
 			Frame();
 		}
 
@@ -82,9 +92,9 @@ namespace Player
 
 		static void Tap(Vector2 p) { Press(p); Release(p); Frame(); }
 
-		static void Drag(Vector2 from, Vector2 to)
+		static void Drag(Vector2 from, Vector2 to, GameObject on = null)
 		{
-			Press(from);
+			Press(from, on);
 			const int steps = 10;
 			for (int i = 1; i <= steps; i++)
 			{
@@ -95,6 +105,7 @@ namespace Player
 				Frame();
 			}
 			Release(to);
+			Frame();
 		}
 
 		static void Pinch(Vector2 c, float d0, float d1)
@@ -112,6 +123,17 @@ namespace Player
 			Frame();
 		}
 
+		// Presses the button with this title on the native alert shown last.
+		static void PressAlert(string title)
+		{
+			var alert = ZendaTra.Alert.current;
+			var button = alert == null ? null : new[] { alert.PositiveButton, alert.NegativeButton }.FirstOrDefault(b => b != null && b.Title == title);
+			if (button == null) { Console.WriteLine("! no alert button " + title); return; }
+			ZendaTra.Alert.current = null;
+			button.Handler();
+			Frame();
+		}
+
 		static void Key(KeyCode key)
 		{
 			Input.SetKey(key, true);
@@ -120,19 +142,65 @@ namespace Player
 			Frame();
 		}
 
-		// A finger on the named UI object (a name, or a path below a root).
+		// The app leaves the foreground (off) or comes back (on), as a phone tells it: focus and pause.
+		static void Focus(bool on)
+		{
+			if (!on) EngineLoop.Broadcast("OnApplicationFocus", false);
+			EngineLoop.Broadcast("OnApplicationPause", !on);
+			if (on) EngineLoop.Broadcast("OnApplicationFocus", true);
+			Frame();
+		}
+
+		// A finger on the named UI object (a name, or a path below a root, or the icon it shows).
 		static void Click(string name)
 		{
-			var go = Objects().FirstOrDefault(g => g.activeInHierarchy && (g.name == name || Path(g).EndsWith("/" + name)));
+			var go = Find(name);
 			if (go == null) { Console.WriteLine("! no active object named " + name); return; }
 			EventSystem.current.ClickObject(go);
 			Frame();
 		}
 
-		// The screen point above the centre of grid cell C,R (the grid lies on the ground plane, a unit a cell).
+		static GameObject Find(string name)
+		{
+			return Objects().FirstOrDefault(g => g.activeInHierarchy && Shown(g) && (g.name == name || Path(g).EndsWith("/" + name)))
+				?? Objects().FirstOrDefault(g => g.activeInHierarchy && Shown(g) && g.GetComponent<Image>()?.sprite?.name.EndsWith(name) == true);
+		}
+
+		// Not under a hidden canvas (a panel hides by disabling its canvas, so its buttons take no touch).
+		static bool Shown(GameObject g)
+		{
+			for (var t = g.transform; t != null; t = t.parent)
+				if (t.GetComponent<Canvas>() != null && !t.GetComponent<Canvas>().enabled) return false;
+			return true;
+		}
+
+		// A finger pressed on the named UI object and dragged onto grid cell C,R, released there.
+		static void DragTo(string name, int c, int r)
+		{
+			var go = Find(name);
+			if (go == null) { Console.WriteLine("! no active object named " + name); return; }
+			Rect rect;
+			EventSystem.ScreenRect(go, out rect);
+			Drag(rect.center, CellPoint(c, r), go);
+		}
+
+		// Types text into the named input field (as pasted: one change) or moves the named slider to a value.
+		static void Set(string name, string value)
+		{
+			var go = Find(name);
+			if (go == null) { Console.WriteLine("! no active object named " + name); return; }
+			var slider = go.GetComponent<Slider>();
+			if (slider != null) slider.value = F(value);
+			else go.GetComponent<InputField>().text = value;
+			Frame();
+		}
+
+		// The screen point above grid cell C,R of the loaded level (the game's own grid-to-world mapping).
 		static Vector2 CellPoint(int c, int r)
 		{
-			var p = Camera.main.WorldToScreenPoint(new Vector3(c + 0.5f, 0, r + 0.5f));
+			var w = Vector3.zero;
+			UnityEngine.Object.FindObjectOfType<Zalvivo.Behaviours.GameBehaviour>().modules.level.Grid.ConvertRealCoordToWorldSpace(c, r, ref w);
+			var p = Camera.main.WorldToScreenPoint(w);
 			return new Vector2(p.x, p.y);
 		}
 
@@ -162,12 +230,54 @@ namespace Player
 				sb.AppendLine("[" + panel.name + "]");
 				Describe(panel.transform, sb);
 			}
+			foreach (var menu in UnityEngine.Object.FindObjectsOfType<ContextMenuController>())
+				if (menu.GetComponent<Canvas>().enabled)
+					sb.AppendLine("  context menu: " + string.Join(" ", menu.GetComponentsInChildren<ContextButton>().Select(b => b.icon.sprite.name)));
+			if (GUI.labels.Count > 0) sb.AppendLine("[GUI] " + string.Join(" | ", GUI.labels));
+			var m = UnityEngine.Object.FindObjectOfType<Zalvivo.Behaviours.GameBehaviour>()?.modules;
+			if (m?.level?.Grid != null && m.mobileTouchCamera != null)
+			{
+				var sel = Zalvivo.Managers.EntitySelector.CurrentlySelected;
+				var focus = m.zoomManager.FocusedEntity;
+				var at = m.mobileTouchCamera.anchor.localPosition;
+				sb.AppendLine(string.Format("[Camera] at {0:0.0},{1:0.0} zoom {2:0.0} {3}{4}", at.x, at.z, m.mobileTouchCamera.CamZoom, m.zoomManager.ZoomLevel,
+					focus == null ? "" : " focus " + focus.Data.Coord.x + "," + focus.Data.Coord.y));
+				if (sel != null) sb.AppendLine("[Selected] " + sel.Data.Type + " at " + sel.Data.Coord.x + "," + sel.Data.Coord.y);
+			}
 			var splash = UnityEngine.Object.FindObjectOfType<SplashPanel>();
 			if (splash != null && splash.GetComponent<Canvas>().enabled) sb.AppendLine("[SplashPanel]");
 			foreach (var node in UnityEngine.Object.FindObjectsOfType<Zalvivo.NodeMenu.NodeButtonBehaviour>())
 				if (node.GetComponentInParent<Zalvivo.NodeMenu.NodeMap>().GetCamera().enabled)
-					sb.AppendLine("  node " + node.name.Replace("Node_", "") + ": " + string.Join(" ", node.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
+					sb.AppendLine("  node " + node.name.Replace("Node_", "") + ": " + string.Join(" ", node.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text))
+						+ " " + node.GetType().GetField("state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(node)
+						+ " stars " + node.transform.Cast<Transform>().Count(t => t.name.StartsWith("Star") && t.gameObject.activeSelf));
+			foreach (var gate in UnityEngine.Object.FindObjectsOfType<Zalvivo.NodeMenu.NodeGateBehaviour>())
+				if (gate.GetComponentInParent<Zalvivo.NodeMenu.NodeMap>().GetCamera().enabled)
+				{
+					var padlock = gate.GetComponentInChildren<Animator>(true);
+					bool locked = padlock.gameObject.activeSelf && !padlock.GetCurrentAnimatorStateInfo(0).IsTag("Unlocked");
+					sb.AppendLine("  " + gate.name + ": " + gate.GetComponentInChildren<TMPro.TMP_Text>().text + " stars to go" + (locked ? ", locked" : ", open"));
+				}
 			return sb.ToString();
+		}
+
+		// Images that carry meaning on screen: stars and locks by name, icons by sprite, bars by fill, Hz meter arrows by place along the
+		// meter (0..1), other arrows by direction, lamps by colour.
+		static string ImageText(Transform c)
+		{
+			var img = c.GetComponent<Image>();
+			if (img == null || !img.enabled) return null;
+			if (c.name.Contains("Star") || c.name.Contains("Lock")) return c.name;
+			if (c.name == "icon" && img.sprite != null) return "icon " + img.sprite.name;
+			if (c.name.EndsWith("Bar")) return c.name + ": " + Mathf.RoundToInt(100 * img.fillAmount * c.localScale.x) + "%";
+			if (c.name.StartsWith("HzArrow")) return c.name + " at " + ((RectTransform)c).anchorMax.x.ToString("0.00");
+			if (c.name.Contains("Arrow")) return c.name + (Mathf.Abs(c.localEulerAngles.z - 180) < 1 ? " down" : " up");
+			if (c.name.Contains("Lamp"))
+			{
+				var colour = typeof(ColorManager).GetFields().FirstOrDefault(f => f.FieldType == typeof(Color) && (Color)f.GetValue(ColorManager.instance) == img.color);
+				return c.name + ": " + (colour?.Name ?? img.color.ToString());
+			}
+			return null;
 		}
 
 		static void Describe(Transform t, StringBuilder sb)
@@ -175,7 +285,10 @@ namespace Player
 			foreach (Transform c in t)
 			{
 				if (!c.gameObject.activeSelf) continue;
-				var text = c.GetComponent<Text>()?.text ?? c.GetComponent<TMPro.TMP_Text>()?.text;
+				var text = c.GetComponent<Text>()?.text ?? c.GetComponent<TMPro.TMP_Text>()?.text ?? c.GetComponent<InputField>()?.text ?? c.GetComponent<Slider>()?.value.ToString();
+				var note = c.GetComponent<NotificationWindow>();
+				if (note != null && note.owner != null)
+					sb.AppendLine("  " + note.notificationType + " at " + note.owner.Data.Coord.x + "," + note.owner.Data.Coord.y + (((RectTransform)c).sizeDelta == Vector2.zero ? "" : ", open"));
 				if (c.GetComponent<Button>() != null)
 				{
 					var label = c.GetComponentsInChildren<Text>().Select(x => x.text).FirstOrDefault(x => !string.IsNullOrEmpty(x));
@@ -183,6 +296,7 @@ namespace Player
 					continue;
 				}
 				else if (!string.IsNullOrEmpty(text)) sb.AppendLine("  " + c.name + ": " + text.Replace("\n", " "));
+				else if (ImageText(c) != null) sb.AppendLine("  " + ImageText(c));
 				Describe(c, sb);
 			}
 		}

@@ -38,6 +38,7 @@ namespace Player
 			if (parent != null) go.transform.SetParent(parent, false);
 			else roots.Add(go);
 			foreach (var t in components) go.AddComponent(t);
+			if (go.transform is RectTransform) go.layer = LayerMask.NameToLayer("UI");
 			return go;
 		}
 
@@ -51,7 +52,8 @@ namespace Player
 		static void BuildGame()
 		{
 			var root = Go("Game", null, typeof(Zalvivo.Behaviours.GameBehaviour), typeof(Zalvivo.Helpers.SceneLoader),
-				typeof(Geolocation), typeof(SollaVik.HyperTimeBehaviour), typeof(LevelServer), typeof(CoroutineHelper), typeof(ColorManager));
+				typeof(Geolocation), typeof(SollaVik.HyperTimeBehaviour), typeof(LevelServer), typeof(CoroutineHelper), typeof(ColorManager), typeof(FirebaseLinks));
+			Go("Diagnostics", null, typeof(TestFPSCounter), typeof(SystemLogger), typeof(Reporter), typeof(ReporterGUI));
 			var light = Go("Light", null, typeof(Light), typeof(WeatherEffectsController));
 			var bounds = Go("CameraBounds", null, typeof(Zalvivo.Helpers.CameraBounds));
 			var anchor = Go("CameraAnchor", bounds.transform);
@@ -61,16 +63,20 @@ namespace Player
 			cam.tag = "MainCamera";
 			cam.transform.localPosition = new Vector3(0, 20, -20);
 			cam.transform.localRotation = Quaternion.Euler(45, 0, 0);
-			Go("AudioListener", cam.transform, typeof(AudioListener));
-			Go("FocusPoint", anchor.transform);
+			// The zoom slides the listener's holder between camera and anchor.
+			var touchCam = cam.GetComponent<SyvoTra.MobileTouchCamera>();
+			touchCam.audioListener = Go("AudioListener", Go("AudioListenerHolder", anchor.transform).transform, typeof(AudioListener)).GetComponent<AudioListener>();
+			Go("CaptureCamera", cam.transform, typeof(Camera), typeof(CaptureImage));
+			touchCam.focusPoint = Go("FocusPoint", anchor.transform).transform;
 			bounds.GetComponent<Zalvivo.Helpers.CameraBounds>().mobileTouchCamera = cam.GetComponent<SyvoTra.MobileTouchCamera>();
+			light.GetComponent<WeatherEffectsController>().weatherVisualData = ScriptableObject.CreateInstance<WeatherVisualData>();
 		}
 
 		static Transform screen;
 
 		static GameObject Panel<T>(string name, UIPanelType type = UIPanelType.UNDEFINED) where T : UIPanel
 		{
-			var go = Go(name, screen, typeof(Canvas), typeof(RectTransform), typeof(T));
+			var go = Go(name, screen, typeof(Canvas), typeof(CanvasScaler), typeof(RectTransform), typeof(T));
 			if (type != UIPanelType.UNDEFINED) go.GetComponent<T>().type = type;
 			return go;
 		}
@@ -84,44 +90,197 @@ namespace Player
 
 		static void BuildUI()
 		{
-			var ui = Go("UI", null, typeof(RectTransform));
+			var ui = Go("UI", null, typeof(RectTransform), typeof(AppFocusManager));
 			screen = Go("ScreenSpace", ui.transform, typeof(RectTransform)).transform;
 
 			var hud = Panel<DefaultPanel>("DefaultPanel", UIPanelType.DEFAULT);
 			Go("ProgressBar", hud.transform, typeof(RectTransform), typeof(LevelProgressBar));
 			Go("HzMeter", hud.transform, typeof(RectTransform), typeof(HzMeter));
-			var sizes = Go("CableSizeButtons", hud.transform, typeof(RectTransform), typeof(CableSizeButtons));
+			var sizes = Go("CableSizeButtons", hud.transform, typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(LayoutElement), typeof(CableSizeButtons));
 			foreach (var s in new[] { "Small", "Medium", "Large" })
 				Btn("CableSize" + s, sizes.transform, typeof(SetCableSizeButton)).GetComponent<SetCableSizeButton>().size =
 					(Zalvivo.Data.EntityType)Enum.Parse(typeof(Zalvivo.Data.EntityType), s.ToUpperInvariant());
 			Go("EventCardWindow", hud.transform, typeof(RectTransform), typeof(EventCardWindow));
 			Go("ScoreDisplay", hud.transform, typeof(RectTransform), typeof(Text), typeof(ScoreDisplay));
-			Btn("PauseButton", hud.transform, typeof(PauseGame));
+			Btn("PauseButton", hud.transform, typeof(PauseGame), typeof(ShowPanelBtn)).GetComponent<ShowPanelBtn>().switchToPanel = UIPanelType.MENU_PAUSE;
 
 			var pause = Panel<PausePanel>("PausePanel");
-			MenuButtons(pause.transform);
+			pause.GetComponent<PausePanel>().menuButtons = MenuButtons(pause.transform);
 			Panel<NodeMapPanel>("NodeMapPanel");
 			Go("SplashPanel", screen, typeof(Canvas), typeof(CanvasScaler), typeof(SplashPanel));
-			Panel<MenuPanel>("MenuPanel", UIPanelType.MENU);
+			var menu = Panel<MenuPanel>("MenuPanel", UIPanelType.MENU);
+			var menuPanel = menu.GetComponent<MenuPanel>();
+			menuPanel.facebookButton = (RectTransform)Btn("Facebook", menu.transform, typeof(FacebookBtn)).transform;
+			menuPanel.highscoreButton = (RectTransform)Btn("Highscores", menu.transform, typeof(HighscoreBtn)).transform;
+			Btn("Community", menu.transform, typeof(CommunityBtn));
+			var moreGames = Btn("MoreGames", menu.transform, typeof(TalroDor.OpenMoreGames));
+			moreGames.onClick.AddListener(moreGames.GetComponent<TalroDor.OpenMoreGames>().OnClicked);
+			Go("EditorBtn", menu.transform, typeof(RectTransform), typeof(Image), typeof(EditorBtn));
 			var gameOver = Panel<GameOverPanel>("GameOverPanel", UIPanelType.GAME_OVER);
-			MenuButtons(gameOver.transform);
-			gameOver.GetComponent<GameOverPanel>().uploadButton = Btn("UploadButton", gameOver.transform, typeof(UploadLevelButton)).GetComponent<UploadLevelButton>();
+			gameOver.GetComponent<GameOverPanel>().menuButtons = MenuButtons(gameOver.transform);
+			var upload = Btn("UploadButton", gameOver.transform, typeof(UploadLevelButton)).GetComponent<UploadLevelButton>();
+			upload.linkLabel = Go("LevelLink", gameOver.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			gameOver.GetComponent<GameOverPanel>().uploadButton = upload;
 			Panel<ModalWindow>("ModalWindow");
 			Panel<NotificationPanel>("NotificationPanel", UIPanelType.ENTITY_NOTIFICATION);
 			Panel<HouseInfoPanel>("HouseInfoPanel", UIPanelType.INFO_HOUSE);
 			Panel<CableInfoPanel>("CableInfoPanel", UIPanelType.INFO_CABLE);
 			Panel<PowerPlantInfoPanel>("PowerPlantInfoPanel", UIPanelType.INFO_POWERPLANT);
 			Panel<TutorialPanel>("TutorialPanel", UIPanelType.TUTORIAL);
-			Panel<VotePanel>("VotePanel", UIPanelType.VOTE);
+			var vote = Panel<VotePanel>("VotePanel", UIPanelType.VOTE).GetComponent<VotePanel>();
+			vote.PositiveButton = Btn("VoteUp", vote.transform);
+			vote.NegativeButton = Btn("VoteDown", vote.transform);
+			var community = Panel<CommunityPanel>("CommunityPanel", UIPanelType.COMMUNITY).GetComponent<CommunityPanel>();
+			community.content = Go("Cards", community.transform, typeof(RectTransform)).transform;
+			community.randomButton = Btn("Random", community.transform);
+			Btn("Menu", community.transform, typeof(GotoMenuBtn));
 			var editor = Panel<UIPanelEditor>("LevelEditor", UIPanelType.EDITOR);
-			Go("ToolbarContainer", Go("Toolbar", editor.transform, typeof(RectTransform)).transform, typeof(RectTransform));
+			var ed = editor.GetComponent<UIPanelEditor>();
+			ed.containerToolbar = Go("ToolbarContainer", Go("Toolbar", editor.transform, typeof(RectTransform)).transform, typeof(RectTransform)).transform;
+			foreach (var b in new[] { "Reset", "Menu", "Config", "Delete", "Play" }) SetField(ed, "btn" + b, Btn("Editor" + b, editor.transform));
+			var config = Go("ConfigPanel", editor.transform, typeof(RectTransform), typeof(LevelEditorConfigPanel)).GetComponent<LevelEditorConfigPanel>();
+			SetField(ed, "configPanel", config);
+			SetField(ed, "btnReturn", Btn("ConfigReturn", config.transform));
+			config.EventSlider = Go("Events", config.transform, typeof(RectTransform), typeof(Slider)).GetComponent<Slider>();
+			config.EventSlider.maxValue = 10;
+			foreach (var f in new[] { "transformer", "small", "medium", "large" })
+			{
+				var input = Go(f + "Input", config.transform, typeof(RectTransform), typeof(Assets.Scripts.UI.IntegerInputField)).GetComponent<Assets.Scripts.UI.IntegerInputField>();
+				input.range = new MinMaxRange { rangeStart = 0, rangeEnd = 99 };
+				SetField(config, f + "Input", input);
+			}
+			PanelWidgets();
 		}
 
-		static void MenuButtons(Transform panel)
+		// The panels' widgets where their code looks for them, placed clear of the map's middle.
+		static void PanelWidgets()
+		{
+			var hud = screen.Find("DefaultPanel");
+			Place(hud.Find("ProgressBar"), 0.5f, 1, 0, -60, 900, 40);
+			Place(hud.Find("ScoreDisplay"), 0, 1, 120, -130, 200, 50);
+			Place(hud.Find("PauseButton"), 1, 1, -80, -130, 100, 100);
+			Place(hud.Find("CableSizeButtons"), 1, 0.5f, -80, 0, 120, 400);
+			var meter = hud.Find("HzMeter").GetComponent<HzMeter>();
+			Place(meter.transform, 0.5f, 1, 0, -200, 900, 60);
+			meter.arrowContainer = Go("Arrows", meter.transform, typeof(RectTransform)).transform;
+			meter.arrowPrefab = Go("HzArrow", meter.transform, typeof(RectTransform), typeof(Image));
+			var cards = hud.Find("EventCardWindow").GetComponent<EventCardWindow>();
+			Place(cards.transform, 0.5f, 1, 0, -280, 900, 60);
+			cards.minicardPrefab = Go("MiniCard", cards.transform, typeof(RectTransform), typeof(Image));
+			cards.closeButton = Btn("CloseCard", hud, typeof(CanvasGroup));
+			Place(cards.closeButton.transform, 0.5f, 0.5f, 0, 0, 1080, 1920);
+			cards.closeButton.onClick.AddListener(cards.CloseEventTrigger);
+			cards.bigCard = (RectTransform)Go("EventCard", cards.transform, typeof(RectTransform)).transform;
+			cards.icon = Go("icon", cards.bigCard, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+			cards.title = Go("title", cards.bigCard, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			cards.body = Go("body", cards.bigCard, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+
+			var pause = screen.Find("PausePanel").GetComponent<PausePanel>();
+			pause.playButtonText = pause.menuButtons.Start.GetComponentInChildren<Text>();
+
+			var menu = screen.Find("MenuPanel").GetComponent<MenuPanel>();
+			menu.scrollView = Go("LevelList", menu.transform, typeof(RectTransform), typeof(ScrollRect)).GetComponent<ScrollRect>();
+			menu.gridContainer = menu.scrollView.content = (RectTransform)Go("Levels", menu.scrollView.transform, typeof(RectTransform)).transform;
+			menu.zalvivoAd = Btn("ZalvivoAd", menu.transform);
+			menu.zalvivoAd.gameObject.SetActive(false);
+			menu.levelPrefab = Go("LevelButton", menu.transform, typeof(RectTransform), typeof(LoadLevelButton)).GetComponent<LoadLevelButton>();
+			var level = menu.levelPrefab;
+			level.button = Btn("Level", level.transform);
+			level.activeButton = level.button.gameObject;
+			level.levelNumber = level.button.GetComponentInChildren<Text>();
+			level.lockedButton = Btn("Locked", level.transform).gameObject;
+			level.scoreImages = Enumerable.Range(1, 3).Select(i => new LoadLevelButton.StarImage {
+				active = Go("Star" + i, level.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>(),
+				inactive = Go("NoStar" + i, level.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>() }).ToArray();
+			menu.lockedInfoBox = (RectTransform)Go("LockedInfo", menu.transform, typeof(RectTransform)).transform;
+			menu.lockedInfoText = Go("lockedInfoText", menu.lockedInfoBox, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			menu.starCounter = (RectTransform)Go("StarCounter", menu.transform, typeof(RectTransform)).transform;
+			menu.totalStarsText = Go("totalStarsText", menu.starCounter, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			var expander = Go("Settings", menu.transform, typeof(RectTransform), typeof(Belrinor.GUI.MenuExpander)).GetComponent<Belrinor.GUI.MenuExpander>();
+			expander.openTime = 0.3f;
+			expander.ExitCloseDelay = 3f;
+			expander.openedValue = 300;
+			expander.direction = Belrinor.GUI.MenuExpander.MenuDirection.Verical;
+			expander.OpenButton = Btn("Open", expander.transform);
+			expander.CloseButton = Btn("Close", expander.transform);
+			expander.CloseButton.gameObject.SetActive(false);
+			menu.languageButton = (RectTransform)Btn("Language", expander.transform).transform;
+			menu.achievementsButton = (RectTransform)Btn("Achievements", expander.transform).transform;
+
+			var over = screen.Find("GameOverPanel").GetComponent<GameOverPanel>();
+			over.content = Go("Content", over.transform, typeof(RectTransform)).transform;
+			over.editorContent = Go("EditorContent", over.transform, typeof(RectTransform)).transform;
+			foreach (var c in new Component[] { over.uploadButton, over.uploadButton.linkLabel }) c.transform.SetParent(over.editorContent, false);
+			foreach (var f in new[] { "labelLevel", "labelScore", "labelBestScore", "labelTime" })
+				SetField(over, f, Go(f, over.content, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+			foreach (var f in new[] { "oneStarEnabled", "oneStarDisabled", "twoStarEnabled", "twoStarDisabled", "threeStarEnabled", "threeStarDisabled" })
+				SetField(over, f, Go(f, over.content, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+			over.menuButtons.Next.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), over,
+				typeof(GameOverPanel).GetMethod("OnClickNext", BindingFlags.Instance | BindingFlags.NonPublic)));
+			Btn("BtnCheat", over.transform.parent.Find("DefaultPanel"), typeof(BtnCheat));
+
+			var modal = screen.Find("ModalWindow").GetComponent<ModalWindow>();
+			modal.message = Go("message", modal.transform, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+			modal.btnOK = Btn("OK", modal.transform);
+			modal.labelBtnOK = modal.btnOK.GetComponentInChildren<Text>();
+			modal.btnCancel = Btn("Cancel", modal.transform);
+			modal.labelBtnCancel = modal.btnCancel.GetComponentInChildren<Text>();
+
+			foreach (var name in new[] { "HouseInfoPanel", "CableInfoPanel", "PowerPlantInfoPanel" })
+			{
+				var panel = screen.Find(name);
+				var preview = Go("Preview", panel, typeof(RectTransform), typeof(EntityPreview)).GetComponent<EntityPreview>();
+				Place(preview.transform, 0.5f, 0, 0, 150, 600, 200);
+				preview.thumb = Go("thumb", preview.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+				preview.entityTitle = Go("entityTitle", preview.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+				SetField(panel.GetComponent<UIPanel>(), "preview", preview);
+			}
+			var cable = screen.Find("CableInfoPanel").GetComponent<CableInfoPanel>();
+			cable.btnRepair = Btn("Repair", cable.GetComponentInChildren<EntityPreview>().transform);
+			cable.btnDelete = Btn("Delete", cable.GetComponentInChildren<EntityPreview>().transform);
+			cable.imgLocked = Go("imgLocked", cable.GetComponentInChildren<EntityPreview>().transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+			var plant = screen.Find("PowerPlantInfoPanel").GetComponent<PowerPlantInfoPanel>();
+			plant.adjuster = Go("Adjuster", plant.transform, typeof(RectTransform), typeof(PowerAdjuster)).GetComponent<PowerAdjuster>();
+			Place(plant.adjuster.transform, 0, 0.5f, 100, 0, 160, 400);
+			var dial = Go("Dial", plant.adjuster.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect), typeof(ScrolRectSimpleSnap));
+			Place(dial.transform, 0.5f, 0.5f, 0, 0, 160, 400);
+			var labels = Go("Labels", dial.transform, typeof(RectTransform));
+			Place(labels.transform, 0.5f, 0.5f, 0, 0, 160, 1200);
+			dial.GetComponent<ScrollRect>().content = (RectTransform)labels.transform;
+			SetField(plant.adjuster, "scrolRect", dial.GetComponent<ScrollRect>());
+			SetField(plant.adjuster, "snapper", dial.GetComponent<ScrolRectSimpleSnap>());
+			SetField(plant.adjuster, "labelContainer", labels.transform);
+			SetField(plant.adjuster, "labelPrefab", Go("Label", plant.adjuster.transform, typeof(RectTransform), typeof(Text), typeof(LayoutElement)).GetComponent<Text>());
+			var value = Go("valueAdjuster", plant.adjuster.transform, typeof(RectTransform));
+			Place(value.transform, 0.5f, 0, 0, -60, 160, 100);
+			SetField(plant.adjuster, "valueAdjuster", value.transform);
+			foreach (var f in new[] { "mainValueText", "decimalValueText", "noDecimalValueText" })
+				SetField(plant.adjuster, f, Go(f, value.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+			var onOff = Go("onOffAdjuster", plant.adjuster.transform, typeof(RectTransform));
+			Place(onOff.transform, 0.5f, 0, 0, -160, 160, 100);
+			SetField(plant.adjuster, "onOffAdjuster", onOff.transform);
+			SetField(plant.adjuster, "onOffText", Go("onOffText", onOff.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+			var lamp = Go("Lamp", plant.adjuster.transform, typeof(RectTransform));
+			Place(lamp.transform, 0.5f, 1, 0, 60, 160, 100);
+			SetField(plant.adjuster, "hintArrow", Go("hintArrow", lamp.transform, typeof(RectTransform), typeof(Image)).transform);
+			SetField(plant.adjuster, "hzDisplay", Go("hzDisplayLamp", lamp.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+			SetField(plant.adjuster, "glow", Go("glow", lamp.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+		}
+
+		// Anchors a UI object at a point of its parent (0..1), offset and sized in canvas units.
+		static void Place(Transform t, float ax, float ay, float x, float y, float w, float h)
+		{
+			var rt = (RectTransform)t;
+			rt.anchorMin = rt.anchorMax = new Vector2(ax, ay);
+			rt.anchoredPosition = new Vector2(x, y);
+			rt.sizeDelta = new Vector2(w, h);
+		}
+
+		static MenuButtons MenuButtons(Transform panel)
 		{
 			var mb = Go("MenuButtons", panel, typeof(RectTransform), typeof(MenuButtons)).GetComponent<MenuButtons>();
 			mb.Menu = Btn("Menu", mb.transform, typeof(GotoMenuBtn));
-			mb.Restart = Btn("Restart", mb.transform, typeof(ReloadLevelBtn));
+			mb.Restart = Btn("Restart", mb.transform, typeof(ReloadLevelBtn), typeof(PlayLevelBtn));
 			mb.Retry = Btn("Retry", mb.transform, typeof(ReloadLevelBtn));
 			mb.Continue = Btn("Continue", mb.transform, typeof(BtnDefaultPanel));
 			mb.Highscore = Btn("Highscore", mb.transform, typeof(HighscoreBtn));
@@ -129,6 +288,7 @@ namespace Player
 			mb.Start = Btn("Start", mb.transform, typeof(PlayLevelBtn));
 			mb.Next = Btn("Next", mb.transform);
 			mb.Sound = Btn("Sound", mb.transform);
+			return mb;
 		}
 
 		static void BuildNodeMap()
@@ -138,14 +298,54 @@ namespace Player
 			var map = Go("NodeMap", null, typeof(Zalvivo.NodeMenu.NodeMapPools), typeof(Zalvivo.NodeMenu.NodeMapGates),
 				typeof(Zalvivo.NodeMenu.NodeStarAnim), typeof(Zalvivo.NodeMenu.NodeMap), typeof(Zalvivo.NodeMenu.NodeMapCameraFollow));
 			SetField(map.GetComponent<Zalvivo.NodeMenu.NodeMap>(), "cam", cam.GetComponent<Camera>());
-			var names = Resources.LoadAll<TextAsset>("Levels").Select(x => x.name).OrderBy(x => x).ToArray();
+			var names = Resources.LoadAll<TextAsset>("Levels").Select(x => x.name).Where(x => Zalvivo.Helpers.LevelHelper.GetNumber(x) >= 0).OrderBy(x => x).ToArray();
+			var gates = new List<Zalvivo.NodeMenu.NodeGateBehaviour>();
+			Zalvivo.NodeMenu.NodeButtonBehaviour prev = null;
 			for (int i = 0; i < names.Length; i++)
 			{
 				var node = Go("Node_" + names[i], map.transform, typeof(BoxCollider), typeof(Zalvivo.NodeMenu.NodeButtonBehaviour));
 				node.transform.localPosition = new Vector3(i * 3, 0, 0);
-				SetField(node.GetComponent<Zalvivo.NodeMenu.NodeButtonBehaviour>(), "level", names[i]);
-				SetField(node.GetComponent<Zalvivo.NodeMenu.NodeButtonBehaviour>(), "defaultToOpen", i == 0);
+				var nb = node.GetComponent<Zalvivo.NodeMenu.NodeButtonBehaviour>();
+				SetField(nb, "level", names[i]);
+				SetField(nb, "defaultToOpen", i == 0);
+				// A completed node opens the next one; a new world sits behind a gate that the stars open.
+				if (prev != null && Zalvivo.Helpers.LevelHelper.GetWorld(names[i]) != Zalvivo.Helpers.LevelHelper.GetWorld(names[i - 1]))
+				{
+					var gate = Gate("Gate_" + (gates.Count + 1), map.transform, i * 3 - 1.5f, Zalvivo.Managers.SaveDataManager.levelGroupCosts[gates.Count], nb);
+					Field<UnityEngine.Events.UnityEvent>(prev, "onCompleteNode").AddListener(gate.OpenNode);
+					gates.Add(gate);
+				}
+				else if (prev != null) Field<UnityEngine.Events.UnityEvent>(prev, "onCompleteNode").AddListener(nb.OpenNode);
+				prev = nb;
 			}
+			SetField(map.GetComponent<Zalvivo.NodeMenu.NodeMapGates>(), "gates", gates.ToArray());
+			Field<Zalvivo.NodeMenu.AnimEvent>(map.GetComponent<Zalvivo.NodeMenu.NodeStarAnim>(), "onGateOpen").AddListener(map.GetComponent<Zalvivo.NodeMenu.NodeMapCameraFollow>().OnGateOpened);
+			Field<AnimationCurve>(map.GetComponent<Zalvivo.NodeMenu.NodeStarAnim>(), "animCurve").keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
+			Field<AnimationCurve>(cam.GetComponent<Zalvivo.Utils.FocusBounds>(), "lerpSpeed").keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
+		}
+
+		// A star gate with its padlock: the padlock's "Unlock" animation ends in the state whose PadlockUnlocked ends the lock.
+		static Zalvivo.NodeMenu.NodeGateBehaviour Gate(string name, Transform map, float x, int stars, Zalvivo.NodeMenu.NodeButtonBehaviour gated)
+		{
+			var go = Go(name, map, typeof(Zalvivo.NodeMenu.NodeGateBehaviour));
+			go.transform.localPosition = new Vector3(x, 0, 0);
+			var gate = go.GetComponent<Zalvivo.NodeMenu.NodeGateBehaviour>();
+			var padlock = Go("Padlock", go.transform, typeof(Animator)).GetComponent<Animator>();
+			padlock.states = new[] {
+				new Animator.State { name = "Locked", tag = "Locked" },
+				new Animator.State { name = "Impact", tag = "Locked", trigger = "Impact", length = 0.3f, next = "Locked" },
+				new Animator.State { name = "Unlock", tag = "Locked", trigger = "Unlock", length = 1f, next = "Unlocked" },
+				new Animator.State { name = "Unlocked", tag = "Unlocked", behaviours = new[] { "PadlockUnlocked" } } };
+			SetField(gate, "animator", padlock);
+			SetField(gate, "requiredStars", stars);
+			SetField(gate, "gatedNodes", new[] { gated });
+			Field<UnityEngine.Events.UnityEvent>(gate, "onOpenGate").AddListener(gated.OpenNode);
+			return gate;
+		}
+
+		static T Field<T>(object target, string name)
+		{
+			return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 		}
 
 		static void SetField(object target, string name, object value)
@@ -154,7 +354,8 @@ namespace Player
 		}
 
 		// Fills the project's components' unassigned serialized Component/GameObject fields: with an object of that
-		// type already in the scene for the project's own types and cameras, else with a blank child of that type.
+		// type already in the scene for the project's own types and cameras, else with a blank child of that type
+		// named after the field.
 		static void Wire(GameObject go, int depth)
 		{
 			foreach (var c in go.GetComponents<Component>())
@@ -167,7 +368,7 @@ namespace Player
 			for (var type = target.GetType(); type != null && type.Assembly == Game; type = type.BaseType)
 				foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsNotSerialized) continue;
+					if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					var ft = f.FieldType;
 					var value = f.GetValue(target);
 					if (value != null && !(value is UnityEngine.Object))
@@ -183,11 +384,11 @@ namespace Player
 						f.SetValue(target, ft == typeof(GameObject) ? (object)asset : asset.GetComponent(ft));
 					}
 					else if (ft == typeof(GameObject)) f.SetValue(target, Go(f.Name, owner.transform, Ui(owner)));
-					else if (typeof(Component).IsAssignableFrom(ft)) f.SetValue(target, Find(ft, owner, depth));
+					else if (typeof(Component).IsAssignableFrom(ft)) f.SetValue(target, Find(ft, owner, depth, f.Name));
 				}
 		}
 
-		static Component Find(Type ft, GameObject owner, int depth)
+		static Component Find(Type ft, GameObject owner, int depth, string name)
 		{
 			if (ft.Assembly == Game || ft == typeof(Camera))
 				foreach (var r in roots.Concat(Program.Objects().Where(g => g.transform.parent == null)))
@@ -197,7 +398,7 @@ namespace Player
 				}
 			var t = ft.IsAbstract ? Concrete(ft) : ft;
 			if (t == null) return null;
-			var go = Go(ft.Name, owner.transform, Ui(owner));
+			var go = Go(name, owner.transform, Ui(owner));
 			var c = go.GetComponent(t) ?? go.AddComponent(t);
 			if (c is Renderer rend) rend.sharedMaterial = Resources.Load<Material>("Materials/" + ft.Name);
 			if (t.Assembly == Game) Wire(go, depth + 1);
@@ -215,6 +416,11 @@ namespace Player
 		{
 			{ "UIPanelEditor.toolbarButtonPrefab", "Prefabs/UI/ToolbarButton" },
 			{ "ContextMenuController.btnPrefab", "Prefabs/UI/ContextButton" },
+			{ "CommunityPanel.cardPrefab", "Prefabs/UI/LevelPreviewBox" },
+			{ "NotificationPanel.windowPrefab", "Prefabs/UI/NotificationWindow" },
+			{ "NodeMapPools.starPrefab", "Prefabs/NodeMap/Star" },
+			{ "NodeMapPools.starAnimPrefab", "Prefabs/NodeMap/StarAnim" },
+			{ "NodeMapPools.puzzlePrefab", "Prefabs/NodeMap/Puzzle" },
 		};
 
 		static Type Concrete(Type t)

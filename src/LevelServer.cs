@@ -105,6 +105,7 @@ public class LevelServer : MonoBehaviour
 
     public static void RandomLevel() {
         SelvaLinCall.Call("random", (BackendResponse response) => {
+            if (response == null) return;
             var hash = response.GetCommand("level");
             StartLevelFromHash(hash);
         }, null, retryOnInternet: true);

@@ -9,12 +9,19 @@ namespace Game.Tests
 	{
 		public static string Run(string saveDir, params string[] commands)
 		{
+			return RunWith(null, saveDir, commands);
+		}
+
+		// The same with environment variables set for the start (e.g. SELVALIN_SERVER, FIREBASE_DEEP_LINK).
+		public static string RunWith(System.Collections.Generic.IDictionary<string, string> env, string saveDir, params string[] commands)
+		{
 			var dir = AppContext.BaseDirectory;
 			var psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(dir, "Player.dll") + "\" \"" + saveDir + "\"")
 			{
 				RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
 				UseShellExecute = false, WorkingDirectory = dir,
 			};
+			if (env != null) foreach (var e in env) psi.Environment[e.Key] = e.Value;
 			using (var p = Process.Start(psi))
 			{
 				var err = p.StandardError.ReadToEndAsync();

@@ -105,8 +105,6 @@ namespace SelvaLin
 
         private static IEnumerator WaitForInternetRoutine(Action<bool> callback, bool forceRetry = false)
         {
-            callback.Invoke(true);
-
             if (!forceRetry && !InternetFailed && DidTestInternet)
             {
                 callback.Invoke(true);

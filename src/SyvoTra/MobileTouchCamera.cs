@@ -324,7 +324,7 @@ public void OnDoubleClick(NPointerDoubleClick msg) {
     CameraZoomLevel newZoomLevel = curZoomLevel < CameraZoomLevel.CONSUMER ?
         CameraZoomLevel.DETAIL : CameraZoomLevel.OVERVIEW;
 
-    focusPoint.position = newPos;
+    focusPoint.position = newPos + anchor.parent.position;
 
     if (msg.entity != null) {
         // Double-tapping the focused entity again zooms out and clears the focus. A different

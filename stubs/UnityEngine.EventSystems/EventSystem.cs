@@ -11,7 +11,7 @@ namespace UnityEngine.EventSystems
 	/// PhysicsRaycasters of on-screen cameras, and bubbles up to the first object that handles
 	/// it, as in Unity. Handlers on the EventSystem's own object (the game's InputModes) get every
 	/// pointer event as well, whatever was hit.
-	/// Entry points for the start: PointerDown, PointerMove, PointerUp, Tap, ClickObject.
+	/// Entry points for the start: PointerDown (at a point or on an object), PointerMove, PointerUp, Tap, ClickObject.
 	/// </summary>
 	public class EventSystem : UIBehaviour
 	{
@@ -86,6 +86,24 @@ namespace UnityEngine.EventSystems
 			p.pointerCurrentRaycast = PointerRaycast(screenPosition);
 			m_Pointer = p;
 			Press(p, p.pointerCurrentRaycast.gameObject);
+		}
+
+		/// <summary>
+		/// A finger pressed on this object whatever its position (the centre of its screen rect if
+		/// it has one); PointerMove and PointerUp go on from there.
+		/// </summary>
+		public void PointerDown(GameObject go)
+		{
+			if (m_Pointer != null)
+				PointerUp(m_Pointer.position);
+			PointerEventData p = new PointerEventData(this);
+			Rect r;
+			if (ScreenRect(go, out r))
+				p.position = r.center;
+			p.pressPosition = p.position;
+			p.pointerCurrentRaycast = new RaycastResult { gameObject = go };
+			m_Pointer = p;
+			Press(p, go);
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 // Stand-in for Unity's UI event system (UnityEngine.EventSystems): handler interfaces and ExecuteEvents, which calls them on a GameObject's components.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -47,7 +48,11 @@ namespace UnityEngine.EventSystems
 		{
 			List<T> handlers = GetHandlers<T>(target);
 			foreach (T h in handlers)
-				functor(h, eventData);
+			{
+				// Like Unity, a handler's exception is logged and the event goes on.
+				try { functor(h, eventData); }
+				catch (Exception e) { EngineLoop.LogException(e); }
+			}
 			return handlers.Count > 0;
 		}
 

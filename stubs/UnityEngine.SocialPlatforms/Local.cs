@@ -34,10 +34,10 @@ namespace UnityEngine.SocialPlatforms {
 		/// <summary>A test's own setting: every sign-in fails while it is set.</summary>
 		public static bool signInFails;
 
-		/// <summary>Best score per leaderboard.</summary>
-		public readonly Dictionary<string, long> scores = new Dictionary<string, long>();
+		/// <summary>Best score per leaderboard: one store for the player, whichever platform reports or shows it.</summary>
+		public static readonly Dictionary<string, long> scores = new Dictionary<string, long>();
 		/// <summary>Highest progress (0..100) per achievement.</summary>
-		public readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
+		public static readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
 
 		protected LocalUser user = new LocalUser();
 
@@ -48,7 +48,7 @@ namespace UnityEngine.SocialPlatforms {
 			long best;
 			if (ok && (!scores.TryGetValue(board, out best) || score > best)) scores[board] = score;
 			Console.WriteLine("[Social] score " + score + " to " + board + (ok ? "" : " refused: not signed in"));
-			if (callback != null) callback(ok);
+			Answers.Later(callback, ok);
 		}
 
 		public void ReportProgress(string achievementID, double progress, Action<bool> callback) {
@@ -56,7 +56,7 @@ namespace UnityEngine.SocialPlatforms {
 			double had;
 			if (ok && (!achievements.TryGetValue(achievementID, out had) || progress > had)) achievements[achievementID] = progress;
 			Console.WriteLine("[Social] achievement " + achievementID + " " + progress + "%" + (ok ? "" : " refused: not signed in"));
-			if (callback != null) callback(ok);
+			Answers.Later(callback, ok);
 		}
 
 		public void ShowAchievementsUI() {
@@ -65,6 +65,29 @@ namespace UnityEngine.SocialPlatforms {
 
 		public void ShowLeaderboardUI() {
 			Console.WriteLine("[Social] leaderboards: " + string.Join(", ", scores.Select(s => s.Key + " " + s.Value)));
+		}
+	}
+
+	/// <summary>The service answers a report on the next frame, as a real one answers later, not inside the call.</summary>
+	class Answers : MonoBehaviour {
+		static Answers driver;
+		readonly List<Action> due = new List<Action>();
+
+		public static void Later(Action<bool> callback, bool ok) {
+			if (callback == null) return;
+			if (driver == null) {
+				GameObject go = new GameObject("[Social]");
+				go.hideFlags = HideFlags.HideInHierarchy;
+				DontDestroyOnLoad(go);
+				driver = go.AddComponent<Answers>();
+			}
+			driver.due.Add(() => callback(ok));
+		}
+
+		void Update() {
+			Action[] now = due.ToArray();
+			due.Clear();
+			foreach (Action a in now) a();
 		}
 	}
 }

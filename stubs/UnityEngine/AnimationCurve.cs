@@ -22,6 +22,7 @@ namespace UnityEngine
 	{
 		public Keyframe[] keys = new Keyframe[0];
 
+		public AnimationCurve() { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
 
 		public int length { get { return keys.Length; } }

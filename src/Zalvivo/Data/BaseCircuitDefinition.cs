@@ -66,11 +66,10 @@ namespace Zalvivo.Data {
 						Messenger.Dispatch(notific);
 						hadChanges = true;
                     }
-                }
 
-                // Every assignment sets On: true only when BROKEN was just cleared, false
-                // otherwise.
-                this.On = hadChanges;
+                    // A flip of BROKEN sets On: true when it was just cleared, false when set.
+                    this.On = hadChanges;
+                }
             }
         }
 		

@@ -39,7 +39,7 @@ namespace Zalvivo.Managers
 
 		public static void PlaySound(string name, GameObject go)
 		{
-			D.Log("Sound play:", name, "on", go.name);
+			D.Log("Sound play:", name, "on", go != null ? go.name : "none");
 		}
 
 		public static void StopSound(string name)

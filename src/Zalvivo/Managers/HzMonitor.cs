@@ -126,10 +126,10 @@ namespace Zalvivo.Managers
         public static float CalculateHz(float production, float consumption)
         {
             // An empty circuit reads as nominal, no production reads as 0, and no consumption
-            // reads as infinity. Only the last formula is clamped.
+            // reads as the top of the range (as a plant without consumers reports it).
             if (production == 0 && consumption == 0) return perfectHz;
             if (production == 0) return 0;
-            if (consumption == 0) return float.PositiveInfinity;
+            if (consumption == 0) return maxHz;
             // Each unit of surplus adds 0.05 Hz. For example, production 30 and consumption 10
             // gives 50 + 1 = 51 Hz, and a surplus of 60 or more clamps to 52.
             float val = perfectHz + 0.05f * (production - consumption);
@@ -149,8 +149,7 @@ namespace Zalvivo.Managers
         {
             if (HzMonitor.GetStatus(hz) == HzMonitor.HzBalanceStatus.Balanced) return MonoSingleton<Zalvivo.UI.ColorManager>.instance.green;
             if (hz == 100) return MonoSingleton<Zalvivo.UI.ColorManager>.instance.black;
-            // Values beyond the end keys take the end colours, so 0 Hz and infinity show the
-            // extreme colours.
+            // Values beyond the end keys take the end colours, so 0 Hz shows the extreme colour.
             return hzGradient.Evaluate(hz / 100);
         }
 

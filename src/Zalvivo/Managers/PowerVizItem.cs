@@ -508,7 +508,7 @@ namespace Zalvivo.Managers
                 // lets the same pooled object get a new renderer from AddMesh straight after
                 // Reset.
                 DestroyImmediate(go.GetComponent<MeshRenderer>());
-                DestroyImmediate(go.GetComponent<Mesh>());
+                DestroyImmediate(go.GetComponent<MeshFilter>());
             }
 
             // Both caches are cleared so that the next CreateMesh calls can Add under the same

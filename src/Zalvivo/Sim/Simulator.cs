@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using UnityEngine;
 using Zalvivo.Managers;
 using Zalvivo.Sim.Elements;
@@ -35,15 +36,20 @@ namespace Zalvivo.Sim
 
 		public void Update()
 		{
+			// The diagnostics counter shows both times in milliseconds.
+			Stopwatch watch = Stopwatch.StartNew();
 			if (circuit.NeedAnalyzing)
 			{
 				failed = false;
 				circuit.Analyze();
+				TestFPSCounter.SetCircuitAnalyzeTime((float)watch.Elapsed.TotalMilliseconds);
+				watch.Restart();
 			}
 
 			if (!failed)
 			{
 				circuit.Run(Time.deltaTime);
+				TestFPSCounter.SetCircuitRunTime((float)watch.Elapsed.TotalMilliseconds);
 			}
 		}
 

@@ -206,6 +206,7 @@ namespace Zalvivo.UI
 		void OnClickNext ()
 		{
 			loadLevel.type = GenericStatus.NEXT;
+			loadLevel.levelName = modules.saveData.GetNextLevel(modules.level.CurrentLevel.fileName);
 			SollaVik.Messenger.Dispatch (loadLevel);
 		}
 	}

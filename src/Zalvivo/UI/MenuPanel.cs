@@ -240,10 +240,9 @@ namespace Zalvivo.UI
 					string levelName = levelList[iLevel].fileName;
 
 					int num;
-					// The first two characters of the file name give the shown level number; a
-					// name that doesn't parse stops setup, leaving only the grids and buttons
-					// built so far.
-					if (!Int32.TryParse(levelName.Substring(0, 2), out num))
+					// The two digits after the world give the shown level number; a name that
+					// doesn't parse stops setup, leaving only the grids and buttons built so far.
+					if (!Int32.TryParse(levelName.Substring(3, 2), out num))
 					{
 						D.Err("Error in loading level list");
 						return;

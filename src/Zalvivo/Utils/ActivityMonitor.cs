@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using SollaVik;
 using UnityEngine;
+using Zalvivo.Helpers;
 
 namespace Zalvivo.Utils
 {
@@ -38,9 +40,18 @@ namespace Zalvivo.Utils
 
 		private void OnSetupComplete(NSetupComplete msg)
 		{
-			// The level manager ticks every frame, paused or not, so idle time is real time.
-			msg.modules.level.OnUpdate -= Update;
-			msg.modules.level.OnUpdate += Update;
+			// Ticks every frame, paused or not, so idle time is real time; from a coroutine rather than the
+			// level's OnUpdate, whose other listeners would still run on the unloaded level.
+			Run.Coroutine(Tick());
+		}
+
+		private IEnumerator Tick()
+		{
+			while (true)
+			{
+				Update();
+				yield return null;
+			}
 		}
 
 		private void OnLevelLoaded(NLevelLoaded msg)

@@ -8,9 +8,10 @@ namespace Zalvivo.Sim.Elements
 	/// </summary>
 	public class Resistor : CircuitElement
 	{
-		// A house at the nominal 0.1 V is 1 / (100 * demand) ohm (1E-4 for a demand of 100), so a
-		// wire stays far below any load: demand, not distance, decides how power splits.
-		public const float WIRE_RESISTANCE = 1E-6f;
+		// A house at the nominal 0.1 V is 1 / (100 * demand) ohm (2.5E-4 for a demand of 40); a
+		// wire stays far below any load even over a long line, so demand, not distance, decides
+		// how power splits. Much lower, the wire currents drown in float rounding.
+		public const float WIRE_RESISTANCE = 1E-7f;
 
 		private float resistance;
 
