@@ -295,7 +295,7 @@ namespace Player
 					sb.AppendLine("  (" + c.name + (label == null ? "" : ": " + label.Replace("\n", " ")) + ")");
 					continue;
 				}
-				else if (!string.IsNullOrEmpty(text)) sb.AppendLine("  " + c.name + ": " + text.Replace("\n", " "));
+				else if (!string.IsNullOrEmpty(text)) sb.AppendLine("  " + c.name + ": " + text.Replace("\n", " ").Replace("\0", ""));
 				else if (ImageText(c) != null) sb.AppendLine("  " + ImageText(c));
 				Describe(c, sb);
 			}

@@ -164,10 +164,11 @@ namespace Player
 			Place(meter.transform, 0.5f, 1, 0, -200, 900, 60);
 			meter.arrowContainer = Go("Arrows", meter.transform, typeof(RectTransform)).transform;
 			meter.arrowPrefab = Go("HzArrow", meter.transform, typeof(RectTransform), typeof(Image));
+			Btn("BtnCheat", hud, typeof(BtnCheat));
 			var cards = hud.Find("EventCardWindow").GetComponent<EventCardWindow>();
 			Place(cards.transform, 0.5f, 1, 0, -280, 900, 60);
 			cards.minicardPrefab = Go("MiniCard", cards.transform, typeof(RectTransform), typeof(Image));
-			cards.closeButton = Btn("CloseCard", hud, typeof(CanvasGroup));
+			cards.closeButton = Btn("CloseCard", hud);
 			Place(cards.closeButton.transform, 0.5f, 0.5f, 0, 0, 1080, 1920);
 			cards.closeButton.onClick.AddListener(cards.CloseEventTrigger);
 			cards.bigCard = (RectTransform)Go("EventCard", cards.transform, typeof(RectTransform)).transform;
@@ -217,7 +218,6 @@ namespace Player
 				SetField(over, f, Go(f, over.content, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
 			over.menuButtons.Next.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), over,
 				typeof(GameOverPanel).GetMethod("OnClickNext", BindingFlags.Instance | BindingFlags.NonPublic)));
-			Btn("BtnCheat", over.transform.parent.Find("DefaultPanel"), typeof(BtnCheat));
 
 			var modal = screen.Find("ModalWindow").GetComponent<ModalWindow>();
 			modal.message = Go("message", modal.transform, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
@@ -281,7 +281,7 @@ namespace Player
 			var mb = Go("MenuButtons", panel, typeof(RectTransform), typeof(MenuButtons)).GetComponent<MenuButtons>();
 			mb.Menu = Btn("Menu", mb.transform, typeof(GotoMenuBtn));
 			mb.Restart = Btn("Restart", mb.transform, typeof(ReloadLevelBtn), typeof(PlayLevelBtn));
-			mb.Retry = Btn("Retry", mb.transform, typeof(ReloadLevelBtn));
+			mb.Retry = Btn("Retry", mb.transform, typeof(ReloadLevelBtn), typeof(PlayLevelBtn));
 			mb.Continue = Btn("Continue", mb.transform, typeof(BtnDefaultPanel));
 			mb.Highscore = Btn("Highscore", mb.transform, typeof(HighscoreBtn));
 			mb.Editor = Btn("Editor", mb.transform, typeof(EditorBtn));

@@ -86,7 +86,7 @@ namespace Game.Tests
 		[Fact]
 		public void UploadFromGameOverStoresTheLevelAndShowsItsLink()
 		{
-			var output = server.Run("wait 6", "click EditorBtn", "wait 2", "click ModalWindow/OK", "click LevelEditor/Play", "wait 3",
+			var output = server.Run("wait 6", "click EditorBtn", "wait 2", "click ModalWindow/OK", "click EditorPlay", "wait 3",
 				"click Start", "wait 1", "click BtnCheat", "wait 3", "click UploadButton", "wait 1", "show");
 			var hash = System.Text.RegularExpressions.Regex.Match(output, "LevelLink: " + Regex(server.Url) + "(\\w+)").Groups[1].Value;
 			Assert.NotEqual("", hash);

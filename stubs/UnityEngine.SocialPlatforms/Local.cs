@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.SocialPlatforms: ISocialPlatform, ILocalUser, Local): signs a local player in and keeps the scores and achievements reported to it.
+// Stand-in for the Unity engine (UnityEngine.SocialPlatforms: ISocialPlatform, ILocalUser, Local): signs a local player in and keeps the scores and achievements reported to it (one store for the player) and answers reports on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,8 +31,8 @@ namespace UnityEngine.SocialPlatforms {
 	}
 
 	public class Local : ISocialPlatform {
-		/// <summary>A test's own setting: every sign-in fails while it is set.</summary>
-		public static bool signInFails;
+		/// <summary>A test's own setting: every sign-in fails while it is set (in the start: environment variable SOCIAL_SIGN_IN_FAILS=1).</summary>
+		public static bool signInFails = Environment.GetEnvironmentVariable("SOCIAL_SIGN_IN_FAILS") == "1";
 
 		/// <summary>Best score per leaderboard: one store for the player, whichever platform reports or shows it.</summary>
 		public static readonly Dictionary<string, long> scores = new Dictionary<string, long>();

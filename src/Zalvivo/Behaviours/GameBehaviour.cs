@@ -97,8 +97,8 @@ public class GameBehaviour : MonoBehaviour
 	private void SetupAdsManager(AdsManager adsMan)
 	{
 		Messenger.AddListener<CShowAd>(adsMan.OnShowAd);
-		adsMan.Create(new PlayerPrefsWrapper(), GetComponent<Geolocation>(),Ads.Init(adsMan));
 		adsMan.OnInit(gaTracking.OnInitAds);
+		adsMan.Create(new PlayerPrefsWrapper(), GetComponent<Geolocation>(),Ads.Init(adsMan));
 		adsMan.OnAdFailed(gaTracking.OnAdFailed);
 		adsMan.OnAdFinished(gaTracking.OnAdFinished);
 		adsMan.OnAdSkipped(gaTracking.OnAdSkipped);

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The UI panels through the start: node map and level list, pause panel, HUD, info panels and the output dial,
+	// event cards, notifications, game over, modal window and menu expander.
+	public class PanelTests
+	{
+		// What each `show` printed, in order.
+		static string[] Screens(string output)
+		{
+			return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
+		}
+
+		// Plays the level from its node and wins it at once with the cheat button, back to the menu.
+		static IEnumerable<string> Win(string level)
+		{
+			return new[] { "click Node_" + level, "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Menu", "wait 3" };
+		}
+
+		static string Run(params IEnumerable<string>[] parts)
+		{
+			return PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(parts.SelectMany(p => p)).ToArray());
+		}
+
+		[Fact]
+		public void StarsFlyToTheGateWhichOpensTheNextWorldAndTheLevelListLocksByStarGroups()
+		{
+			var s = Screens(Run(new[] { "show", "click Node_01_02_windy_hill", "wait 1", "show" }, Win("01_01_first_light"), new[] { "show" },
+				Win("01_02_windy_hill"), Win("01_03_river_town"), Win("01_04_storm"), new[] { "show", "click Node_02_01_border", "wait 1", "show" }));
+			Assert.Contains("node 01_02_windy_hill: 2 Closed stars 0", s[0]);
+			Assert.Contains("Gate_1: 10 stars to go, locked", s[0]);
+			Assert.Contains("(Level: 4)", s[0]);
+			Assert.Contains("(Locked)", s[0]);
+			Assert.Contains("lockedInfoText: 0 of 10 stars", s[0]);
+			// A closed node refuses: still the menu.
+			Assert.DoesNotContain("[PausePanel]", s[1]);
+			Assert.Contains("node 01_01_first_light: 1 Complete stars 3", s[2]);
+			Assert.Contains("node 01_02_windy_hill: 2 Open stars 0", s[2]);
+			Assert.Contains("Gate_1: 7 stars to go, locked", s[2]);
+			Assert.Contains("Star3", s[2]);
+			Assert.Contains("totalStarsText: 3", s[2]);
+			Assert.Contains("Gate_1: 0 stars to go, open", s[3]);
+			Assert.Contains("node 02_01_border: 1 Open stars 0", s[3]);
+			Assert.DoesNotContain("(Locked)", s[3]);
+			Assert.Contains("levelNumber: 2 - 1", s[4]);
+		}
+
+		[Fact]
+		public void PausePanelShowsHighscoreForBundledLevelsAndTheEditorButtonWhenPlayTesting()
+		{
+			var s = Screens(Run(new[] { "click Node_01_01_first_light", "wait 1", "show", "click Menu", "wait 1",
+				"click EditorBtn", "wait 1", "click OK", "wait 1", "click EditorPlay", "wait 2", "show" }));
+			Assert.Contains("(Highscore)", s[0]);
+			Assert.Contains("(Menu)", s[0]);
+			Assert.Contains("[PausePanel]", s[1]);
+			Assert.Contains("(Editor)", s[1]);
+			Assert.DoesNotContain("(Highscore)", s[1]);
+			Assert.DoesNotContain("(Menu)", s[1]);
+			Assert.Contains("levelName: Your level", s[1]);
+		}
+
+		[Fact]
+		public void HudShowsProgressScoreAnArrowPerPlantAndHouseTheCableCountsAndPause()
+		{
+			var hud = Screens(Run(new[] { "click Node_01_01_first_light", "wait 1", "click Start", "wait 2", "show" }))[0];
+			hud = hud.Substring(0, hud.IndexOf("[NotificationPanel]"));
+			Assert.Contains("progressBar: 0%", hud);
+			Assert.Contains("hintText: Too little power: raise production", hud);
+			Assert.Equal(2, hud.Split("HzArrow(Clone) at 0.00").Length - 1);
+			Assert.Contains("(CableSizeSmall: 4)", hud);
+			Assert.DoesNotContain("CableSizeMedium", hud);
+			Assert.Matches("scoreLabel: \\d+", hud);
+			Assert.Contains("(PauseButton)", hud);
+		}
+
+		[Fact]
+		public void OutputDialSetsAnEditablePlantAndSwitchesAWindPlantOff()
+		{
+			var s = Screens(Run(new[] { "click Node_01_01_first_light", "wait 1", "click Start", "wait 1", "cell 20 17", "wait 1", "show",
+				"drag 100 960 100 1200", "wait 4", "show", "click BtnCheat", "wait 1", "click Next", "wait 1", "click Start", "wait 1",
+				"cell 18 20", "wait 1", "show", "drag 100 1100 100 300", "wait 2", "show" }));
+			Assert.Contains("[PowerPlantInfoPanel]", s[0]);
+			Assert.Contains("mainValueText: 2", s[0]);
+			Assert.Contains("hzDisplayLamp: redFlash", s[0]);
+			Assert.Contains("mainValueText: 5", s[1].Substring(s[1].IndexOf("[PowerPlantInfoPanel]")));
+			Assert.Contains("hzDisplayLamp: green", s[1]);
+			// Balanced: both arrows in the middle of the Hz meter and the progress bar fills.
+			Assert.Equal(2, s[1].Split("HzArrow(Clone) at 0.50").Length - 1);
+			Assert.DoesNotContain("progressBar: 0%", s[1].Split("[NotificationPanel]")[0]);
+			Assert.Contains("entityTitle: Wind power plant", s[2]);
+			Assert.Contains("onOffText: On", s[2]);
+			Assert.Contains("onOffText: Off", s[3]);
+			Assert.Contains("hzDisplayLamp: black", s[3]);
+		}
+
+		[Fact]
+		public void TimelineEventCardPausesTheGameUntilClosed()
+		{
+			var s = Screens(Run(Win("01_01_first_light"), Win("01_02_windy_hill"),
+				new[] { "click Node_01_03_river_town", "wait 1", "click Start", "wait 10", "show", "wait 5", "show", "click CloseCard", "wait 3", "show" }));
+			Assert.Contains("title: Breakdown!", s[0]);
+			Assert.Contains("(CloseCard)", s[0]);
+			Assert.Contains("BREAKDOWN at 23,17", s[0]);
+			// Paused: nothing moves while the card is open, the repair neither.
+			Assert.Equal(s[0].Split("[GUI]")[0], s[1].Split("[GUI]")[0]);
+			Assert.DoesNotContain("title: Breakdown!", s[2]);
+			Assert.NotEqual(s[1].Split("BREAKDOWN")[1].Split("(selectButton)")[0], s[2].Split("BREAKDOWN")[1].Split("(selectButton)")[0]);
+		}
+
+		[Fact]
+		public void NotificationsShowShortageNotConnectedAndAResidentOpinion()
+		{
+			var output = Run(new[] { "click Node_01_01_first_light", "wait 1", "click Start", "wait 4", "show", "cell 22 17", "wait 1",
+				"click Delete", "wait 1", "cell 10 10", "wait 2", "show" });
+			var s = Screens(output);
+			Assert.Contains("POWER_SHORTAGE at 23,17", s[0]);
+			Assert.Contains("icon IconElectricity", s[0]);
+			Assert.Contains("PRODUCER at 20,17", s[0]);
+			Assert.Contains("Sound play: SFX/UI/Notification/Popup/Open on Consumer_Large", output);
+			Assert.Contains("NOT_CONNECTED at 21,17", s[1]);
+			Assert.Contains("icon IconConnect", s[1]);
+		}
+
+		[Fact]
+		public void GameOverShowsTheResultAndNextRetryAndMenuWork()
+		{
+			var s = Screens(Run(new[] { "click Node_01_01_first_light", "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "show",
+				"click Next", "wait 1", "show", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Retry", "wait 2", "show",
+				"click BtnCheat", "wait 1", "click Menu", "wait 3", "show" }));
+			Assert.Contains("labelLevel: 1 - 1 : First light", s[0]);
+			Assert.Contains("labelScore:  100", s[0]);
+			Assert.Contains("labelBestScore: Best:  100", s[0]);
+			Assert.Contains("labelTime: 13:37", s[0]);
+			Assert.Contains("threeStarEnabled", s[0]);
+			Assert.Contains("levelNumber: 1 - 2", s[1]);
+			Assert.Contains("[DefaultPanel]", s[2]);
+			Assert.DoesNotContain("[GameOverPanel]", s[2]);
+			Assert.DoesNotContain("[PausePanel]", s[2]);
+			Assert.Contains("node 01_02_windy_hill: 2 Complete stars 3", s[3]);
+		}
+
+		[Fact]
+		public void ModalWindowOkAndCancelAndTheMenuExpanderOpensAndCloses()
+		{
+			var s = Screens(Run(new[] { "click Settings/Open", "wait 1", "show", "click Settings/Close", "wait 1", "show",
+				"click EditorBtn", "wait 1", "show", "click OK", "wait 1", "click EditorReset", "wait 1", "show", "click Cancel", "wait 1", "show" }));
+			Assert.Contains("(Close)", s[0]);
+			Assert.DoesNotContain("(Open)", s[0]);
+			Assert.Contains("(Open)", s[1]);
+			Assert.Contains("[ModalWindow]", s[2]);
+			Assert.Contains("(OK: OK)", s[2]);
+			Assert.DoesNotContain("(Cancel", s[2]);
+			Assert.Contains("(OK: Reset)", s[3]);
+			Assert.Contains("(Cancel: Cancel)", s[3]);
+			Assert.DoesNotContain("[ModalWindow]", s[4]);
+		}
+	}
+}

@@ -1,0 +1,75 @@
+using System.IO;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ServicesTests
+	{
+		static string Done(string level) { return "\"" + level + "\":{\"best\":{\"score\":100,\"stars\":3,\"time\":100,\"isSubmitted\":true},\"last\":{\"score\":100,\"stars\":3,\"time\":100,\"isSubmitted\":true}}"; }
+
+		[Fact]
+		public void WinSubmitsTheScoreToTheLevelsBoardAndReportsAchievements()
+		{
+			var dir = PlayerRun.NewSaveDir();
+			// Nine stars from three levels already won: the tenth opens the first group.
+			File.WriteAllText(Path.Combine(dir, "saveData.json"), "{" + Done("windy_hill") + "," + Done("river_town") + "," + Done("storm") + "}");
+			var output = PlayerRun.Run(dir, "wait 6", "click Level", "wait 2", "click Start", "wait 1", "click BtnCheat", "wait 3",
+				"click Highscore", "click Menu", "wait 2");
+			Assert.Contains("[GoogleAnalytics] event Level/Start/First light", output);
+			Assert.Contains("[GoogleAnalytics] event Level/Complete/First light value 100", output);
+			Assert.Contains("[Social] score 100 to first_light", output);
+			Assert.Contains("[PlayGames] leaderboard first_light: 100", output);
+			Assert.Contains("[Social] achievement g1 100%", output);
+			Assert.DoesNotContain("\"isSubmitted\": false", File.ReadAllText(Path.Combine(dir, "saveData.json")));
+		}
+
+		[Fact]
+		public void AFailedSignInKeepsTheScoreUnsubmitted()
+		{
+			var dir = PlayerRun.NewSaveDir();
+			var output = PlayerRun.RunWith(new System.Collections.Generic.Dictionary<string, string> { { "SOCIAL_SIGN_IN_FAILS", "1" } }, dir,
+				"wait 6", "click Level", "wait 2", "click Start", "wait 1", "click BtnCheat", "wait 3");
+			Assert.Contains("Could not connect to game service", output);
+			Assert.DoesNotContain("[Social] score", output);
+			Assert.Contains("\"isSubmitted\": false", File.ReadAllText(Path.Combine(dir, "saveData.json")));
+		}
+
+		[Fact]
+		public void AdsStayOffWhenGeolocationFailsAndMenuSharesAndLinks()
+		{
+			var dir = PlayerRun.NewSaveDir();
+			var output = PlayerRun.Run(dir, "wait 6", "click Facebook", "click MoreGames");
+			Assert.Contains("\"SB_COUNTRY\": \"NO\"", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
+			Assert.DoesNotContain("Adverting Group", output);
+			Assert.Contains("[FB] ShareLink https://game-link.example/share", output);
+			Assert.Contains("[GoogleAnalytics] event Share/Facebook/Game link", output);
+			Assert.Contains("Application.OpenURL http://moregames.example/", output);
+		}
+
+		[Fact]
+		public void AKnownCountryOutsideNorwayJoinsAnAdGroup()
+		{
+			var dir = PlayerRun.NewSaveDir();
+			File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), "{\"strings\":{\"SB_COUNTRY\":\"SE\"}}");
+			var output = PlayerRun.Run(dir, "wait 2");
+			Assert.Matches("\\[GoogleAnalytics\\] event Adverting Group/Group/group[123]", output);
+		}
+
+		[Fact]
+		public void AudioHooksPlaySoundsAndSetParameters()
+		{
+			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), "wait 6", "click Level", "wait 2", "click Start", "wait 2");
+			Assert.Contains("Sound play: Amb/General", output);
+			Assert.Contains("[Fabric] Amb/General Temperature = ", output);
+		}
+
+		[Fact]
+		public void DiagnosticsCountFramesLogTheSystemAndDrawTheReporter()
+		{
+			var dir = PlayerRun.NewSaveDir();
+			var output = PlayerRun.Run(dir, "wait 2", "show");
+			Assert.Matches("\\[GUI\\] FPS \\d+ \\| Circuit run \\d+ \\| Circuit analyze \\d+ \\| Reporter: log window", output);
+			Assert.StartsWith("Time;Mem total;Mem allocated", File.ReadAllText(Path.Combine(dir, "syslog.csv")));
+		}
+	}
+}
