@@ -139,7 +139,10 @@ namespace Game.Tests
 		public void ServerDownGivesAlertsAndNoCrash()
 		{
 			var output = PlayerRun.RunWith(new Dictionary<string, string> { { "SELVALIN_SERVER", "http://127.0.0.1:9/" } }, PlayerRun.NewSaveDir(),
-				"wait 6", "click Community", "wait 2", "click Random", "wait 2", "show");
+				"wait 6", "click EditorBtn", "wait 2", "click ModalWindow/OK", "click EditorPlay", "wait 3", "click Start", "wait 1",
+				"click BtnCheat", "wait 3", "click UploadButton", "wait 2", "alert OK", "click Menu", "wait 2",
+				"click Community", "wait 2", "click Random", "wait 2", "show");
+			Assert.Contains("Alert: No internet - Could not connect to the internet [Retry] [OK]", output);
 			Assert.Contains("Alert: No connection - Could not get the community levels", output);
 			Assert.Contains("[CommunityPanel]", output);
 			Assert.DoesNotContain("Exception", output);
