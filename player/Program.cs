@@ -243,6 +243,19 @@ namespace Player
 				sb.AppendLine(string.Format("[Camera] at {0:0.0},{1:0.0} zoom {2:0.0} {3}{4}", at.x, at.z, m.mobileTouchCamera.CamZoom, m.zoomManager.ZoomLevel,
 					focus == null ? "" : " focus " + focus.Data.Coord.x + "," + focus.Data.Coord.y));
 				if (sel != null) sb.AppendLine("[Selected] " + sel.Data.Type + " at " + sel.Data.Coord.x + "," + sel.Data.Coord.y);
+				// What moves on the map: the cells of power pulses and of a tornado.
+				var moving = Objects().Where(g => g.activeInHierarchy && (g.name == "Pulse" || g.GetComponent<Tornado>() != null)).Select(g =>
+				{
+					var cell = Zalvivo.Sim.Point.zero;
+					m.level.Grid.ConvertWorldSpaceToReal(g.transform.position.x, g.transform.position.z, ref cell);
+					return (g.name == "Pulse" ? "pulse " : "tornado ") + cell.x + "," + cell.y;
+				}).ToArray();
+				if (moving.Length > 0) sb.AppendLine("[Map] " + string.Join(", ", moving));
+				// The weather's look: the sun light's intensity and the weather effects that emit.
+				var weather = UnityEngine.Object.FindObjectOfType<WeatherEffectsController>();
+				if (weather != null && weather.container.activeSelf)
+					sb.AppendLine("[Weather] light " + weather.GetComponent<Light>().intensity.ToString("0.00") + " " +
+						string.Join(" ", weather.GetComponentsInChildren<ParticleSystem>().Where(p => p.enableEmission).Select(p => p.name)));
 			}
 			var splash = UnityEngine.Object.FindObjectOfType<SplashPanel>();
 			if (splash != null && splash.GetComponent<Canvas>().enabled) sb.AppendLine("[SplashPanel]");
@@ -268,6 +281,7 @@ namespace Player
 			var img = c.GetComponent<Image>();
 			if (img == null || !img.enabled) return null;
 			if (c.name.Contains("Star") || c.name.Contains("Lock")) return c.name;
+			if (c.name.EndsWith("Marker")) return c.name + " at " + ((RectTransform)c).anchoredPosition.x.ToString("0") + "," + ((RectTransform)c).anchoredPosition.y.ToString("0");
 			if (c.name == "icon" && img.sprite != null) return "icon " + img.sprite.name;
 			if (c.name.EndsWith("Bar")) return c.name + ": " + Mathf.RoundToInt(100 * img.fillAmount * c.localScale.x) + "%";
 			if (c.name.StartsWith("HzArrow")) return c.name + " at " + ((RectTransform)c).anchorMax.x.ToString("0.00");

@@ -22,6 +22,11 @@ namespace Player
 			EngineLoop.RegisterScene("UI", () => Build(BuildUI));
 			EngineLoop.RegisterScene("NodeMap", () => Build(BuildNodeMap));
 			EngineLoop.RegisterScene("Audio", () => Build(() => { }));
+			// A demo build (AUTO_PLAYER=1) carries the auto-player in the last scene loaded: it wakes after the other
+			// scenes' objects have started (Unity integrates one scene per frame), loads its level when setup completes
+			// and plays it by itself.
+			if (Environment.GetEnvironmentVariable("AUTO_PLAYER") == "1")
+				SollaVik.Messenger.AddListener<Zalvivo.NSceneLoaded>(m => { if (m.sceneName == Zalvivo.SceneName.NODE_MAP) new GameObject("AutoPlayer").AddComponent<Zalvivo.AutoPlayer>(); });
 		}
 
 		static void Build(Action build)
@@ -69,7 +74,8 @@ namespace Player
 			Go("CaptureCamera", cam.transform, typeof(Camera), typeof(CaptureImage));
 			touchCam.focusPoint = Go("FocusPoint", anchor.transform).transform;
 			bounds.GetComponent<Zalvivo.Helpers.CameraBounds>().mobileTouchCamera = cam.GetComponent<SyvoTra.MobileTouchCamera>();
-			light.GetComponent<WeatherEffectsController>().weatherVisualData = ScriptableObject.CreateInstance<WeatherVisualData>();
+			var look = light.GetComponent<WeatherEffectsController>().weatherVisualData = ScriptableObject.CreateInstance<WeatherVisualData>();
+			look.sunIntensity.keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
 		}
 
 		static Transform screen;
@@ -107,6 +113,7 @@ namespace Player
 			var pause = Panel<PausePanel>("PausePanel");
 			pause.GetComponent<PausePanel>().menuButtons = MenuButtons(pause.transform);
 			Panel<NodeMapPanel>("NodeMapPanel");
+			Go("LanguageList", Panel<UIPanel>("LanguagePanel", UIPanelType.MENU_LANGUAGE).transform, typeof(RectTransform), typeof(LanguageList));
 			Go("SplashPanel", screen, typeof(Canvas), typeof(CanvasScaler), typeof(SplashPanel));
 			var menu = Panel<MenuPanel>("MenuPanel", UIPanelType.MENU);
 			var menuPanel = menu.GetComponent<MenuPanel>();
@@ -126,7 +133,18 @@ namespace Player
 			Panel<HouseInfoPanel>("HouseInfoPanel", UIPanelType.INFO_HOUSE);
 			Panel<CableInfoPanel>("CableInfoPanel", UIPanelType.INFO_CABLE);
 			Panel<PowerPlantInfoPanel>("PowerPlantInfoPanel", UIPanelType.INFO_POWERPLANT);
-			Panel<TutorialPanel>("TutorialPanel", UIPanelType.TUTORIAL);
+			var tutorial = Panel<TutorialPanel>("TutorialPanel", UIPanelType.TUTORIAL);
+			// The tutorials' markers and text box (hidden until a tutorial shows them).
+			// Markers are placed in screen points (anchored at the bottom left) and let the touch through to what they point at.
+			foreach (var marker in new[] { Go("TapMarker", tutorial.transform, typeof(RectTransform), typeof(Image), typeof(TappHinter)),
+				Go("SwipeMarker", tutorial.transform, typeof(RectTransform), typeof(Image), typeof(SwipeHinter)) })
+			{
+				Place(marker.transform, 0, 0, 0, 0, 100, 100);
+				marker.GetComponent<Image>().raycastTarget = false;
+			}
+			var textbox = Go("Textbox", tutorial.transform, typeof(RectTransform), typeof(Image), typeof(Zalvivo.UI.Textbox)).GetComponent<Zalvivo.UI.Textbox>();
+			textbox.text = Go("text", textbox.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			textbox.button = Btn("TextboxButton", textbox.transform);
 			var vote = Panel<VotePanel>("VotePanel", UIPanelType.VOTE).GetComponent<VotePanel>();
 			vote.PositiveButton = Btn("VoteUp", vote.transform);
 			vote.NegativeButton = Btn("VoteDown", vote.transform);
@@ -205,7 +223,9 @@ namespace Player
 			expander.OpenButton = Btn("Open", expander.transform);
 			expander.CloseButton = Btn("Close", expander.transform);
 			expander.CloseButton.gameObject.SetActive(false);
-			menu.languageButton = (RectTransform)Btn("Language", expander.transform).transform;
+			var language = Btn("Language", expander.transform, typeof(ShowPanelBtn));
+			language.GetComponent<ShowPanelBtn>().switchToPanel = UIPanelType.MENU_LANGUAGE;
+			menu.languageButton = (RectTransform)language.transform;
 			menu.achievementsButton = (RectTransform)Btn("Achievements", expander.transform).transform;
 
 			var over = screen.Find("GameOverPanel").GetComponent<GameOverPanel>();
@@ -242,8 +262,9 @@ namespace Player
 			var plant = screen.Find("PowerPlantInfoPanel").GetComponent<PowerPlantInfoPanel>();
 			plant.adjuster = Go("Adjuster", plant.transform, typeof(RectTransform), typeof(PowerAdjuster)).GetComponent<PowerAdjuster>();
 			Place(plant.adjuster.transform, 0, 0.5f, 100, 0, 160, 400);
-			var dial = Go("Dial", plant.adjuster.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect), typeof(ScrolRectSimpleSnap));
+			var dial = Go("Scroll View", plant.adjuster.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect), typeof(ScrolRectSimpleSnap));
 			Place(dial.transform, 0.5f, 0.5f, 0, 0, 160, 400);
+			Place(Go("Viewport", dial.transform, typeof(RectTransform)).transform, 0.5f, 0.5f, 0, 0, 160, 400);
 			var labels = Go("Labels", dial.transform, typeof(RectTransform));
 			Place(labels.transform, 0.5f, 0.5f, 0, 0, 160, 1200);
 			dial.GetComponent<ScrollRect>().content = (RectTransform)labels.transform;
@@ -421,6 +442,7 @@ namespace Player
 			{ "NodeMapPools.starPrefab", "Prefabs/NodeMap/Star" },
 			{ "NodeMapPools.starAnimPrefab", "Prefabs/NodeMap/StarAnim" },
 			{ "NodeMapPools.puzzlePrefab", "Prefabs/NodeMap/Puzzle" },
+			{ "LanguageList.languageBtnPrefab", "Prefabs/UI/LanguageButton" },
 		};
 
 		static Type Concrete(Type t)

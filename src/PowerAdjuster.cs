@@ -480,7 +480,9 @@ public class PowerAdjuster : MonoBehaviour
         // position.
         scrolRect.content.gameObject.SetActive(false);
         yield return null;
+        updateProducer = false;
         scrolRect.verticalNormalizedPosition = value;
+        updateProducer = true;
         SetValueText(1 - value);
         scrolRect.content.gameObject.SetActive(true);
     }

@@ -15,7 +15,12 @@ namespace Game.Tests
 		// The same with environment variables set for the start (e.g. SELVALIN_SERVER, FIREBASE_DEEP_LINK).
 		public static string RunWith(System.Collections.Generic.IDictionary<string, string> env, string saveDir, params string[] commands)
 		{
-			var dir = AppContext.BaseDirectory;
+			return RunFrom(AppContext.BaseDirectory, env, saveDir, commands);
+		}
+
+		// The same from another folder holding the start's binaries and Resources (e.g. a copy with other data files).
+		public static string RunFrom(string dir, System.Collections.Generic.IDictionary<string, string> env, string saveDir, params string[] commands)
+		{
 			var psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(dir, "Player.dll") + "\" \"" + saveDir + "\"")
 			{
 				RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,

@@ -1,5 +1,5 @@
-// Simulation: circuits laid out as WireManager lays them (a plant is a Current and a Ground, a house a ResistorPower
-// and a Ground, a cable's wires are Resistors), run by the Simulator as LevelManager runs it each frame.
+// Simulation (jobs 5-8): a level played through the start, and circuits laid out as WireManager lays them (a plant is
+// a Current and a Ground, a house a ResistorPower and a Ground, a cable's wires are Resistors) run by the Simulator.
 using System;
 using System.IO;
 using Xunit;
@@ -32,6 +32,18 @@ namespace Game.Tests
 		static Resistor Wire(Circuit c, int x1, int x2)
 		{
 			return c.AddElement<Resistor>(new Point(x1, 0), new Point(x2, 0), null);
+		}
+
+		[Fact]
+		public void PlayedLevelCarriesThePlantsPowerToTheHouseAndShowsItsShortage()
+		{
+			// First light: the plant gives 20 through two cables to a house that wants 40.
+			string output = PlayerRun.Run(PlayerRun.NewSaveDir(), "wait 10", "click Node_01_01_first_light", "wait 1", "click Start",
+				"wait 5", "show");
+			string screen = output.Substring(output.LastIndexOf("> show"));
+			string house = screen.Substring(screen.IndexOf("POWER_SHORTAGE at 23,17")).Split("(selectButton)")[0];
+			Assert.Contains("progressBar: 50%", house);
+			Assert.DoesNotContain("matrix", output);
 		}
 
 		[Fact]

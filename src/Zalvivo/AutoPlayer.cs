@@ -115,7 +115,7 @@ namespace Zalvivo
                 type = CurrencyType.TRANSMISSION_TOWER_SMALL,
                 hide = false
             });
-
+            Messenger.Dispatch(new CPlayLevel());
 
             // mods must already be set here; OnSetupComplete assigns it before requesting the
             // level load.

@@ -243,8 +243,8 @@ namespace Zalvivo.Managers
 				// Offset from perfectHz clamped between the min and max bounds, then halved. The
 				// summed absolute value is later averaged over all circuits.
 				float deltaHtz = Mathf.Clamp(c.Hz - HzMonitor.perfectHz, 
-                                             HzMonitor.perfectHz - HzMonitor.minHz, 
-				                             HzMonitor.perfectHz - HzMonitor.maxHz) / 2f;
+                                             HzMonitor.minHz - HzMonitor.perfectHz, 
+				                             HzMonitor.maxHz - HzMonitor.perfectHz) / 2f;
                 
                 if (c.Hz < HzMonitor.underProduction)
                 {

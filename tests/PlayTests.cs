@@ -1,0 +1,186 @@
+// Level play (jobs 13-17, 26) through the start: weather, timeline events, repairs by workers, a tornado, the
+// tutorial's markers, power pulses, progress to a win with stars, and the auto-player.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class PlayTests
+	{
+		// What each `show` printed, in order.
+		static string[] Screens(string output)
+		{
+			return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
+		}
+
+		// Wins the earlier levels with the cheat button so that the level's node is open, then starts the level.
+		static string Run(string level, int won, params string[] commands)
+		{
+			var levels = new[] { "01_01_first_light", "01_02_windy_hill", "01_03_river_town" };
+			var win = levels.Take(won).SelectMany(l => new[] { "click Node_" + l, "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Menu", "wait 3" });
+			return PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(win).Concat(new[] { "click Node_" + level, "wait 1", "click Start" }).Concat(commands).ToArray());
+		}
+
+		static string Progress(string screen)
+		{
+			return Regex.Match(screen, @"\[DefaultPanel\]\n  progressBar: (\d+)%").Groups[1].Value;
+		}
+
+		[Fact]
+		public void WeatherIsRedrawnEveryFewSecondsAndChangesOutputAndLook()
+		{
+			var output = Run("01_04_storm", 3, "wait 1", "show", "wait 12", "show");
+			var s = Screens(output);
+			var play = output.Substring(output.IndexOf("> click Node_01_04_storm"));
+			// Drawn when the level loads, then again every 5 s of play: the storm level's ranges give new values each time.
+			var temperatures = Regex.Matches(play, @"Amb/General Temperature = (\S+)").Select(m => m.Groups[1].Value).ToArray();
+			Assert.Equal(3, temperatures.Length);
+			Assert.Equal(3, temperatures.Distinct().Count());
+			// Wind and sun output follow the drawn wind speed and sunshine.
+			Assert.True(Regex.Matches(play, @"Wind Production = (\S+)").Select(m => m.Groups[1].Value).Distinct().Count() > 1);
+			Assert.True(Regex.Matches(play, @"Solar Production = (\S+)").Select(m => m.Groups[1].Value).Distinct().Count() > 1);
+			// The look follows: sun light and the effects that emit.
+			Assert.Contains("[Weather] light 0.55 lightSunshaftEffect windEffect", s[0]);
+			Assert.Matches(@"\[Weather\] light 0\.\d\d", s[1]);
+			Assert.NotEqual(Regex.Match(s[0], @"\[Weather\].*").Value, Regex.Match(s[1], @"\[Weather\].*").Value);
+		}
+
+		[Fact]
+		public void BreakdownSendsTheWorkerWhoRepairsAndReturnsForTheNextBreakdown()
+		{
+			// River town has one worker: the breakdown at 30 % takes him, the one at 60 % needs him back.
+			var output = Run("01_03_river_town", 2, "wait 10", "show", "wait 2", "click CloseCard", "wait 3", "show", "wait 5", "show", "wait 20", "show");
+			var s = Screens(output);
+			Assert.Contains("BREAKDOWN at 23,17", s[0]);
+			Assert.Contains("Repair-In-Progress on Cable_Large", output);
+			// Under construction: the repair's bar fills, the house behind it is cut off.
+			Assert.Contains("BREAKDOWN at 23,17", s[1]);
+			Assert.Contains("A house is not connected", s[1]);
+			// Back on: the house is powered again.
+			Assert.DoesNotContain("BREAKDOWN at 23,17", s[2]);
+			Assert.DoesNotContain("not connected", s[2]);
+			Assert.Contains("Sound stop: SFX/UI/Notification/Repair-In-Progress", output);
+			// The returned worker repairs the second breakdown.
+			Assert.Contains("Repair-In-Progress on Cable_Medium", output);
+			Assert.DoesNotContain("SFX/UI/Error", output);
+		}
+
+		// Taps on grid cells, each given time for the camera to follow the selection.
+		static IEnumerable<string> Cells(params string[] cells)
+		{
+			return cells.SelectMany(c => new[] { "cell " + c, "wait 0.3" });
+		}
+
+		[Fact]
+		public void TornadoCrossesItsColumnAndBreaksTheLinesItPasses()
+		{
+			// Storm: the wind line to the houses (medium towers), the houses linked, the map panned clear of the info
+			// panel, the sun line; the tornado at 50 % crosses column 20 from row 13 to 22.
+			var build = Cells("16 20").Append("click CableSizeMedium").Concat(Cells("17 20", "18 20", "19 20", "20 20", "21 20", "22 20", "23 20", "24 20",
+				"10 10", "24 20")).Append("click CableSizeSmall").Concat(Cells("24 19", "24 18", "24 17", "10 10", "24 17", "24 16", "24 15", "10 10"))
+				.Append("drag 540 800 540 1200").Concat(Cells("16 15", "17 15", "18 15", "19 15", "20 15", "21 15", "22 15", "23 15", "24 15", "10 10"));
+			var output = Run("01_04_storm", 3, build.Concat(new[] { "wait 14", "show", "click CloseCard", "wait 3", "show", "wait 3", "show", "wait 3", "show" }).ToArray());
+			var s = Screens(output);
+			Assert.Contains("title: Storm warning", s[0]);
+			Assert.Contains("tornado 20,14", s[1]);
+			Assert.Contains("BREAKDOWN at 20,15", s[2]);
+			Assert.DoesNotContain("BREAKDOWN at 20,20", s[2]);
+			Assert.Contains("BREAKDOWN at 20,20", s[3]);
+			Assert.Contains("LineBroken on Cable_Medium", output);
+		}
+
+		[Fact]
+		public void TimelineAndMessageEventsToggleAButtonPauseShowACardAndSetConsumption()
+		{
+			// Windy hill: loading hides the small cable button (a level-loaded message trigger); the timeline shows it
+			// at 20 %, pauses at 30 %, shows a card at 40 % and raises a house's demand at 60 %.
+			var s = Screens(Run("01_02_windy_hill", 1, "show", "wait 1", "cell 18 20", "click CableSizeMedium", "cell 19 20", "cell 20 20", "cell 21 20",
+				"cell 22 20", "cell 23 20", "cell 18 17", "cell 19 17", "cell 20 17", "cell 21 17", "cell 22 17", "cell 23 17", "cell 10 10",
+				"wait 5", "show", "wait 5", "show", "wait 3", "show", "click PauseButton", "click Continue", "wait 5", "show",
+				"click CloseCard", "wait 7", "show", "wait 5", "show"));
+			Assert.DoesNotContain("CableSizeSmall", s[0]);
+			Assert.Contains("(CableSizeSmall: 12)", s[1]);
+			Assert.Equal("30", Progress(s[2]));
+			Assert.Equal("30", Progress(s[3]));
+			Assert.Contains("title: Windy day", s[4]);
+			Assert.Equal("60", Progress(s[5]));
+			Assert.Contains("hintText: Too little power: raise production", s[5]);
+			// Slightly short (49.75 Hz) is inside the dead zone: progress holds rather than draining.
+			Assert.Equal("60", Progress(s[6]));
+		}
+
+		[Fact]
+		public void TutorialShowsTheTapMarkerThenTheSwipeMarkerAsThePlayerFollows()
+		{
+			var s = Screens(Run("01_01_first_light", 0, "wait 2", "show", "cell 20 17", "wait 1", "show", "drag 100 960 100 1200", "wait 1", "show",
+				"cell 10 10", "wait 1", "show"));
+			Assert.Contains("TapMarker at", s[0]);
+			Assert.DoesNotContain("SwipeMarker", s[0]);
+			// Tapped the plant: the swipe marker points at the output dial.
+			Assert.DoesNotContain("TapMarker", s[1]);
+			Assert.Contains("SwipeMarker at 100,860", s[1]);
+			// Swiped: the marker goes; deselected with the output in its band, no marker comes back.
+			Assert.DoesNotContain("Marker", s[2]);
+			Assert.DoesNotContain("Marker", s[3]);
+		}
+
+		[Fact]
+		public void PulsesRunAlongThePoweredLineToTheHouse()
+		{
+			// First light's line: plant 20,17, towers 21,17 and 22,17, house 23,17; one pulse a second while power flows.
+			var s = Screens(Run("01_01_first_light", 0, Enumerable.Range(0, 22).SelectMany(i => new[] { "wait 0.2", "show" }).ToArray()));
+			var cells = s.Select(x => Regex.Match(x, @"\[Map\] pulse (\S+)").Groups[1].Value).Select(c => c == "" ? "-" : c).ToArray();
+			var path = cells.Where((c, i) => i == 0 || c != cells[i - 1]);
+			Assert.Contains("20,17 21,17 22,17 23,17 - 20,17", string.Join(" ", path));
+		}
+
+		[Fact]
+		public void BalancedGridFillsProgressToAWinWithStarsScoreAndTimeAndTheBestIsKept()
+		{
+			var dir = PlayerRun.NewSaveDir();
+			var s = Screens(PlayerRun.Run(dir, "wait 6", "click Node_01_01_first_light", "wait 1", "click Start", "wait 2", "show",
+				"cell 20 17", "drag 100 960 100 1200", "cell 10 10", "wait 5", "show", "wait 20", "show", "click Menu", "wait 3", "show"));
+			Assert.Equal("0", Progress(s[0]));
+			Assert.Contains("hintText: Too little power: raise production", s[0]);
+			Assert.DoesNotContain("hintText", s[1].Split("[NotificationPanel]")[0]);
+			Assert.InRange(int.Parse(Progress(s[1])), 20, 40);
+			Assert.Contains("[GameOverPanel]", s[2]);
+			Assert.Contains("labelTime: 00:17", s[2]);
+			Assert.Contains("threeStarEnabled", s[2]);
+			Assert.Contains("labelScore: 856 450", s[2]);
+			Assert.Contains("labelBestScore: Best: 856 450", s[2]);
+			Assert.Contains("node 01_01_first_light: 1 Complete stars 3", s[3]);
+			Assert.Contains("node 01_02_windy_hill: 2 Open", s[3]);
+			Assert.Contains("Gate_1: 7 stars to go", s[3]);
+			// Kept: on a new start with the same save a worse win leaves the best and the stars as they were.
+			var again = Screens(PlayerRun.Run(dir, "wait 6", "show", "click Node_01_01_first_light", "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "show"));
+			Assert.Contains("node 01_01_first_light: 1 Complete stars 3", again[0]);
+			Assert.Contains("labelScore:  100", again[1]);
+			Assert.Contains("labelBestScore: Best: 856 450", again[1]);
+		}
+
+		[Fact]
+		public void StarsFollowTheTimeTakenToWin()
+		{
+			// First light: three stars within 30 s, two within 60 s. Balanced only after 35 s, it is won at 53 s.
+			var s = Screens(Run("01_01_first_light", 0, "wait 35", "cell 20 17", "drag 100 960 100 1200", "cell 10 10", "wait 20", "show"));
+			Assert.Contains("labelTime: 00:5", s[0]);
+			Assert.Contains("twoStarEnabled", s[0]);
+			Assert.Contains("threeStarDisabled", s[0]);
+		}
+
+		[Fact]
+		public void AutoPlayerBuildsItsLinesWinsAndPlaysAgain()
+		{
+			var output = PlayerRun.RunWith(new Dictionary<string, string> { { "AUTO_PLAYER", "1" } }, PlayerRun.NewSaveDir(), "wait 60", "show", "wait 40");
+			Assert.Equal(16, Regex.Matches(output.Split("Level/Complete/Puzzle")[0], "DropTile on Cable_Small").Count);
+			Assert.Contains("ConnectLine on Consumer_Large", output);
+			Assert.Equal(2, Regex.Matches(output, "event Level/Complete/Puzzle").Count);
+			Assert.True(Regex.Matches(output, "event Level/Start/Puzzle").Count >= 3);
+			Assert.DoesNotContain("Exception", output);
+		}
+	}
+}
