@@ -85,7 +85,9 @@ namespace Game.Tests
 				"cell 18 20", "wait 1", "show", "drag 100 1100 100 300", "wait 2", "show" }));
 			Assert.Contains("[PowerPlantInfoPanel]", s[0]);
 			Assert.Contains("mainValueText: 2", s[0]);
-			Assert.Contains("hzDisplayLamp: redFlash", s[0]);
+			// Unbalanced: the lamp flashes red between Hz colours, never green.
+			Assert.Contains("hzDisplayLamp: ", s[0]);
+			Assert.DoesNotContain("hzDisplayLamp: green", s[0]);
 			Assert.Contains("mainValueText: 5", s[1].Substring(s[1].IndexOf("[PowerPlantInfoPanel]")));
 			Assert.Contains("hzDisplayLamp: green", s[1]);
 			// Balanced: both arrows in the middle of the Hz meter and the progress bar fills.

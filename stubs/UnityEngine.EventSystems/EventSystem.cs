@@ -194,15 +194,9 @@ namespace UnityEngine.EventSystems
 		/// </summary>
 		public bool ClickObject(GameObject go)
 		{
-			if (m_Pointer != null)
-				PointerUp(m_Pointer.position);
-			PointerEventData p = new PointerEventData(this);
-			Rect r;
-			if (ScreenRect(go, out r))
-				p.position = r.center;
-			p.pressPosition = p.position;
-			p.pointerCurrentRaycast = new RaycastResult { gameObject = go };
-			Press(p, go);
+			PointerDown(go);
+			PointerEventData p = m_Pointer;
+			m_Pointer = null;
 			ExecuteEvents.Execute(p.pointerPress, p, ExecuteEvents.pointerUpHandler);
 			ExecuteOwn(p, ExecuteEvents.pointerUpHandler);
 			bool clicked = p.pointerPress != null && p.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
