@@ -112,7 +112,10 @@ namespace Player
 
 			var pause = Panel<PausePanel>("PausePanel");
 			pause.GetComponent<PausePanel>().menuButtons = MenuButtons(pause.transform);
-			Panel<NodeMapPanel>("NodeMapPanel");
+			// The map's touch area covers the panel and hands taps and drags on to the node map.
+			var touch = Go("PointerHandler", Panel<NodeMapPanel>("NodeMapPanel").transform, typeof(RectTransform), typeof(Image), typeof(Acorns.Widgets.PointerHandler));
+			Place(touch.transform, 0.5f, 0.5f, 0, 0, 1080, 1920);
+			SetField(touch.GetComponentInParent<NodeMapPanel>(), "pointerHandler", touch.GetComponent<Acorns.Widgets.PointerHandler>());
 			Go("LanguageList", Panel<UIPanel>("LanguagePanel", UIPanelType.MENU_LANGUAGE).transform, typeof(RectTransform), typeof(LanguageList));
 			Go("SplashPanel", screen, typeof(Canvas), typeof(CanvasScaler), typeof(SplashPanel));
 			var menu = Panel<MenuPanel>("MenuPanel", UIPanelType.MENU);
@@ -182,7 +185,15 @@ namespace Player
 			Place(meter.transform, 0.5f, 1, 0, -200, 900, 60);
 			meter.arrowContainer = Go("Arrows", meter.transform, typeof(RectTransform)).transform;
 			meter.arrowPrefab = Go("HzArrow", meter.transform, typeof(RectTransform), typeof(Image));
-			Btn("BtnCheat", hud, typeof(BtnCheat));
+			Place(Btn("BtnCheat", hud, typeof(BtnCheat)).transform, 0, 1, 45, -60, 80, 80);
+			// A debug build (DEBUG_TOOLS=1) carries the textbox tester: it shows a sample text box at start and on each click.
+			if (Environment.GetEnvironmentVariable("DEBUG_TOOLS") == "1")
+			{
+				var tester = Btn("TextboxTester", hud, typeof(TextboxTester)).GetComponent<TextboxTester>();
+				Place(tester.transform, 0, 1, 45, -150, 80, 80);
+				tester.btn = tester.GetComponent<Button>();
+				tester.rectTransform = (RectTransform)tester.transform;
+			}
 			var cards = hud.Find("EventCardWindow").GetComponent<EventCardWindow>();
 			Place(cards.transform, 0.5f, 1, 0, -280, 900, 60);
 			cards.minicardPrefab = Go("MiniCard", cards.transform, typeof(RectTransform), typeof(Image));
@@ -314,10 +325,12 @@ namespace Player
 
 		static void BuildNodeMap()
 		{
-			var cam = Go("NodeMapCamera", null, typeof(Camera), typeof(PhysicsRaycaster), typeof(Zalvivo.Utils.FocusBounds));
-			cam.GetComponent<Camera>().orthographic = true;
 			var map = Go("NodeMap", null, typeof(Zalvivo.NodeMenu.NodeMapPools), typeof(Zalvivo.NodeMenu.NodeMapGates),
 				typeof(Zalvivo.NodeMenu.NodeStarAnim), typeof(Zalvivo.NodeMenu.NodeMap), typeof(Zalvivo.NodeMenu.NodeMapCameraFollow));
+			// The map's camera moves with the map (NodeMapPanel lifts it) and looks at the nodes from in front.
+			var cam = Go("NodeMapCamera", map.transform, typeof(Camera), typeof(PhysicsRaycaster), typeof(Zalvivo.Utils.FocusBounds));
+			cam.GetComponent<Camera>().orthographic = true;
+			cam.transform.localPosition = new Vector3(0, 0, -10);
 			SetField(map.GetComponent<Zalvivo.NodeMenu.NodeMap>(), "cam", cam.GetComponent<Camera>());
 			var names = Resources.LoadAll<TextAsset>("Levels").Select(x => x.name).Where(x => Zalvivo.Helpers.LevelHelper.GetNumber(x) >= 0).OrderBy(x => x).ToArray();
 			var gates = new List<Zalvivo.NodeMenu.NodeGateBehaviour>();
@@ -340,6 +353,12 @@ namespace Player
 				prev = nb;
 			}
 			SetField(map.GetComponent<Zalvivo.NodeMenu.NodeMapGates>(), "gates", gates.ToArray());
+			// Panning keeps the camera over the nodes, half a node spacing past the first and the last.
+			var bounds = Go("CamBounds", map.transform, typeof(Zalvivo.InputSystem.TransformBounds));
+			bounds.transform.localPosition = new Vector3((names.Length - 1) * 1.5f, 0, 0);
+			bounds.transform.localScale = new Vector3(names.Length * 3, 1, 1);
+			SetField(bounds.GetComponent<Zalvivo.InputSystem.TransformBounds>(), "target", cam.transform);
+			SetField(map.GetComponent<Zalvivo.NodeMenu.NodeMap>(), "camBounds", bounds.GetComponent<Zalvivo.InputSystem.TransformBounds>());
 			Field<Zalvivo.NodeMenu.AnimEvent>(map.GetComponent<Zalvivo.NodeMenu.NodeStarAnim>(), "onGateOpen").AddListener(map.GetComponent<Zalvivo.NodeMenu.NodeMapCameraFollow>().OnGateOpened);
 			Field<AnimationCurve>(map.GetComponent<Zalvivo.NodeMenu.NodeStarAnim>(), "animCurve").keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
 			Field<AnimationCurve>(cam.GetComponent<Zalvivo.Utils.FocusBounds>(), "lerpSpeed").keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };

@@ -18,7 +18,8 @@ namespace Game.Tests
 		[Fact]
 		public void PickingANodeLoadsTheLevelAndShowsThePausePanel()
 		{
-			var screen = Screens(PlayerRun.Run(PlayerRun.NewSaveDir(), "wait 10", Level, "wait 1", "show"))[0];
+			// A finger on the first node's screen point: the map camera starts at its left bound, the node left of the middle.
+			var screen = Screens(PlayerRun.Run(PlayerRun.NewSaveDir(), "wait 10", "tap 288 960", "wait 1", "show"))[0];
 			Assert.Contains("[PausePanel]", screen);
 			Assert.Contains("levelNumber: 1 - 1", screen);
 			Assert.Contains("levelName: First light", screen);

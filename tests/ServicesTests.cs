@@ -71,5 +71,16 @@ namespace Game.Tests
 			Assert.Matches("\\[GUI\\] FPS \\d+ \\| Circuit run \\d+ \\| Circuit analyze \\d+ \\| Reporter: log window", output);
 			Assert.StartsWith("Time;Mem total;Mem allocated", File.ReadAllText(Path.Combine(dir, "syslog.csv")));
 		}
+
+		[Fact]
+		public void TheTextboxTesterShowsItsSampleTextBoxOnClick()
+		{
+			var output = PlayerRun.RunWith(new System.Collections.Generic.Dictionary<string, string> { { "DEBUG_TOOLS", "1" } }, PlayerRun.NewSaveDir(),
+				"wait 6", "click Level", "wait 2", "click Start", "wait 1", "click TextboxTester", "wait 1", "show");
+			// The box it showed at start went with the level load; this one is the click's.
+			var screen = output.Substring(output.LastIndexOf("[TutorialPanel]"));
+			Assert.Contains("text: Hallo hallo!", screen);
+			Assert.Contains("(TextboxButton: Hadet på badet)", screen);
+		}
 	}
 }

@@ -1,0 +1,69 @@
+// The grid through the start (jobs 7 and 8): a cable too small for its load breaks and a reconnection clears it; the
+// interconnector on 02_01_border turns from feeding the grid to drawing from it when its timeline event fires.
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class GridTests
+	{
+		// What each `show` printed, in order.
+		static string[] Screens(string output)
+		{
+			return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
+		}
+
+		// Taps the cells one by one, apart enough not to count as double taps.
+		static IEnumerable<string> Cells(params string[] cells)
+		{
+			return cells.SelectMany(c => new[] { "cell " + c, "wait 0.5" });
+		}
+
+		[Fact]
+		public void SmallLinesCarryingTooMuchBreakAndReconnectingWithLessOutputHolds()
+		{
+			// First light: the large lines are swapped for small ones (capacity 15) that must carry the plant's 20.
+			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6", "click Node_01_01_first_light", "wait 1", "click Start", "wait 1",
+				"cell 22 17", "wait 1", "click Delete", "wait 1", "click Delete", "wait 1", "cell 20 17", "wait 1", "click CableSizeSmall" }
+				.Concat(Cells("21 17", "22 17", "23 17")).Concat(new[] { "wait 0.5", "show", "wait 5", "show",
+				"cell 20 17", "wait 1", "drag 100 960 100 900", "wait 1", "cell 21 17", "wait 5", "show" }).ToArray());
+			var s = Screens(output);
+			Assert.Contains("hintText: Power lines are overloaded", s[0]);
+			Assert.Contains("progressBar: 50%", s[0].Substring(s[0].IndexOf("POWER_SHORTAGE at 23,17")));
+			// After the overload time the line to the plant is cut.
+			Assert.Contains("Sound play: SFX/Tiles/LineBroken on Cable_Small", output.Split("> show\n")[1]);
+			Assert.Contains("NOT_CONNECTED at 21,17", s[1]);
+			Assert.Contains("A house is not connected", s[1]);
+			// Output lowered below the capacity, the line joined again: power flows and nothing breaks.
+			Assert.DoesNotContain("NOT_CONNECTED", s[2]);
+			Assert.Contains("progressBar: 26%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 23,17")));
+			Assert.Equal(1, output.Split("LineBroken").Length - 1);
+		}
+
+		[Fact]
+		public void InterconnectorFeedsTheGridUntilItsTimelineEventTurnsItIntoAConsumer()
+		{
+			var win = new[] { "01_01_first_light", "01_02_windy_hill", "01_03_river_town", "01_04_storm" }.SelectMany(l => new[] {
+				"click Node_" + l, "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Menu", "wait 3" });
+			// Interconnector (16,18) to the house (24,18) on small lines, the hydro plant (20,14) to the house on medium ones.
+			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(win).Concat(new[] { "click Node_02_01_border", "wait 1",
+				"click Start", "wait 1", "cell 16 18", "wait 1", "click CableSizeSmall" })
+				.Concat(Cells("17 18", "18 18", "19 18", "20 18", "21 18", "22 18", "23 18", "24 18", "20 14")).Concat(new[] { "click CableSizeMedium" })
+				.Concat(Cells("21 14", "22 14", "23 14", "24 14", "24 15", "24 16", "24 17", "24 18"))
+				.Concat(new[] { "wait 2", "show", "cell 20 14", "wait 0.5", "drag 100 960 100 950", "wait 1", "show", "wait 5", "show" }).ToArray());
+			var s = Screens(output);
+			// 10 imported and 30 from the plant for a house of 30: one circuit with too much power.
+			Assert.Contains("PRODUCER at 16,18", s[0]);
+			Assert.DoesNotContain("POWER_SHORTAGE", s[0]);
+			Assert.Contains("Too much power", s[0]);
+			// The plant lowered to 18: the house gets 28 of 30, the grid settles and progress rises.
+			Assert.Contains("progressBar: 93%", s[1].Substring(s[1].IndexOf("POWER_SHORTAGE at 24,18")));
+			// At 20% progress the interconnector draws 10 instead: 18 split by demand between it and the house.
+			Assert.Contains("POWER_SHORTAGE at 16,18", s[2]);
+			Assert.Contains("progressBar: 45%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 16,18")));
+			Assert.Contains("progressBar: 45%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 24,18")));
+			Assert.Contains("Too little power", s[2]);
+		}
+	}
+}
