@@ -66,7 +66,7 @@ namespace Player
 				typeof(PhysicsRaycaster), typeof(UnityStandardAssets.ImageEffects.Antialiasing),
 				typeof(UnityStandardAssets.ImageEffects.ColorCorrectionCurves), typeof(UnityStandardAssets.ImageEffects.BloomOptimized));
 			cam.tag = "MainCamera";
-			cam.transform.localPosition = new Vector3(0, 20, -20);
+			cam.transform.localPosition = new Vector3(0, 60, -60);
 			cam.transform.localRotation = Quaternion.Euler(45, 0, 0);
 			// The zoom slides the listener's holder between camera and anchor.
 			var touchCam = cam.GetComponent<SyvoTra.MobileTouchCamera>();

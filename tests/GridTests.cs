@@ -46,10 +46,12 @@ namespace Game.Tests
 		{
 			var win = new[] { "01_01_first_light", "01_02_windy_hill", "01_03_river_town", "01_04_storm" }.SelectMany(l => new[] {
 				"click Node_" + l, "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Menu", "wait 3" });
-			// Interconnector (16,18) to the house (24,18) on small lines, the hydro plant (20,14) to the house on medium ones.
+			// Interconnector (16,18) to the house (24,18) on small lines (the map panned left for the house to clear the
+			// cable size buttons), the hydro plant (20,14) to the house on medium ones.
 			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(win).Concat(new[] { "click Node_02_01_border", "wait 1",
 				"click Start", "wait 1", "cell 16 18", "wait 1", "click CableSizeSmall" })
-				.Concat(Cells("17 18", "18 18", "19 18", "20 18", "21 18", "22 18", "23 18", "24 18", "20 14")).Concat(new[] { "click CableSizeMedium" })
+				.Concat(Cells("17 18", "18 18", "19 18", "20 18", "21 18", "22 18", "23 18"))
+				.Concat(new[] { "drag 540 1300 340 1300" }).Concat(Cells("24 18", "20 14")).Concat(new[] { "click CableSizeMedium" })
 				.Concat(Cells("21 14", "22 14", "23 14", "24 14", "24 15", "24 16", "24 17", "24 18"))
 				.Concat(new[] { "wait 2", "show", "cell 20 14", "wait 0.5", "drag 100 960 100 950", "wait 1", "show", "wait 5", "show" }).ToArray());
 			var s = Screens(output);

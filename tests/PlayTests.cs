@@ -77,9 +77,11 @@ namespace Game.Tests
 		[Fact]
 		public void TornadoCrossesItsColumnAndBreaksTheLinesItPasses()
 		{
-			// Storm: the wind line to the houses (medium towers), the houses linked, the map panned clear of the info
-			// panel, the sun line; the tornado at 50 % crosses column 20 from row 13 to 22.
-			var build = Cells("16 20").Append("click CableSizeMedium").Concat(Cells("17 20", "18 20", "19 20", "20 20", "21 20", "22 20", "23 20", "24 20",
+			// Storm: the map panned up so the lines run above the plant's dial and the cable size buttons, the wind line to
+			// the houses (medium towers), the houses linked, the map panned further, the sun line; the tornado at 50 %
+			// crosses column 20 from row 13 to 22.
+			var build = new[] { "drag 540 800 540 1150" }.Concat(Cells("16 20")).Append("click CableSizeMedium")
+				.Concat(Cells("17 20", "18 20", "19 20", "20 20", "21 20", "22 20", "23 20", "24 20",
 				"10 10", "24 20")).Append("click CableSizeSmall").Concat(Cells("24 19", "24 18", "24 17", "10 10", "24 17", "24 16", "24 15", "10 10"))
 				.Append("drag 540 800 540 1200").Concat(Cells("16 15", "17 15", "18 15", "19 15", "20 15", "21 15", "22 15", "23 15", "24 15", "10 10"));
 			var output = Run("01_04_storm", 3, build.Concat(new[] { "wait 14", "show", "click CloseCard", "wait 3", "show", "wait 3", "show", "wait 3", "show" }).ToArray());
