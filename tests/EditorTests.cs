@@ -93,6 +93,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void RetryOfAPlayTestWarnsAboutTheHouseAgain()
+		{
+			var output = Run(PlayerRun.NewSaveDir(), "click EditorPlay", "wait 3", "click Start", "wait 3", "show", "click PauseButton",
+				"click Restart", "wait 3", "show", "click BtnCheat", "wait 3", "show", "click Retry", "wait 3", "show");
+			var retried = output.Substring(output.IndexOf("> click Retry"));
+			Assert.Contains("POWER_SHORTAGE at 5,5", retried);
+			Assert.Contains("hintText: A house is not connected", retried);
+			// The restarted level is unloaded first: its score runs down at the first play's pace, not twice as fast.
+			var scores = System.Text.RegularExpressions.Regex.Matches(output, "scoreLabel: (\\d+)");
+			Assert.Equal(scores[0].Groups[1].Value, scores[1].Groups[1].Value);
+			// Still a play-test: game over offers the way back to the editor.
+			Assert.Contains("(Editor)", output.Substring(output.IndexOf("> click BtnCheat")));
+		}
+
+		[Fact]
 		public void BackToTheEditorFromPauseAndGameOverKeepsTheDraft()
 		{
 			var output = Run(PlayerRun.NewSaveDir(), "click EditorPlay", "wait 2", "click PausePanel/MenuButtons/Editor", "wait 2",

@@ -173,6 +173,12 @@ namespace Zalvivo.Managers
                 // before its own dispatch.
                 if (levelJson != null)
                 {
+                    // Unloaded first like every other load, keeping where the level came from.
+                    var response = comunityLevelResponseData;
+                    bool fromEditor = playFromEditor;
+                    if (IsLevelLoaded()) Messenger.Dispatch(new CUnloadLevel());
+                    comunityLevelResponseData = response;
+                    playFromEditor = fromEditor;
                     LoadJsonLevel(levelJson, showPauseMenu);
                     return;
                 }

@@ -159,6 +159,10 @@ namespace Zalvivo.Managers
         {
             opinionsActive = msg.level.levelData.showOpinions;
 
+            // Entities come back from their pool, so the window tracked in the last level is let go.
+            if(currentBehaviour != null) currentBehaviour.Notification = null;
+            currentBehaviour = null;
+
             if(!opinionsActive) return;
 
             Messenger.AddListener<NNotificationShow>(OnNotification);

@@ -132,6 +132,7 @@ namespace Zalvivo.Managers
 			this.progress = 0;
 			this.resourcesBuilt = 0;
 			this.score = 0;
+			this.prevHint = -1;
 
             this.currentLevel = this.levelManager.CurrentLevel;
             this.maxScore = this.currentLevel.levelData.maximumScore;
