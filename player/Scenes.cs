@@ -238,6 +238,13 @@ namespace Player
 			language.GetComponent<ShowPanelBtn>().switchToPanel = UIPanelType.MENU_LANGUAGE;
 			menu.languageButton = (RectTransform)language.transform;
 			menu.achievementsButton = (RectTransform)Btn("Achievements", expander.transform).transform;
+			// The menu's widgets sit along the screen's edges, clear of the node map in the middle.
+			var bottomRow = new[] { "Facebook", "Highscores", "Community", "MoreGames", "EditorBtn" };
+			for (int i = 0; i < bottomRow.Length; i++) Place(menu.transform.Find(bottomRow[i]), 0, 0, 90 + 140 * i, 90, 120, 120);
+			Place(menu.scrollView.transform, 0.5f, 0, 0, 300, 1080, 200);
+			Place(menu.lockedInfoBox, 0.5f, 0, 0, 450, 900, 80);
+			Place(menu.starCounter, 0, 1, 120, -80, 200, 80);
+			Place(expander.transform, 1, 1, -80, -80, 120, 120);
 
 			var over = screen.Find("GameOverPanel").GetComponent<GameOverPanel>();
 			over.content = Go("Content", over.transform, typeof(RectTransform)).transform;
