@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Xunit;
+using static Game.Tests.PlayerRun;
 
 namespace Game.Tests
 {
@@ -8,12 +9,6 @@ namespace Game.Tests
 	public class FlowTests
 	{
 		const string Level = "click Node_01_01_first_light";
-
-		// What each `show` printed, in order.
-		static string[] Screens(string output)
-		{
-			return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
-		}
 
 		[Fact]
 		public void PickingANodeLoadsTheLevelAndShowsThePausePanel()

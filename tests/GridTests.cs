@@ -3,23 +3,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static Game.Tests.PlayerRun;
 
 namespace Game.Tests
 {
 	public class GridTests
 	{
-		// What each `show` printed, in order.
-		static string[] Screens(string output)
-		{
-			return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
-		}
-
-		// Taps the cells one by one, apart enough not to count as double taps.
-		static IEnumerable<string> Cells(params string[] cells)
-		{
-			return cells.SelectMany(c => new[] { "cell " + c, "wait 0.5" });
-		}
-
 		[Fact]
 		public void SmallLinesCarryingTooMuchBreakAndReconnectingWithLessOutputHolds()
 		{
@@ -44,8 +33,7 @@ namespace Game.Tests
 		[Fact]
 		public void InterconnectorFeedsTheGridUntilItsTimelineEventTurnsItIntoAConsumer()
 		{
-			var win = new[] { "01_01_first_light", "01_02_windy_hill", "01_03_river_town", "01_04_storm" }.SelectMany(l => new[] {
-				"click Node_" + l, "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Menu", "wait 3" });
+			var win = new[] { "01_01_first_light", "01_02_windy_hill", "01_03_river_town", "01_04_storm" }.SelectMany(Win);
 			// Interconnector (16,18) to the house (24,18) on small lines (the map panned left for the house to clear the
 			// cable size buttons), the hydro plant (20,14) to the house on medium ones.
 			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(win).Concat(new[] { "click Node_02_01_border", "wait 1",

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static Game.Tests.PlayerRun;
 
 namespace Game.Tests
 {
@@ -9,18 +10,6 @@ namespace Game.Tests
 	// event cards, notifications, game over, modal window and menu expander.
 	public class PanelTests
 	{
-		// What each `show` printed, in order.
-		static string[] Screens(string output)
-		{
-			return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
-		}
-
-		// Plays the level from its node and wins it at once with the cheat button, back to the menu.
-		static IEnumerable<string> Win(string level)
-		{
-			return new[] { "click Node_" + level, "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Menu", "wait 3" };
-		}
-
 		static string Run(params IEnumerable<string>[] parts)
 		{
 			return PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(parts.SelectMany(p => p)).ToArray());

@@ -5,22 +5,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Game.Tests.PlayerRun;
 
 namespace Game.Tests
 {
 	public class PlayTests
 	{
-		// What each `show` printed, in order.
-		static string[] Screens(string output)
-		{
-			return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
-		}
-
 		// Wins the earlier levels with the cheat button so that the level's node is open, then starts the level.
 		static string Run(string level, int won, params string[] commands)
 		{
 			var levels = new[] { "01_01_first_light", "01_02_windy_hill", "01_03_river_town" };
-			var win = levels.Take(won).SelectMany(l => new[] { "click Node_" + l, "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Menu", "wait 3" });
+			var win = levels.Take(won).SelectMany(Win);
 			return PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(win).Concat(new[] { "click Node_" + level, "wait 1", "click Start" }).Concat(commands).ToArray());
 		}
 
@@ -66,12 +61,6 @@ namespace Game.Tests
 			// The returned worker repairs the second breakdown.
 			Assert.Contains("Repair-In-Progress on Cable_Medium", output);
 			Assert.DoesNotContain("SFX/UI/Error", output);
-		}
-
-		// Taps on grid cells, each given time for the camera to follow the selection.
-		static IEnumerable<string> Cells(params string[] cells)
-		{
-			return cells.SelectMany(c => new[] { "cell " + c, "wait 0.3" });
 		}
 
 		[Fact]

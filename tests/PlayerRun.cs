@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace Game.Tests
 {
@@ -36,6 +38,24 @@ namespace Game.Tests
 				p.WaitForExit();
 				return output + err.Result;
 			}
+		}
+
+		// What each `show` printed, in order.
+		public static string[] Screens(string output)
+		{
+			return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
+		}
+
+		// Taps the cells one by one, apart enough not to count as double taps, each given time for the camera to follow the selection.
+		public static IEnumerable<string> Cells(params string[] cells)
+		{
+			return cells.SelectMany(c => new[] { "cell " + c, "wait 0.3" });
+		}
+
+		// Plays the level from its node and wins it at once with the cheat button, back to the menu.
+		public static IEnumerable<string> Win(string level)
+		{
+			return new[] { "click Node_" + level, "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "click Menu", "wait 3" };
 		}
 
 		public static string NewSaveDir()

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Input, Touch, TouchPhase): input state that the start sets; Down/Up hold for one frame (until Input.EndFrame).
+// Stand-in for the Unity engine (UnityEngine.Input, Touch, TouchPhase): input state that the start sets; KeyDown holds for one frame (until Input.EndFrame).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,24 +11,20 @@ namespace UnityEngine
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
 	public static class Input
 	{
-		static readonly bool[] buttons = new bool[3], buttonsDown = new bool[3], buttonsUp = new bool[3];
-		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+		static readonly bool[] buttons = new bool[3];
+		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
 		static List<Touch> touchList = new List<Touch>();
 
 		public static Vector3 mousePosition { get; private set; }
 
 		public static bool GetMouseButton(int button) { return buttons[button]; }
-		public static bool GetMouseButtonDown(int button) { return buttonsDown[button]; }
-		public static bool GetMouseButtonUp(int button) { return buttonsUp[button]; }
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
 
 		public static int touchCount { get { return touchList.Count; } }
 		public static Touch[] touches { get { return touchList.ToArray(); } }
@@ -39,17 +35,14 @@ namespace UnityEngine
 
 		public static void SetMouseButton(int button, bool pressed)
 		{
-			if (buttons[button] == pressed) return;
 			buttons[button] = pressed;
-			if (pressed) buttonsDown[button] = true;
-			else buttonsUp[button] = true;
 		}
 
 		public static void SetKey(KeyCode key, bool pressed)
 		{
 			if (keys.Contains(key) == pressed) return;
 			if (pressed) { keys.Add(key); keysDown.Add(key); }
-			else { keys.Remove(key); keysUp.Add(key); }
+			else keys.Remove(key);
 		}
 
 		// The touches of this frame, with their phases (Began, Moved, Ended ...).
@@ -59,9 +52,7 @@ namespace UnityEngine
 		// stand still, ended ones go.
 		public static void EndFrame()
 		{
-			for (int i = 0; i < 3; i++) buttonsDown[i] = buttonsUp[i] = false;
 			keysDown.Clear();
-			keysUp.Clear();
 			List<Touch> next = new List<Touch>();
 			foreach (Touch t in touchList) {
 				if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) continue;

@@ -95,17 +95,6 @@ namespace UnityEngine
 			return any;
 		}
 
-		// Every hit, in no set order (as Unity's).
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
-		{
-			List<RaycastHit> hits = new List<RaycastHit>();
-			foreach (BoxCollider b in Boxes(layerMask)) {
-				RaycastHit h;
-				if (Hit(b, ray, maxDistance, out h)) hits.Add(h);
-			}
-			return hits.ToArray();
-		}
-
 		// Colliders whose box comes within radius of position (triggers are not modelled).
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
 		{
