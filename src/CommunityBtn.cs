@@ -26,11 +26,10 @@ public class CommunityBtn : MonoBehaviour, UnityEngine.EventSystems.IPointerClic
     }
 
     /// <summary>
-    /// Both the Button listener and this handler dispatch, so a click on a Button object can open
-    /// the panel twice.
+    /// Dispatches only when there is no Button; a Button's listener dispatches the click itself.
     /// </summary>
     public void OnPointerClick (UnityEngine.EventSystems.PointerEventData eventData)
     {
-        Messenger.Dispatch(openPanelMsg);
+        if (button == null) Messenger.Dispatch(openPanelMsg);
     }
 }

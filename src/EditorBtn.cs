@@ -26,11 +26,10 @@ public class EditorBtn : MonoBehaviour , IPointerClickHandler
     }
 
     /// <summary>
-    /// Both the Button listener and this handler dispatch, so a click on a Button object can open
-    /// the editor twice.
+    /// Dispatches only when there is no Button; a Button's listener dispatches the click itself.
     /// </summary>
     public void OnPointerClick (PointerEventData eventData)
     {
-        Messenger.Dispatch(openEditorMsg);
+        if (button == null) Messenger.Dispatch(openEditorMsg);
     }
 }

@@ -29,11 +29,11 @@ public class LevelEditorConfigPanel : MonoBehaviour
 		{
 				EventSlider.onValueChanged.AddListener(n => { OnSetEventCount((int)n); });
 
-				// int.Parse throws on text that is not a whole number, including an empty field.
-				transformerInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSFORMER, int.Parse(n)));
-				smallInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_SMALL, int.Parse(n)));
-				mediumInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_MEDIUM, int.Parse(n)));
-				largeInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_LARGE, int.Parse(n)));
+				// The field's own value reads text that is not a whole number, an empty field too, as 0.
+				transformerInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSFORMER, transformerInput.value));
+				smallInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_SMALL, smallInput.value));
+				mediumInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_MEDIUM, mediumInput.value));
+				largeInput.onValueChanged.AddListener(n => OnSetCurrency(CurrencyType.TRANSMISSION_TOWER_LARGE, largeInput.value));
 				
 				alert.onClick.AddListener(ClickAlert);
 

@@ -775,6 +775,7 @@ public class UIPanelEditor : UIPanel
 	{
 		List<Interfaces.ICircuitEntityBehaviour> entities = new List<Interfaces.ICircuitEntityBehaviour>();
 		modules.entities.GetEntitiesOnBoard(ref entities);
+		entitycount = entities.Count;
 		if(entities.Count >= MAX_ENTITY_COUNT)
 		{
 			configPanel.ShowAlert();
@@ -1076,7 +1077,7 @@ public class UIPanelEditor : UIPanel
     void OnMenuClick()
     {
         NewHide();
-        modules.level.UnloadLevel();
+        Messenger.Dispatch(new Zalvivo.CUnloadLevel());
         LevelManager.playFromEditor = false;
         Messenger.Dispatch(new Zalvivo.CShowPanel(null, UIPanelType.MENU));
     }

@@ -14,7 +14,7 @@ namespace UnityEngine.Events
 		internal List<Delegate> runtime = new List<Delegate>();
 
 		protected void Add(Delegate d) { (EngineLoop.BuildingScene ? persistent : runtime).Add(d); }
-		protected void Remove(Delegate d) { runtime.Remove(d); }
+		protected void Remove(Delegate d) { runtime.RemoveAll(x => x.Equals(d)); }
 		public void RemoveAllListeners() { runtime.Clear(); }
 
 		protected Delegate[] Calls()

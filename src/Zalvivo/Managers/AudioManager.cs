@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Zalvivo.Managers
 {
 	/// <summary>
-	/// Plays and stops named sounds, printed as one line each since nothing here makes sound, and
+	/// Plays and stops named sounds by posting their events to the audio middleware (Fabric), and
 	/// keeps the volumes of the sound buses.
 	/// </summary>
 	public static class AudioManager
@@ -34,22 +34,22 @@ namespace Zalvivo.Managers
 
 		public static void PlaySound(string name)
 		{
-			D.Log("Sound play:", name);
+			Fabric.EventManager.Instance.PostEvent(name, Fabric.EventAction.PlaySound, null, null);
 		}
 
 		public static void PlaySound(string name, GameObject go)
 		{
-			D.Log("Sound play:", name, "on", go != null ? go.name : "none");
+			Fabric.EventManager.Instance.PostEvent(name, Fabric.EventAction.PlaySound, null, go);
 		}
 
 		public static void StopSound(string name)
 		{
-			D.Log("Sound stop:", name);
+			Fabric.EventManager.Instance.PostEvent(name, Fabric.EventAction.StopSound, null, null);
 		}
 
 		public static void StopSound(string name, GameObject go)
 		{
-			D.Log("Sound stop:", name, "on", go.name);
+			Fabric.EventManager.Instance.PostEvent(name, Fabric.EventAction.StopSound, null, go);
 		}
 	}
 }

@@ -79,9 +79,9 @@ namespace Zalvivo.Managers
 
         private void SubmitScore(string leaderboard, float score)
         {
-            // No level or an unnamed level means there is no leaderboard to post to, so the score
-            // is dropped.
-            if (currentLevel == null || string.IsNullOrEmpty(currentLevel.fileName)) return;
+            // No leaderboard name (no level, or an unnamed one) means there is nowhere to post, so
+            // the score is dropped.
+            if (string.IsNullOrEmpty(leaderboard)) return;
 
             if (!Social.localUser.authenticated)
             {
@@ -195,15 +195,16 @@ namespace Zalvivo.Managers
 
         /// <summary>
         /// Only the last score is flagged here, both in memory and in the save data. A failed
-        /// report leaves it unsubmitted so SubmitAllNewScores can retry it.
+        /// report leaves it unsubmitted so SubmitAllNewScores can retry it. Outside a level only
+        /// stored scores are sent, and SubmitAllNewScores flags those.
         /// </summary>
         public void OnScoreSubmitted(bool success)
         {
-            if (success)
+            if (success && currentLevel != null)
             {
                 var scoreData = SaveDataManager.GetLevelScore(currentLevel.fileName);
                 scoreData.last.isSubmitted = true;
-                saveData.SetScoresToSubmitted(currentLevel.fileName);
+                saveData.SetScoresToSubmitted(LevelHelper.GetName(currentLevel.fileName));
             }
         }
 
@@ -303,8 +304,8 @@ namespace Zalvivo.Managers
 
 
         /// <summary>
-        /// An empty passedName means the current level is used. Returns empty when there is
-        /// neither.
+        /// An empty passedName means the current level is used. A passedName is a stored score's
+        /// key, already the level's name. Returns empty when there is neither.
         /// </summary>
         private static string LeaderBoardName(string passedName = "")
         {
@@ -316,9 +317,8 @@ namespace Zalvivo.Managers
             }
             else
             {
-                leaderBoardName = currentLevel.fileName;
+                leaderBoardName = LevelHelper.GetName(currentLevel.fileName);
             }
-            leaderBoardName = LevelHelper.GetName(leaderBoardName);
             // The level named "tornado" reports to the "superstorm" board, so both share one
             // leaderboard.
             if (leaderBoardName == "tornado")

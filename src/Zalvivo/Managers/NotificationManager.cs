@@ -160,12 +160,14 @@ namespace Zalvivo.Managers
 
         /// <summary>
         /// OnHide is cleared before despawning so a later hide does not call back into a pooled
-        /// window. owner is cleared so a reused window cannot match the removed entity.
+        /// window. owner is cleared so a reused window cannot match the removed entity, and the
+        /// owner lets go of the window so it can be notified again.
         /// </summary>
         public void HideAndDespawn(NotificationWindow window)
         {
             window.OnHide = null;
             pool.Despawn(window.gameObject);
+            if (window.owner != null) window.owner.Notification = null;
             window.owner = null;
         }
 
@@ -175,6 +177,7 @@ namespace Zalvivo.Managers
         public void Hide(NotificationWindow window)
         {
             window.OnHide = null;
+            if (window.owner != null) window.owner.Notification = null;
             window.owner = null;
         }
 

@@ -123,7 +123,7 @@ namespace Zalvivo.Managers
                 if(currentBehaviour == null) return;
                 if(currentType == msg.type) return;
 
-                currentBehaviour.Notification.Close();
+                msg.window.Close();
                 return;
             }
 
@@ -209,9 +209,12 @@ namespace Zalvivo.Managers
             // it stays at 7; with 0.5 seconds left it goes back to 2.
             timer = timer > inactiveTime ? timer : inactiveTime;
 
+            // The closed line lets go of its house, so the house is notified, and may speak, again.
             if(currentBehaviour != null)
             {
-                currentBehaviour.Notification.Close();
+                if(currentBehaviour.Notification != null) currentBehaviour.Notification.Close();
+                currentBehaviour.Notification = null;
+                currentBehaviour = null;
             }
         }
 

@@ -196,13 +196,13 @@ namespace Zalvivo.Managers
 		}
 
 		/// <summary>
-		/// Returns false without saving when the level has no score entry yet.
+		/// Takes the level's name (the score entry's key, as LevelHelper.GetName gives it). Returns
+		/// false without saving when the level has no score entry yet.
 		/// </summary>
-		public bool SetScoresToSubmitted(string fileName)
+		public bool SetScoresToSubmitted(string levelName)
 		{
             
             LevelScoreData score;
-			string levelName = LevelHelper.GetName(fileName);
 
 			if (!scoreDatas.TryGetValue(levelName, out score))
 			{				

@@ -147,6 +147,7 @@ namespace Zalvivo.Managers
 			this.scoreUpdated.isActive = true;
 			this.scoreUpdated.time = this.currentTime;
 			this.scoreUpdated.stars = this.stars;
+			this.scoreUpdated.score = this.score;
             this.scoreUpdated.hint = string.Empty;
 
 			SollaVik.Messenger.Dispatch(scoreUpdated);
@@ -170,6 +171,7 @@ namespace Zalvivo.Managers
 			this.scoreUpdated.delta = 0;
 			this.scoreUpdated.isActive = false;
 			this.scoreUpdated.time = this.currentTime;
+			this.scoreUpdated.score = this.score;
             this.scoreUpdated.hint = string.Empty;
 
 			SollaVik.Messenger.Dispatch(scoreUpdated);

@@ -94,8 +94,10 @@ namespace Zalvivo.UI
 		public override void Show()
 		{
 			base.Show ();
-			// Listeners are added on every Show and removed in Hide, so Show and Hide must stay
-			// paired or clicks fire twice.
+			// Listeners are removed before they are added, so a repeat Show without Hide (the
+			// same entity selected again) does not make clicks fire twice.
+			btnRepair.onClick.RemoveListener (OnClickRepair);
+			btnDelete.onClick.RemoveListener (OnClickDelete);
 			btnRepair.onClick.AddListener (OnClickRepair);
 			btnDelete.onClick.AddListener (OnClickDelete);
 			// Toggling the object off and on reruns OnDisable and OnEnable, even when the panel

@@ -102,6 +102,19 @@ namespace Zalvivo.UI
                     btn.Hide();
                     activeButtons--;
                     SetHeight();
+                    // A hidden size cannot stay the build size: building switches to the first
+                    // size still shown.
+                    if (btn.size == Managers.EntityConstruction.EntitySize)
+                    {
+                        foreach (SetCableSizeButton b in buttons.Values)
+                        {
+                            if (b.gameObject.activeSelf)
+                            {
+                                SollaVik.Messenger.Dispatch(new CSetEntityBuildSize { size = b.size });
+                                break;
+                            }
+                        }
+                    }
                 }
             }
         }
