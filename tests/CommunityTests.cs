@@ -143,7 +143,8 @@ namespace Game.Tests
 				"click BtnCheat", "wait 3", "click UploadButton", "wait 2", "alert OK", "click Menu", "wait 2",
 				"click Community", "wait 2", "click Random", "wait 2", "show");
 			Assert.Contains("Alert: No internet - Could not connect to the internet [Retry] [OK]", output);
-			Assert.Contains("Alert: No connection - Could not get the community levels", output);
+			// One tap on Community asks once: one alert.
+			Assert.Single(output.Split('\n'), l => l.StartsWith("Alert: No connection - Could not get the community levels"));
 			Assert.Contains("[CommunityPanel]", output);
 			Assert.DoesNotContain("Exception", output);
 		}

@@ -60,16 +60,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ConfigPanelSetsEventsAndBudgetsAndRefusesAnEmptyField()
+		public void ConfigPanelSetsEventsAndBudgetsCountsPlacedPiecesAndReadsBadTextAsZero()
 		{
-			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), "wait 6", "click EditorBtn", "wait 2", "click ModalWindow/OK",
-				"click EditorConfig", "click ModalWindow/OK", "set Events 3", "set transformerInput 5", "set smallInput 120",
-				"set mediumInput", "show");
-			Assert.Contains("Events: 3", output);
-			Assert.Contains("transformerInput: 5", output);
-			Assert.Contains("smallInput: 99", output);
-			Assert.Contains("(alert)", output);
-			Assert.Contains("The input string '' was not in a correct format.", output);
+			var output = Run(PlayerRun.NewSaveDir(), "click EditorConfig", "click ModalWindow/OK", "set Events 3", "set smallInput 120", "show",
+				"set transformerInput 1", "show", "set smallInput abc", "set mediumInput", "show");
+			var s = output.Split("> show\n").Skip(1).ToArray();
+			Assert.Contains("Events: 3", s[0]);
+			Assert.Contains("smallInput: 99", s[0]);
+			// The placed house and 99 towers make the limit of 100; one transformer more is past it.
+			Assert.DoesNotContain("(alert)", s[0]);
+			Assert.Contains("transformerInput: 1", s[1]);
+			Assert.Contains("(alert)", s[1]);
+			Assert.Contains("smallInput: 0", s[2]);
+			Assert.Contains("mediumInput: 0", s[2]);
+			Assert.DoesNotContain("(alert)", s[2]);
+			Assert.DoesNotContain("correct format", output);
 		}
 
 		[Fact]
@@ -124,6 +129,8 @@ namespace Game.Tests
 			var output = Run(PlayerRun.NewSaveDir(), "click EditorMenu", "wait 2", "show");
 			Assert.Contains("[MenuPanel]", output);
 			Assert.DoesNotContain("[LevelEditor]", output);
+			// The level's HUD (cable buttons, score, pause) goes with the level.
+			Assert.DoesNotContain("[DefaultPanel]", output);
 		}
 	}
 }

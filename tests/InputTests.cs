@@ -45,7 +45,8 @@ namespace Game.Tests
 		{
 			string output;
 			var s = Play(out output, "cell 23 17", "wait 1", "click CableSizeSmall", "cell 24 17", "wait 1", "show",
-				"cell 25 17", "wait 1", "cell 26 17", "wait 1", "cell 27 17", "wait 1", "show", "cell 28 17", "wait 1", "show");
+				"cell 25 17", "wait 1", "cell 26 17", "wait 1", "cell 27 17", "wait 1", "show", "cell 28 17", "wait 1", "show",
+				"cell 27 17", "wait 1", "click Delete", "wait 1", "show");
 			Assert.Contains("[Selected] CABLE, SMALL at 24,17", s[0]);
 			Assert.Contains("(CableSizeSmall: 3)", s[0]);
 			Assert.Contains("[Selected] CABLE, SMALL at 27,17", s[1]);
@@ -53,6 +54,8 @@ namespace Game.Tests
 			// With no small towers left the "+" is refused (NNotEnoughCurrency sounds the error).
 			Assert.Contains("> cell 28 17\nSound play: SFX/UI/Error", output);
 			Assert.Contains("[Selected] CABLE, SMALL at 27,17", s[2]);
+			// Tapped again while selected, then one Delete: that tower alone goes back.
+			Assert.Contains("(CableSizeSmall: 1)", s[3]);
 		}
 
 		[Fact]

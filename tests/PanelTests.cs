@@ -36,6 +36,7 @@ namespace Game.Tests
 			Assert.Contains("node 02_01_border: 1 Open stars 0", s[3]);
 			Assert.DoesNotContain("(Locked)", s[3]);
 			Assert.Contains("levelNumber: 2 - 1", s[4]);
+			Assert.Contains("scoreLabel: 0", s[4]);
 		}
 
 		[Fact]
@@ -114,6 +115,16 @@ namespace Game.Tests
 			Assert.Contains("Sound play: SFX/UI/Notification/Popup/Open on Consumer_Large", output);
 			Assert.Contains("NOT_CONNECTED at 21,17", s[1]);
 			Assert.Contains("icon IconConnect", s[1]);
+		}
+
+		[Fact]
+		public void AShortHouseGetsItsShortageIconBackAndSpeaksAgain()
+		{
+			// The resident speaks, the plant is tapped (the line closes), raised to power the house, then cut to nothing.
+			var output = Run(new[] { "click Node_01_01_first_light", "wait 1", "click Start", "wait 3", "cell 20 17", "drag 100 960 100 1200",
+				"wait 3", "drag 100 960 100 300", "cell 10 10", "wait 1", "show", "wait 10" });
+			Assert.Contains("POWER_SHORTAGE at 23,17", Screens(output)[0]);
+			Assert.Contains("Popup/Open on Consumer_Large", output.Substring(output.IndexOf("> cell 10 10")));
 		}
 
 		[Fact]

@@ -104,6 +104,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AHiddenCableSizeIsNotBuiltTheFirstShownSizeIs()
+		{
+			// Windy hill hides the small size at load: a tap beside the plant builds a medium tower.
+			var s = Screens(Run("01_02_windy_hill", 1, "wait 1", "cell 18 20", "cell 19 20", "wait 1", "show"));
+			Assert.DoesNotContain("CableSizeSmall", s[0]);
+			Assert.Contains("[Selected] CABLE, MEDIUM at 19,20", s[0]);
+		}
+
+		[Fact]
 		public void TutorialShowsTheTapMarkerThenTheSwipeMarkerAsThePlayerFollows()
 		{
 			var s = Screens(Run("01_01_first_light", 0, "wait 2", "show", "cell 20 17", "wait 1", "show", "drag 100 960 100 1200", "wait 1", "show",

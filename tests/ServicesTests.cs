@@ -35,6 +35,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AScoreKeptWhileSignedOutGoesToItsOwnBoardOnTheNextSignInOnce()
+		{
+			var dir = PlayerRun.NewSaveDir();
+			File.WriteAllText(Path.Combine(dir, "saveData.json"), "{" + Done("first_light").Replace("true", "false") + "}");
+			// The first start signs in from the menu; the second signs in again from the menu's highscore button.
+			Assert.Contains("[Social] score 100 to first_light", PlayerRun.Run(dir, "wait 6"));
+			Assert.DoesNotContain("\"isSubmitted\": false", File.ReadAllText(Path.Combine(dir, "saveData.json")));
+			var again = PlayerRun.Run(dir, "wait 6", "click Highscores", "wait 2");
+			Assert.Contains("[Social] sign-in of LocalPlayer succeeded", again);
+			Assert.DoesNotContain("[Social] score", again);
+		}
+
+		[Fact]
 		public void AdsStayOffWhenGeolocationFailsAndMenuSharesAndLinks()
 		{
 			var dir = PlayerRun.NewSaveDir();
