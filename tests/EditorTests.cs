@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Xunit;
+using static Game.Tests.PlayerRun;
 
 namespace Game.Tests
 {
@@ -64,7 +65,7 @@ namespace Game.Tests
 		{
 			var output = Run(PlayerRun.NewSaveDir(), "click EditorConfig", "click ModalWindow/OK", "set Events 3", "set smallInput 120", "show",
 				"set transformerInput 1", "show", "set smallInput abc", "set mediumInput", "show");
-			var s = output.Split("> show\n").Skip(1).ToArray();
+			var s = Screens(output);
 			Assert.Contains("Events: 3", s[0]);
 			Assert.Contains("smallInput: 99", s[0]);
 			// The placed house and 99 towers make the limit of 100; one transformer more is past it.
