@@ -12,21 +12,21 @@ namespace Game.Tests
 		[Fact]
 		public void SmallLinesCarryingTooMuchBreakAndReconnectingWithLessOutputHolds()
 		{
-			// First light: the large lines are swapped for small ones (capacity 15) that must carry the plant's 20.
+			// First light: the plant raised to 40 and the large lines swapped for small ones (capacity 35).
 			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6", "click Node_01_01_first_light", "wait 1", "click Start", "wait 1",
-				"cell 22 17", "wait 1", "click Delete", "wait 1", "click Delete", "wait 1", "cell 20 17", "wait 1", "click CableSizeSmall" }
+				"cell 22 17", "wait 1", "click Delete", "wait 1", "click Delete", "wait 1", "cell 20 17", "wait 1", "drag 100 960 100 1120", "wait 1", "click CableSizeSmall" }
 				.Concat(Cells("21 17", "22 17", "23 17")).Concat(new[] { "wait 0.5", "show", "wait 5", "show",
-				"cell 20 17", "wait 1", "drag 100 960 100 900", "wait 1", "cell 21 17", "wait 5", "show" }).ToArray());
+				"cell 20 17", "wait 1", "drag 100 960 100 880", "wait 1", "cell 21 17", "wait 5", "show" }).ToArray());
 			var s = Screens(output);
 			Assert.Contains("hintText: Power lines are overloaded", s[0]);
-			Assert.Contains("progressBar: 50%", s[0].Substring(s[0].IndexOf("POWER_SHORTAGE at 23,17")));
+			Assert.DoesNotContain("POWER_SHORTAGE", s[0]);
 			// After the overload time the line to the plant is cut.
 			Assert.Contains("Sound play: SFX/Tiles/LineBroken on Cable_Small", output.Split("> show\n")[1]);
 			Assert.Contains("NOT_CONNECTED at 21,17", s[1]);
 			Assert.Contains("A house is not connected", s[1]);
 			// Output lowered below the capacity, the line joined again: power flows and nothing breaks.
 			Assert.DoesNotContain("NOT_CONNECTED", s[2]);
-			Assert.Contains("progressBar: 26%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 23,17")));
+			Assert.Contains("progressBar: 78%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 23,17")));
 			Assert.Equal(1, output.Split("LineBroken").Length - 1);
 		}
 
@@ -41,18 +41,19 @@ namespace Game.Tests
 				.Concat(Cells("17 18", "18 18", "19 18", "20 18", "21 18", "22 18", "23 18"))
 				.Concat(new[] { "drag 540 1300 340 1300" }).Concat(Cells("24 18", "20 14")).Concat(new[] { "click CableSizeMedium" })
 				.Concat(Cells("21 14", "22 14", "23 14", "24 14", "24 15", "24 16", "24 17", "24 18"))
-				.Concat(new[] { "wait 2", "show", "cell 20 14", "wait 0.5", "drag 100 960 100 950", "wait 1", "show", "wait 5", "show" }).ToArray());
+				.Concat(new[] { "wait 2", "show", "cell 20 14", "wait 0.5", "drag 100 960 100 875", "wait 1", "show", "wait 5", "show" }).ToArray());
 			var s = Screens(output);
 			// 10 imported and 30 from the plant for a house of 30: one circuit with too much power.
 			Assert.Contains("PRODUCER at 16,18", s[0]);
 			Assert.DoesNotContain("POWER_SHORTAGE", s[0]);
 			Assert.Contains("Too much power", s[0]);
-			// The plant lowered to 18: the house gets 28 of 30, the grid settles and progress rises.
-			Assert.Contains("progressBar: 93%", s[1].Substring(s[1].IndexOf("POWER_SHORTAGE at 24,18")));
-			// At 20% progress the interconnector draws 10 instead: 18 split by demand between it and the house.
+			// The plant lowered to 20: 10 and 20 for the house of 30, the grid balances and progress rises.
+			Assert.DoesNotContain("POWER_SHORTAGE", s[1]);
+			Assert.DoesNotContain("hintText", s[1].Split("[NotificationPanel]")[0]);
+			// At 20% progress the interconnector draws 10 instead: 20 split by demand between it and the house.
 			Assert.Contains("POWER_SHORTAGE at 16,18", s[2]);
-			Assert.Contains("progressBar: 45%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 16,18")));
-			Assert.Contains("progressBar: 45%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 24,18")));
+			Assert.Contains("progressBar: 50%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 16,18")));
+			Assert.Contains("progressBar: 50%", s[2].Substring(s[2].IndexOf("POWER_SHORTAGE at 24,18")));
 			Assert.Contains("Too little power", s[2]);
 		}
 	}

@@ -68,17 +68,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void OutputDialOpensAtThePlantsOutputAndANudgeMovesItALittle()
+		{
+			// First light's plant gives 20 of 100: the dial opens at 2,0; a 40-pixel nudge up takes both to 2,4.
+			var s = Screens(Run(new[] { "click Node_01_01_first_light", "wait 1", "click Start", "wait 1", "cell 20 17", "wait 1", "show",
+				"drag 100 960 100 1000", "wait 1", "show" }));
+			// The plant's own icon and the dial read the same.
+			Assert.Contains("mainValueText: 2\n  decimalValueText: ,0", s[0].Substring(s[0].IndexOf("PRODUCER at 20,17")).Split("(selectButton)")[0]);
+			Assert.Contains("mainValueText: 2\n  decimalValueText: ,0", s[0].Substring(s[0].IndexOf("[PowerPlantInfoPanel]")));
+			Assert.Contains("mainValueText: 2\n  decimalValueText: ,4", s[1].Substring(s[1].IndexOf("PRODUCER at 20,17")).Split("(selectButton)")[0]);
+			Assert.Contains("mainValueText: 2\n  decimalValueText: ,4", s[1].Substring(s[1].IndexOf("[PowerPlantInfoPanel]")));
+		}
+
+		[Fact]
 		public void OutputDialSetsAnEditablePlantAndSwitchesAWindPlantOff()
 		{
 			var s = Screens(Run(new[] { "click Node_01_01_first_light", "wait 1", "click Start", "wait 1", "cell 20 17", "wait 1", "show",
-				"drag 100 960 100 1200", "wait 4", "show", "click BtnCheat", "wait 1", "click Next", "wait 1", "click Start", "wait 1",
+				"drag 100 960 100 1120", "wait 4", "show", "click BtnCheat", "wait 1", "click Next", "wait 1", "click Start", "wait 1",
 				"cell 18 20", "wait 1", "show", "drag 100 1100 100 300", "wait 2", "show" }));
 			Assert.Contains("[PowerPlantInfoPanel]", s[0]);
 			Assert.Contains("mainValueText: 2", s[0]);
 			// Unbalanced: the lamp flashes red between Hz colours, never green.
 			Assert.Contains("hzDisplayLamp: ", s[0]);
 			Assert.DoesNotContain("hzDisplayLamp: green", s[0]);
-			Assert.Contains("mainValueText: 5", s[1].Substring(s[1].IndexOf("[PowerPlantInfoPanel]")));
+			Assert.Contains("mainValueText: 4", s[1].Substring(s[1].IndexOf("[PowerPlantInfoPanel]")));
 			Assert.Contains("hzDisplayLamp: green", s[1]);
 			// Balanced: both arrows in the middle of the Hz meter and the progress bar fills.
 			Assert.Equal(2, s[1].Split("HzArrow(Clone) at 0.50").Length - 1);

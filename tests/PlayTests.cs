@@ -38,7 +38,7 @@ namespace Game.Tests
 			Assert.True(Regex.Matches(play, @"Wind Production = (\S+)").Select(m => m.Groups[1].Value).Distinct().Count() > 1);
 			Assert.True(Regex.Matches(play, @"Solar Production = (\S+)").Select(m => m.Groups[1].Value).Distinct().Count() > 1);
 			// The look follows: sun light and the effects that emit.
-			Assert.Contains("[Weather] light 0.55 lightSunshaftEffect windEffect", s[0]);
+			Assert.Contains("[Weather] light 0.11 heavySnowEffect", s[0]);
 			Assert.Matches(@"\[Weather\] light 0\.\d\d", s[1]);
 			Assert.NotEqual(Regex.Match(s[0], @"\[Weather\].*").Value, Regex.Match(s[1], @"\[Weather\].*").Value);
 		}
@@ -87,20 +87,23 @@ namespace Game.Tests
 		public void TimelineAndMessageEventsToggleAButtonPauseShowACardAndSetConsumption()
 		{
 			// Windy hill: loading hides the small cable button (a level-loaded message trigger); the timeline shows it
-			// at 20 %, pauses at 30 %, shows a card at 40 % and raises a house's demand at 60 %.
-			var s = Screens(Run("01_02_windy_hill", 1, "show", "wait 1", "cell 18 20", "click CableSizeMedium", "cell 19 20", "cell 20 20", "cell 21 20",
+			// at 20 %, pauses at 30 %, shows a card at 40 % and at 60 % moves 10 of demand from the wind plant's house
+			// to the sun plant's; joining the two houses balances the grid again.
+			var s = Screens(Run("01_02_windy_hill", 1, new[] { "show", "wait 1", "cell 18 20", "click CableSizeMedium", "cell 19 20", "cell 20 20", "cell 21 20",
 				"cell 22 20", "cell 23 20", "cell 18 17", "cell 19 17", "cell 20 17", "cell 21 17", "cell 22 17", "cell 23 17", "cell 10 10",
 				"wait 5", "show", "wait 5", "show", "wait 3", "show", "click PauseButton", "click Continue", "wait 5", "show",
-				"click CloseCard", "wait 7", "show", "wait 5", "show"));
+				"click CloseCard", "wait 7", "show", "wait 5", "show", "cell 23 20", "wait 0.5", "click CableSizeSmall" }
+				.Concat(Cells("23 19", "23 18", "23 17")).Concat(new[] { "wait 10", "show" }).ToArray()));
 			Assert.DoesNotContain("CableSizeSmall", s[0]);
 			Assert.Contains("(CableSizeSmall: 12)", s[1]);
 			Assert.Equal("30", Progress(s[2]));
 			Assert.Equal("30", Progress(s[3]));
 			Assert.Contains("title: Windy day", s[4]);
 			Assert.Equal("60", Progress(s[5]));
-			Assert.Contains("hintText: Too little power: raise production", s[5]);
-			// Slightly short (49.75 Hz) is inside the dead zone: progress holds rather than draining.
+			Assert.Contains("hintText: Some grids have too little power, others too much", s[5]);
+			// One island 10 over, the other 10 short (0.5 Hz each way) is inside the dead zone: progress holds.
 			Assert.Equal("60", Progress(s[6]));
+			Assert.Contains("[GameOverPanel]", s[7]);
 		}
 
 		[Fact]
@@ -115,7 +118,7 @@ namespace Game.Tests
 		[Fact]
 		public void TutorialShowsTheTapMarkerThenTheSwipeMarkerAsThePlayerFollows()
 		{
-			var s = Screens(Run("01_01_first_light", 0, "wait 2", "show", "cell 20 17", "wait 1", "show", "drag 100 960 100 1200", "wait 1", "show",
+			var s = Screens(Run("01_01_first_light", 0, "wait 2", "show", "cell 20 17", "wait 1", "show", "drag 100 960 100 1120", "wait 1", "show",
 				"cell 10 10", "wait 1", "show"));
 			Assert.Contains("TapMarker at", s[0]);
 			Assert.DoesNotContain("SwipeMarker", s[0]);
@@ -142,7 +145,7 @@ namespace Game.Tests
 		{
 			var dir = PlayerRun.NewSaveDir();
 			var s = Screens(PlayerRun.Run(dir, "wait 6", "click Node_01_01_first_light", "wait 1", "click Start", "wait 2", "show",
-				"cell 20 17", "drag 100 960 100 1200", "cell 10 10", "wait 5", "show", "wait 20", "show", "click Menu", "wait 3", "show"));
+				"cell 20 17", "drag 100 960 100 1120", "cell 10 10", "wait 5", "show", "wait 20", "show", "click Menu", "wait 3", "show"));
 			Assert.Equal("0", Progress(s[0]));
 			Assert.Contains("hintText: Too little power: raise production", s[0]);
 			Assert.DoesNotContain("hintText", s[1].Split("[NotificationPanel]")[0]);
@@ -150,8 +153,8 @@ namespace Game.Tests
 			Assert.Contains("[GameOverPanel]", s[2]);
 			Assert.Contains("labelTime: 00:17", s[2]);
 			Assert.Contains("threeStarEnabled", s[2]);
-			Assert.Contains("labelScore: 856 450", s[2]);
-			Assert.Contains("labelBestScore: Best: 856 450", s[2]);
+			Assert.Contains("labelScore: 856 725", s[2]);
+			Assert.Contains("labelBestScore: Best: 856 725", s[2]);
 			Assert.Contains("node 01_01_first_light: 1 Complete stars 3", s[3]);
 			Assert.Contains("node 01_02_windy_hill: 2 Open", s[3]);
 			Assert.Contains("Gate_1: 7 stars to go", s[3]);
@@ -159,14 +162,14 @@ namespace Game.Tests
 			var again = Screens(PlayerRun.Run(dir, "wait 6", "show", "click Node_01_01_first_light", "wait 1", "click Start", "wait 1", "click BtnCheat", "wait 1", "show"));
 			Assert.Contains("node 01_01_first_light: 1 Complete stars 3", again[0]);
 			Assert.Contains("labelScore:  100", again[1]);
-			Assert.Contains("labelBestScore: Best: 856 450", again[1]);
+			Assert.Contains("labelBestScore: Best: 856 725", again[1]);
 		}
 
 		[Fact]
 		public void StarsFollowTheTimeTakenToWin()
 		{
 			// First light: three stars within 30 s, two within 60 s. Balanced only after 35 s, it is won at 53 s.
-			var s = Screens(Run("01_01_first_light", 0, "wait 35", "cell 20 17", "drag 100 960 100 1200", "cell 10 10", "wait 20", "show"));
+			var s = Screens(Run("01_01_first_light", 0, "wait 35", "cell 20 17", "drag 100 960 100 1120", "cell 10 10", "wait 20", "show"));
 			Assert.Contains("labelTime: 00:5", s[0]);
 			Assert.Contains("twoStarEnabled", s[0]);
 			Assert.Contains("threeStarDisabled", s[0]);
