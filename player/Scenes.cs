@@ -102,9 +102,10 @@ namespace Player
 			var hud = Panel<DefaultPanel>("DefaultPanel", UIPanelType.DEFAULT);
 			Go("ProgressBar", hud.transform, typeof(RectTransform), typeof(LevelProgressBar));
 			Go("HzMeter", hud.transform, typeof(RectTransform), typeof(HzMeter));
-			var sizes = Go("CableSizeButtons", hud.transform, typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(LayoutElement), typeof(CableSizeButtons));
-			foreach (var s in new[] { "Small", "Medium", "Large" })
-				Btn("CableSize" + s, sizes.transform, typeof(SetCableSizeButton)).GetComponent<SetCableSizeButton>().size =
+			// The build buttons (cable sizes and the transformer) where the tutorials look for them.
+			var sizes = Go("LayoutElement", Go("CableSize", hud.transform, typeof(RectTransform)).transform, typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(LayoutElement), typeof(CableSizeButtons));
+			foreach (var s in new[] { "Small", "Medium", "Large", "Transformer" })
+				Btn("Btn" + s, sizes.transform, typeof(SetCableSizeButton)).GetComponent<SetCableSizeButton>().size =
 					(Zalvivo.Data.EntityType)Enum.Parse(typeof(Zalvivo.Data.EntityType), s.ToUpperInvariant());
 			Go("EventCardWindow", hud.transform, typeof(RectTransform), typeof(EventCardWindow));
 			Go("ScoreDisplay", hud.transform, typeof(RectTransform), typeof(Text), typeof(ScoreDisplay));
@@ -180,7 +181,8 @@ namespace Player
 			Place(hud.Find("ProgressBar"), 0.5f, 1, 0, -60, 900, 40);
 			Place(hud.Find("ScoreDisplay"), 0, 1, 120, -130, 200, 50);
 			Place(hud.Find("PauseButton"), 1, 1, -80, -130, 100, 100);
-			Place(hud.Find("CableSizeButtons"), 1, 0.5f, -80, 0, 120, 400);
+			Place(hud.Find("CableSize"), 1, 0.5f, -80, 0, 120, 400);
+			Place(hud.Find("CableSize/LayoutElement"), 0.5f, 0.5f, 0, 0, 120, 400);
 			var meter = hud.Find("HzMeter").GetComponent<HzMeter>();
 			Place(meter.transform, 0.5f, 1, 0, -200, 900, 60);
 			meter.arrowContainer = Go("Arrows", meter.transform, typeof(RectTransform)).transform;
@@ -275,7 +277,8 @@ namespace Player
 			}
 			var cable = screen.Find("CableInfoPanel").GetComponent<CableInfoPanel>();
 			cable.btnRepair = Btn("Repair", cable.GetComponentInChildren<EntityPreview>().transform);
-			cable.btnDelete = Btn("Delete", cable.GetComponentInChildren<EntityPreview>().transform);
+			cable.btnDelete = Btn("BtnDelete", cable.transform);
+			Place(cable.btnDelete.transform, 0.5f, 0, 0, 150, 100, 100);
 			cable.imgLocked = Go("imgLocked", cable.GetComponentInChildren<EntityPreview>().transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
 			var plant = screen.Find("PowerPlantInfoPanel").GetComponent<PowerPlantInfoPanel>();
 			plant.adjuster = Go("Adjuster", plant.transform, typeof(RectTransform), typeof(PowerAdjuster)).GetComponent<PowerAdjuster>();

@@ -14,7 +14,7 @@ namespace Game.Tests
 		{
 			// First light: the plant raised to 40 and the large lines swapped for small ones (capacity 35).
 			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6", "click Node_01_01_first_light", "wait 1", "click Start", "wait 1",
-				"cell 22 17", "wait 1", "click Delete", "wait 1", "click Delete", "wait 1", "cell 20 17", "wait 1", "drag 100 960 100 1120", "wait 1", "click CableSizeSmall" }
+				"cell 22 17", "wait 1", "click BtnDelete", "wait 1", "click BtnDelete", "wait 1", "cell 20 17", "wait 1", "drag 100 960 100 1120", "wait 1", "click BtnSmall" }
 				.Concat(Cells("21 17", "22 17", "23 17")).Concat(new[] { "wait 0.5", "show", "wait 5", "show",
 				"cell 20 17", "wait 1", "drag 100 960 100 880", "wait 1", "cell 21 17", "wait 5", "show" }).ToArray());
 			var s = Screens(output);
@@ -37,9 +37,9 @@ namespace Game.Tests
 			// Interconnector (16,18) to the house (24,18) on small lines (the map panned left for the house to clear the
 			// cable size buttons), the hydro plant (20,14) to the house on medium ones.
 			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(win).Concat(new[] { "click Node_02_01_border", "wait 1",
-				"click Start", "wait 1", "cell 16 18", "wait 1", "click CableSizeSmall" })
+				"click Start", "wait 1", "cell 16 18", "wait 1", "click BtnSmall" })
 				.Concat(Cells("17 18", "18 18", "19 18", "20 18", "21 18", "22 18", "23 18"))
-				.Concat(new[] { "drag 540 1300 340 1300" }).Concat(Cells("24 18", "20 14")).Concat(new[] { "click CableSizeMedium" })
+				.Concat(new[] { "drag 540 1300 340 1300" }).Concat(Cells("24 18", "20 14")).Concat(new[] { "click BtnMedium" })
 				.Concat(Cells("21 14", "22 14", "23 14", "24 14", "24 15", "24 16", "24 17", "24 18"))
 				.Concat(new[] { "wait 2", "show", "cell 20 14", "wait 0.5", "drag 100 960 100 875", "wait 1", "show", "wait 5", "show" }).ToArray());
 			var s = Screens(output);

@@ -44,27 +44,27 @@ namespace Game.Tests
 		public void PlusBesideTheSelectionBuildsATowerOfTheChosenSizeAndSpendsItUntilRefused()
 		{
 			string output;
-			var s = Play(out output, "cell 23 17", "wait 1", "click CableSizeSmall", "cell 24 17", "wait 1", "show",
+			var s = Play(out output, "cell 23 17", "wait 1", "click BtnSmall", "cell 24 17", "wait 1", "show",
 				"cell 25 17", "wait 1", "cell 26 17", "wait 1", "cell 27 17", "wait 1", "show", "cell 28 17", "wait 1", "show",
-				"cell 27 17", "wait 1", "click Delete", "wait 1", "show");
+				"cell 27 17", "wait 1", "click BtnDelete", "wait 1", "show");
 			Assert.Contains("[Selected] CABLE, SMALL at 24,17", s[0]);
-			Assert.Contains("(CableSizeSmall: 3)", s[0]);
+			Assert.Contains("(BtnSmall: 3)", s[0]);
 			Assert.Contains("[Selected] CABLE, SMALL at 27,17", s[1]);
-			Assert.Contains("(CableSizeSmall: 0)", s[1]);
+			Assert.Contains("(BtnSmall: 0)", s[1]);
 			// With no small towers left the "+" is refused (NNotEnoughCurrency sounds the error).
 			Assert.Contains("> cell 28 17\nSound play: SFX/UI/Error", output);
 			Assert.Contains("[Selected] CABLE, SMALL at 27,17", s[2]);
 			// Tapped again while selected, then one Delete: that tower alone goes back.
-			Assert.Contains("(CableSizeSmall: 1)", s[3]);
+			Assert.Contains("(BtnSmall: 1)", s[3]);
 		}
 
 		[Fact]
 		public void DeleteRefundsAndCutsTheHouseOffThenARebuiltTowerConnectsIt()
 		{
 			string output;
-			var s = Play(out output, "cell 22 17", "wait 1", "click Delete", "wait 1", "show",
+			var s = Play(out output, "cell 22 17", "wait 1", "click BtnDelete", "wait 1", "show",
 				"cell 22 17", "wait 1", "show", "cell 23 17", "wait 2", "show");
-			Assert.Contains("> click Delete\nSound play: SFX/UI/Click\nSound play: SFX/Tiles/DeleteTile on Cable_Large", output);
+			Assert.Contains("> click BtnDelete\nSound play: SFX/UI/Click\nSound play: SFX/Tiles/DeleteTile on Cable_Large", output);
 			// The selection moves to the cable it was linked to; the house has lost its line.
 			Assert.Contains("[Selected] CABLE, LARGE at 21,17", s[0]);
 			Assert.Contains("A house is not connected", s[0]);

@@ -61,8 +61,8 @@ namespace Game.Tests
 			Assert.Contains("progressBar: 0%", hud);
 			Assert.Contains("hintText: Too little power: raise production", hud);
 			Assert.Equal(2, hud.Split("HzArrow(Clone) at 0.00").Length - 1);
-			Assert.Contains("(CableSizeSmall: 4)", hud);
-			Assert.DoesNotContain("CableSizeMedium", hud);
+			Assert.Contains("(BtnSmall: 4)", hud);
+			Assert.DoesNotContain("BtnMedium", hud);
 			Assert.Matches("scoreLabel: \\d+", hud);
 			Assert.Contains("(PauseButton)", hud);
 		}
@@ -120,7 +120,7 @@ namespace Game.Tests
 		public void NotificationsShowShortageNotConnectedAndAResidentOpinion()
 		{
 			var output = Run(new[] { "click Node_01_01_first_light", "wait 1", "click Start", "wait 4", "show", "cell 22 17", "wait 1",
-				"click Delete", "wait 1", "cell 10 10", "wait 2", "show" });
+				"click BtnDelete", "wait 1", "cell 10 10", "wait 2", "show" });
 			var s = Screens(output);
 			Assert.Contains("POWER_SHORTAGE at 23,17", s[0]);
 			Assert.Contains("icon IconElectricity", s[0]);

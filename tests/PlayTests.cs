@@ -69,9 +69,9 @@ namespace Game.Tests
 			// Storm: the map panned up so the lines run above the plant's dial and the cable size buttons, the wind line to
 			// the houses (medium towers), the houses linked, the map panned further, the sun line; the tornado at 50 %
 			// crosses column 20 from row 13 to 22.
-			var build = new[] { "drag 540 800 540 1150" }.Concat(Cells("16 20")).Append("click CableSizeMedium")
+			var build = new[] { "drag 540 800 540 1150" }.Concat(Cells("16 20")).Append("click BtnMedium")
 				.Concat(Cells("17 20", "18 20", "19 20", "20 20", "21 20", "22 20", "23 20", "24 20",
-				"10 10", "24 20")).Append("click CableSizeSmall").Concat(Cells("24 19", "24 18", "24 17", "10 10", "24 17", "24 16", "24 15", "10 10"))
+				"10 10", "24 20")).Append("click BtnSmall").Concat(Cells("24 19", "24 18", "24 17", "10 10", "24 17", "24 16", "24 15", "10 10"))
 				.Append("drag 540 800 540 1200").Concat(Cells("16 15", "17 15", "18 15", "19 15", "20 15", "21 15", "22 15", "23 15", "24 15", "10 10"));
 			var output = Run("01_04_storm", 3, build.Concat(new[] { "wait 14", "show", "click CloseCard", "wait 3", "show", "wait 3", "show", "wait 3", "show" }).ToArray());
 			var s = Screens(output);
@@ -89,13 +89,13 @@ namespace Game.Tests
 			// Windy hill: loading hides the small cable button (a level-loaded message trigger); the timeline shows it
 			// at 20 %, pauses at 30 %, shows a card at 40 % and at 60 % moves 10 of demand from the wind plant's house
 			// to the sun plant's; joining the two houses balances the grid again.
-			var s = Screens(Run("01_02_windy_hill", 1, new[] { "show", "wait 1", "cell 18 20", "click CableSizeMedium", "cell 19 20", "cell 20 20", "cell 21 20",
+			var s = Screens(Run("01_02_windy_hill", 1, new[] { "show", "wait 1", "cell 18 20", "click BtnMedium", "cell 19 20", "cell 20 20", "cell 21 20",
 				"cell 22 20", "cell 23 20", "cell 18 17", "cell 19 17", "cell 20 17", "cell 21 17", "cell 22 17", "cell 23 17", "cell 10 10",
 				"wait 5", "show", "wait 5", "show", "wait 3", "show", "click PauseButton", "click Continue", "wait 5", "show",
-				"click CloseCard", "wait 7", "show", "wait 5", "show", "cell 23 20", "wait 0.5", "click CableSizeSmall" }
+				"click CloseCard", "wait 7", "show", "wait 5", "show", "cell 23 20", "wait 0.5", "click BtnSmall" }
 				.Concat(Cells("23 19", "23 18", "23 17")).Concat(new[] { "wait 10", "show" }).ToArray()));
-			Assert.DoesNotContain("CableSizeSmall", s[0]);
-			Assert.Contains("(CableSizeSmall: 12)", s[1]);
+			Assert.DoesNotContain("BtnSmall", s[0]);
+			Assert.Contains("(BtnSmall: 12)", s[1]);
 			Assert.Equal("30", Progress(s[2]));
 			Assert.Equal("30", Progress(s[3]));
 			Assert.Contains("title: Windy day", s[4]);
@@ -111,7 +111,7 @@ namespace Game.Tests
 		{
 			// Windy hill hides the small size at load: a tap beside the plant builds a medium tower.
 			var s = Screens(Run("01_02_windy_hill", 1, "wait 1", "cell 18 20", "cell 19 20", "wait 1", "show"));
-			Assert.DoesNotContain("CableSizeSmall", s[0]);
+			Assert.DoesNotContain("BtnSmall", s[0]);
 			Assert.Contains("[Selected] CABLE, MEDIUM at 19,20", s[0]);
 		}
 
