@@ -194,7 +194,6 @@ public class Tutorial03 : TutorialBase
 
     private bool CanAfford()
     {
-        int SC_available = 0;
         QCurrencyAvailable q = new QCurrencyAvailable();
         q.type = CurrencyType.TRANSMISSION_TOWER_SMALL;
         Messenger.Dispatch(q);
@@ -203,7 +202,7 @@ public class Tutorial03 : TutorialBase
         q.type = CurrencyType.TRANSMISSION_TOWER_LARGE;
         Messenger.Dispatch(q);
 
-        return SC_available > 0;
+        return q.amount > 0;
     }
 
     /// <summary>
