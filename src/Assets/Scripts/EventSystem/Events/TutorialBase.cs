@@ -6,7 +6,8 @@ namespace Assets.Scripts.EventSystem.Events
 {
 	/// <summary>
 	/// Base of the tutorial prefabs' scripts. The prefab is made while the level loads, after its
-	/// stage is placed; Begin runs when the level has loaded and End when it unloads.
+	/// stage is placed; Begin runs when the level has loaded and End as it starts to unload, before
+	/// the grid is torn down.
 	/// </summary>
 	public class TutorialBase : MonoBehaviour
 	{
@@ -21,13 +22,13 @@ namespace Assets.Scripts.EventSystem.Events
 			modules = q.modules;
 
 			Messenger.AddListener<NLevelLoaded>(OnLevelLoaded);
-			Messenger.AddListener<NLevelUnloading>(OnLevelUnloading);
+			Messenger.AddListener<NLevelBeforeUnloading>(OnLevelUnloading);
 		}
 
 		protected void OnDestroy()
 		{
 			Messenger.RemoveListener<NLevelLoaded>(OnLevelLoaded);
-			Messenger.RemoveListener<NLevelUnloading>(OnLevelUnloading);
+			Messenger.RemoveListener<NLevelBeforeUnloading>(OnLevelUnloading);
 		}
 
 		private void OnLevelLoaded(NLevelLoaded msg)
@@ -37,7 +38,7 @@ namespace Assets.Scripts.EventSystem.Events
 			Begin();
 		}
 
-		private void OnLevelUnloading(NLevelUnloading msg)
+		private void OnLevelUnloading(NLevelBeforeUnloading msg)
 		{
 			OnDestroy();
 			if (!begun)
