@@ -14,7 +14,7 @@ namespace Game.Tests
 		// Wins the earlier levels with the cheat button so that the level's node is open, then starts the level.
 		static string Run(string level, int won, params string[] commands)
 		{
-			var levels = new[] { "01_01_first_light", "01_02_windy_hill", "01_03_river_town" };
+			var levels = new[] { "01_01_first_light", "01_02_windy_hill", "01_03_river_town", "01_04_storm", "02_01_border", "02_02_two_towns" };
 			var win = levels.Take(won).SelectMany(Win);
 			return PlayerRun.Run(PlayerRun.NewSaveDir(), new[] { "wait 6" }.Concat(win).Concat(new[] { "click Node_" + level, "wait 1", "click Start" }).Concat(commands).ToArray());
 		}
@@ -128,6 +128,23 @@ namespace Game.Tests
 			// Swiped: the marker goes; deselected with the output in its band, no marker comes back.
 			Assert.DoesNotContain("Marker", s[2]);
 			Assert.DoesNotContain("Marker", s[3]);
+		}
+
+		[Fact]
+		public void BuildingTutorialPointsFromTheHouseAlongTheLineToThePlant()
+		{
+			// First line (Tutorial03): the marker points at the house, then at the cell above it; while the line is built with
+			// towers left it points nowhere (not at the delete button), beside the plant at the plant, and the joined line ends it.
+			var output = Run("02_03_first_line", 6, "wait 1", "show", "cell 20 17", "wait 0.5", "show", "cell 20 18", "wait 0.5", "show",
+				"cell 20 19", "wait 0.5", "cell 20 20", "wait 0.5", "show", "cell 20 21", "wait 0.5", "show", "click PauseButton", "click Menu", "wait 2");
+			var s = Screens(output);
+			Assert.Contains("TapMarker at 540,690", s[0]);
+			Assert.Contains("TapMarker at 540,781", s[1]);
+			Assert.DoesNotContain("Marker", s[2]);
+			Assert.Contains("TapMarker at 540,1047", s[3]);
+			Assert.DoesNotContain("Marker", s[4]);
+			// Leaving the level ends the tutorial before the grid is torn down.
+			Assert.DoesNotContain("Exception", output);
 		}
 
 		[Fact]
