@@ -117,7 +117,9 @@ namespace Player
 			var touch = Go("PointerHandler", Panel<NodeMapPanel>("NodeMapPanel").transform, typeof(RectTransform), typeof(Image), typeof(Acorns.Widgets.PointerHandler));
 			Place(touch.transform, 0.5f, 0.5f, 0, 0, 1080, 1920);
 			SetField(touch.GetComponentInParent<NodeMapPanel>(), "pointerHandler", touch.GetComponent<Acorns.Widgets.PointerHandler>());
-			Go("LanguageList", Panel<UIPanel>("LanguagePanel", UIPanelType.MENU_LANGUAGE).transform, typeof(RectTransform), typeof(LanguageList));
+			var language = Panel<UIPanel>("LanguagePanel", UIPanelType.MENU_LANGUAGE);
+			Go("LanguageList", language.transform, typeof(RectTransform), typeof(LanguageList));
+			Add<SetBackState>(language, b => b.state = BackButtonManager.State.LANGUAGE);
 			Go("SplashPanel", screen, typeof(Canvas), typeof(CanvasScaler), typeof(SplashPanel));
 			var menu = Panel<MenuPanel>("MenuPanel", UIPanelType.MENU);
 			var menuPanel = menu.GetComponent<MenuPanel>();
