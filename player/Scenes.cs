@@ -275,6 +275,7 @@ namespace Player
 				Place(preview.transform, 0.5f, 0, 0, 150, 600, 200);
 				preview.thumb = Go("thumb", preview.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
 				preview.entityTitle = Go("entityTitle", preview.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+				Place(Btn("DeselectBtn", preview.transform, typeof(DeselectBtn)).transform, 1, 1, -40, -40, 80, 80);
 				SetField(panel.GetComponent<UIPanel>(), "preview", preview);
 			}
 			var cable = screen.Find("CableInfoPanel").GetComponent<CableInfoPanel>();
