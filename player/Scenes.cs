@@ -72,7 +72,7 @@ namespace Player
 			var touchCam = cam.GetComponent<SyvoTra.MobileTouchCamera>();
 			touchCam.audioListener = Go("AudioListener", Go("AudioListenerHolder", anchor.transform).transform, typeof(AudioListener)).GetComponent<AudioListener>();
 			Go("CaptureCamera", cam.transform, typeof(Camera), typeof(CaptureImage));
-			touchCam.focusPoint = Go("FocusPoint", anchor.transform).transform;
+			touchCam.focusPoint = Go("FocusPoint", null).transform;
 			bounds.GetComponent<Zalvivo.Helpers.CameraBounds>().mobileTouchCamera = cam.GetComponent<SyvoTra.MobileTouchCamera>();
 			var look = light.GetComponent<WeatherEffectsController>().weatherVisualData = ScriptableObject.CreateInstance<WeatherVisualData>();
 			look.sunIntensity.keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
