@@ -22,11 +22,6 @@ namespace Player
 			EngineLoop.RegisterScene("UI", () => Build(BuildUI));
 			EngineLoop.RegisterScene("NodeMap", () => Build(BuildNodeMap));
 			EngineLoop.RegisterScene("Audio", () => Build(() => { }));
-			// A demo build (AUTO_PLAYER=1) carries the auto-player in the last scene loaded: it wakes after the other
-			// scenes' objects have started (Unity integrates one scene per frame), loads its level when setup completes
-			// and plays it by itself.
-			if (Environment.GetEnvironmentVariable("AUTO_PLAYER") == "1")
-				SollaVik.Messenger.AddListener<Zalvivo.NSceneLoaded>(m => { if (m.sceneName == Zalvivo.SceneName.NODE_MAP) new GameObject("AutoPlayer").AddComponent<Zalvivo.AutoPlayer>(); });
 		}
 
 		static void Build(Action build)
@@ -375,6 +370,8 @@ namespace Player
 			Field<Zalvivo.NodeMenu.AnimEvent>(map.GetComponent<Zalvivo.NodeMenu.NodeStarAnim>(), "onGateOpen").AddListener(map.GetComponent<Zalvivo.NodeMenu.NodeMapCameraFollow>().OnGateOpened);
 			Field<AnimationCurve>(map.GetComponent<Zalvivo.NodeMenu.NodeStarAnim>(), "animCurve").keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
 			Field<AnimationCurve>(cam.GetComponent<Zalvivo.Utils.FocusBounds>(), "lerpSpeed").keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
+			// A demo build (AUTO_PLAYER=1) carries the auto-player: it loads its level once the menu is in and plays it by itself.
+			if (Environment.GetEnvironmentVariable("AUTO_PLAYER") == "1") Go("AutoPlayer", null, typeof(Zalvivo.AutoPlayer));
 		}
 
 		// A star gate with its padlock: the padlock's "Unlock" animation ends in the state whose PadlockUnlocked ends the lock.

@@ -192,7 +192,8 @@ namespace Zalvivo
         void OnSetupComplete(NSetupComplete msg)
         {
             this.mods = msg.modules;
-            msg.modules.level.LoadLevelFromName(this.levelName);
+            // Loaded once the menu has come in, as a player would pick it: the level's panel then replaces the menu.
+            LevelServer.WaitForMenuLoaded(() => mods.level.LoadLevelFromName(this.levelName));
         }
     }
 }
