@@ -370,6 +370,19 @@ namespace Player
 			Field<Zalvivo.NodeMenu.AnimEvent>(map.GetComponent<Zalvivo.NodeMenu.NodeStarAnim>(), "onGateOpen").AddListener(map.GetComponent<Zalvivo.NodeMenu.NodeMapCameraFollow>().OnGateOpened);
 			Field<AnimationCurve>(map.GetComponent<Zalvivo.NodeMenu.NodeStarAnim>(), "animCurve").keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
 			Field<AnimationCurve>(cam.GetComponent<Zalvivo.Utils.FocusBounds>(), "lerpSpeed").keys = new[] { new Keyframe(0, 0), new Keyframe(1, 1) };
+			// A debug build (DEBUG_TOOLS=1) carries the node-map debugger: a button below each node completes its level with three stars.
+			if (Environment.GetEnvironmentVariable("DEBUG_TOOLS") == "1")
+			{
+				var debugger = Go("NodeMapDebugger", map.transform, typeof(NodeMapDebugger)).GetComponent<NodeMapDebugger>();
+				SetField(debugger, "cam", cam.GetComponent<Camera>());
+				for (int i = 0; i < names.Length; i++)
+				{
+					var level = names[i];
+					var complete = Go("Complete_" + level, debugger.transform, typeof(BoxCollider), typeof(Button));
+					complete.transform.localPosition = new Vector3(i * 3, -1.5f, 0);
+					complete.GetComponent<Button>().onClick.AddListener(() => debugger.CompleteLevel(level, 3));
+				}
+			}
 			// A demo build (AUTO_PLAYER=1) carries the auto-player: it loads its level once the menu is in and plays it by itself.
 			if (Environment.GetEnvironmentVariable("AUTO_PLAYER") == "1") Go("AutoPlayer", null, typeof(Zalvivo.AutoPlayer));
 		}
