@@ -253,8 +253,6 @@ namespace Player
 				SetField(over, f, Go(f, over.content, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
 			foreach (var f in new[] { "oneStarEnabled", "oneStarDisabled", "twoStarEnabled", "twoStarDisabled", "threeStarEnabled", "threeStarDisabled" })
 				SetField(over, f, Go(f, over.content, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
-			over.menuButtons.Next.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), over,
-				typeof(GameOverPanel).GetMethod("OnClickNext", BindingFlags.Instance | BindingFlags.NonPublic)));
 
 			var modal = screen.Find("ModalWindow").GetComponent<ModalWindow>();
 			modal.message = Go("message", modal.transform, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();

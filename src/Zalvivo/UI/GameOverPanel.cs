@@ -51,6 +51,7 @@ namespace Zalvivo.UI
 			menuButtons.Retry    .gameObject.SetActive (true);
 			menuButtons.Highscore.gameObject.SetActive (false);
 			menuButtons.Next     .gameObject.SetActive (true);
+			menuButtons.Next.onClick.AddListener (OnClickNext);
 
 			strBuilder = new StringBuilder();
 
@@ -207,7 +208,8 @@ namespace Zalvivo.UI
 		{
 			loadLevel.type = GenericStatus.NEXT;
 			loadLevel.levelName = modules.saveData.GetNextLevel(modules.level.CurrentLevel.fileName);
-			SollaVik.Messenger.Dispatch (loadLevel);
+			// The ad manager sends the load on once its ad, if it shows one, is over.
+			SollaVik.Messenger.Dispatch (new CShowAd { nextMessage = loadLevel });
 		}
 	}
 }
