@@ -236,7 +236,7 @@ namespace Player
 			var language = Btn("Language", expander.transform, typeof(ShowPanelBtn));
 			language.GetComponent<ShowPanelBtn>().switchToPanel = UIPanelType.MENU_LANGUAGE;
 			menu.languageButton = (RectTransform)language.transform;
-			menu.achievementsButton = (RectTransform)Btn("Achievements", expander.transform).transform;
+			menu.achievementsButton = (RectTransform)Btn("Achievements", expander.transform, typeof(AchievementsBtn)).transform;
 			// The menu's widgets sit along the screen's edges, clear of the node map in the middle.
 			var bottomRow = new[] { "Facebook", "Highscores", "Community", "MoreGames", "EditorBtn" };
 			for (int i = 0; i < bottomRow.Length; i++) Place(menu.transform.Find(bottomRow[i]), 0, 0, 90 + 140 * i, 90, 120, 120);
