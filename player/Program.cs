@@ -299,13 +299,15 @@ namespace Player
 			foreach (Transform c in t)
 			{
 				if (!c.gameObject.activeSelf) continue;
-				var text = c.GetComponent<Text>()?.text ?? c.GetComponent<TMPro.TMP_Text>()?.text ?? c.GetComponent<InputField>()?.text ?? c.GetComponent<Slider>()?.value.ToString();
+				// A disabled text is not drawn: its stale string is not on the screen.
+				var shown = c.GetComponents<Graphic>().FirstOrDefault(g => g.enabled && (g is Text || g is TMPro.TMP_Text));
+				var text = (shown as Text)?.text ?? (shown as TMPro.TMP_Text)?.text ?? c.GetComponent<InputField>()?.text ?? c.GetComponent<Slider>()?.value.ToString();
 				var note = c.GetComponent<NotificationWindow>();
 				if (note != null && note.owner != null)
 					sb.AppendLine("  " + note.notificationType + " at " + note.owner.Data.Coord.x + "," + note.owner.Data.Coord.y + (((RectTransform)c).sizeDelta == Vector2.zero ? "" : ", open"));
 				if (c.GetComponent<Button>() != null)
 				{
-					var label = c.GetComponentsInChildren<Text>().Select(x => x.text).FirstOrDefault(x => !string.IsNullOrEmpty(x));
+					var label = c.GetComponentsInChildren<Text>().Where(x => x.enabled).Select(x => x.text).FirstOrDefault(x => !string.IsNullOrEmpty(x));
 					sb.AppendLine("  (" + c.name + (label == null ? "" : ": " + label.Replace("\n", " ")) + ")");
 					continue;
 				}
