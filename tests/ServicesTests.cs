@@ -81,7 +81,7 @@ namespace Game.Tests
 		{
 			var dir = PlayerRun.NewSaveDir();
 			var output = PlayerRun.Run(dir, "wait 2", "show");
-			Assert.Matches("\\[GUI\\] FPS \\d+ \\| Circuit run \\d+ \\| Circuit analyze \\d+ \\| Reporter: log window", output);
+			Assert.Matches("\\[GUI\\] FPS \\d+ \\| Circuit run \\d+ \\| Circuit analyze \\d+ \\| Reporter (Log|Warning|Error): \\S", output);
 			Assert.StartsWith("Time;Mem total;Mem allocated", File.ReadAllText(Path.Combine(dir, "syslog.csv")));
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Application, Screen, SleepTimeout, SystemInfo, Handheld, Debug): the host's facts, settable by the start.
+// Stand-in for the Unity engine (UnityEngine.Application, Screen, SleepTimeout, SystemInfo, Handheld, Debug, LogType): the host's facts, settable by the start.
 using System;
 using System.Globalization;
 using System.IO;
@@ -58,7 +58,19 @@ namespace UnityEngine
 		}
 
 		public static void OpenURL(string url) { Console.WriteLine("Application.OpenURL " + url); }
+
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		// Raised for each line logged through Debug.Log* (the log viewer keeps them).
+		public static event LogCallback logMessageReceived;
+
+		internal static void Logged(string condition, LogType type)
+		{
+			if (logMessageReceived != null) logMessageReceived(condition, "", type);
+		}
 	}
+
+	public enum LogType { Error = 0, Warning = 2, Log = 3 }
 
 	public static class Screen
 	{
@@ -111,15 +123,16 @@ namespace UnityEngine
 		public static bool isDebugBuild = false;
 #endif
 
-		public static void Log(object message) { Write("", message); }
-		public static void LogWarning(object message) { Write("Warning: ", message); }
-		public static void LogError(object message) { Write("Error: ", message); }
+		public static void Log(object message) { Write("", message, LogType.Log); }
+		public static void LogWarning(object message) { Write("Warning: ", message, LogType.Warning); }
+		public static void LogError(object message) { Write("Error: ", message, LogType.Error); }
 
-		// One line each on standard output.
-		static void Write(string prefix, object message)
+		// One line each on standard output, and to the log hook.
+		static void Write(string prefix, object message, LogType type)
 		{
-			string text = message == null ? "Null" : message.ToString();
-			Console.WriteLine(prefix + text.Replace("\r", "").Replace("\n", " | "));
+			string text = (message == null ? "Null" : message.ToString()).Replace("\r", "").Replace("\n", " | ");
+			Console.WriteLine(prefix + text);
+			Application.Logged(text, type);
 		}
 	}
 }
