@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace SyvoTra {
 /// <summary>
@@ -44,6 +46,11 @@ private bool isPinching;
 /// </summary>
 private bool isClickPrevented;
 private bool hadPinch;
+/// <summary>
+/// The touch began over a UI object: the UI takes it, so it neither drags nor pinches the view.
+/// </summary>
+private bool beganOverUI;
+private readonly List<RaycastResult> hits = new List<RaycastResult>();
 private Vector3 fingerDownPos;
 private Vector3 lastFingerPos;
 private float fingerDownTime;
@@ -65,16 +72,17 @@ public void Update() {
         fingerDownTime = Time.realtimeSinceStartup;
         isClickPrevented = false;
         hadPinch = false;
+        beganOverUI = IsOverUI(pos);
         if (OnFingerDown != null)
             OnFingerDown(pos);
     }
 
-    if (count >= 2) {
+    if (count >= 2 && !beganOverUI) {
         UpdatePinch(pos, TouchPos(1));
     } else {
         if (isPinching)
             StopPinch();
-        if (count == 1 && !hadPinch)
+        if (count == 1 && !hadPinch && !beganOverUI)
             UpdateDrag(pos);
     }
 
@@ -84,6 +92,14 @@ public void Update() {
     if (count > 0)
         lastFingerPos = pos;
     wasFingerDown = count > 0;
+}
+
+private bool IsOverUI(Vector3 pos) {
+    EventSystem eventSystem = EventSystem.current;
+    if (eventSystem == null)
+        return false;
+    eventSystem.RaycastAll(new PointerEventData(eventSystem) { position = pos }, hits);
+    return hits.Count > 0 && hits[0].gameObject.transform is RectTransform;
 }
 
 private Vector3 TouchPos(int index) {

@@ -74,6 +74,17 @@ namespace UnityEngine.EventSystems
 		}
 
 		/// <summary>
+		/// Unity's RaycastAll: what a pointer is over, topmost first (here the one hit PointerRaycast finds).
+		/// </summary>
+		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+		{
+			raycastResults.Clear();
+			RaycastResult hit = PointerRaycast(eventData.position);
+			if (hit.gameObject != null)
+				raycastResults.Add(hit);
+		}
+
+		/// <summary>
 		/// Presses the pointer at a screen point (finger down).
 		/// </summary>
 		public void PointerDown(Vector2 screenPosition)
