@@ -59,6 +59,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void BackKeyOnTheLanguagePanelGoesBackToTheMenu()
+		{
+			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), "wait 10", "click Settings/Open", "click Language", "wait 1", "key Escape", "wait 1", "show");
+			Assert.Contains("[NodeMapPanel]", Screens(output)[0]);
+			Assert.DoesNotContain("Application.Quit", output);
+		}
+
+		[Fact]
 		public void LosingFocusDuringPlayOpensThePausePanel()
 		{
 			var s = Screens(PlayerRun.Run(PlayerRun.NewSaveDir(), "wait 10", Level, "wait 1", "click Start", "wait 1", "focus off", "show"));

@@ -41,6 +41,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DeselectButtonOnTheInfoPanelClearsTheSelection()
+		{
+			var s = Play(out _, "cell 23 17", "wait 1", "show", "click DeselectBtn", "wait 1", "show");
+			Assert.Contains("(DeselectBtn)", s[0].Substring(s[0].IndexOf("[HouseInfoPanel]")));
+			Assert.DoesNotContain("[Selected]", s[1]);
+			Assert.DoesNotContain("InfoPanel]", s[1]);
+		}
+
+		[Fact]
 		public void PlusBesideTheSelectionBuildsATowerOfTheChosenSizeAndSpendsItUntilRefused()
 		{
 			string output;
@@ -80,7 +89,8 @@ namespace Game.Tests
 		public void DoubleTapZoomsToTheHouseAndFocusesItPinchAndDragStayInTheirLimits()
 		{
 			var drag = Enumerable.Repeat("drag 200 900 1000 900", 5);
-			var s = Play(out _, new[] { "dcell 23 17", "wait 4", "show", "dcell 23 17", "wait 4", "show",
+			// Panned first: the focus point stays where the double tap put it.
+			var s = Play(out _, new[] { "drag 400 900 700 900", "wait 2", "dcell 23 17", "wait 4", "show", "dcell 23 17", "wait 4", "show",
 				"pinch 540 960 100 400", "wait 3", "show", "pinch 540 960 400 40", "wait 3", "show" }.Concat(drag).Concat(new[] { "wait 3", "show" }).ToArray());
 			Assert.Contains("DETAIL focus 23,17", s[0]);
 			Assert.Equal("OVERVIEW", Camera(s[1]).level);

@@ -93,6 +93,8 @@ namespace Game.Tests
 			Assert.DoesNotContain("hzDisplayLamp: green", s[0]);
 			Assert.Contains("mainValueText: 4", s[1].Substring(s[1].IndexOf("[PowerPlantInfoPanel]")));
 			Assert.Contains("hzDisplayLamp: green", s[1]);
+			// The dial's drag is the dial's: the map does not pan under it.
+			Assert.Contains("[Camera] at 0.0,0.0", s[1]);
 			// Balanced: both arrows in the middle of the Hz meter and the progress bar fills.
 			Assert.Equal(2, s[1].Split("HzArrow(Clone) at 0.50").Length - 1);
 			Assert.DoesNotContain("progressBar: 0%", s[1].Split("[NotificationPanel]")[0]);
@@ -100,6 +102,16 @@ namespace Game.Tests
 			Assert.Contains("onOffText: On", s[2]);
 			Assert.Contains("onOffText: Off", s[3]);
 			Assert.Contains("hzDisplayLamp: black", s[3]);
+		}
+
+		[Fact]
+		public void TransformerSizeButtonShowsTheCountAndBuildsOne()
+		{
+			var s = Screens(Run(Win("01_01_first_light"), Win("01_02_windy_hill"), new[] { "click Node_01_03_river_town", "wait 1", "click Start", "wait 1",
+				"show", "cell 25 17", "wait 1", "click CableSizeTransformer", "cell 25 16", "wait 1", "show" }));
+			Assert.Contains("(CableSizeTransformer: 1)", s[0]);
+			Assert.Contains("[Selected] TRANSFORMER at 25,16", s[1]);
+			Assert.Contains("(CableSizeTransformer: 0)", s[1]);
 		}
 
 		[Fact]

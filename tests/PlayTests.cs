@@ -195,8 +195,11 @@ namespace Game.Tests
 		[Fact]
 		public void AutoPlayerBuildsItsLinesWinsAndPlaysAgain()
 		{
-			var output = PlayerRun.RunWith(new Dictionary<string, string> { { "AUTO_PLAYER", "1" } }, PlayerRun.NewSaveDir(), "wait 60", "show", "wait 40");
-			Assert.Equal(16, Regex.Matches(output.Split("Level/Complete/Puzzle")[0], "DropTile on Cable_Small").Count);
+			var output = PlayerRun.RunWith(new Dictionary<string, string> { { "AUTO_PLAYER", "1" } }, PlayerRun.NewSaveDir(), "wait 10", "show", "wait 90");
+			// The first round shows the level alone, as when a player picks it.
+			Assert.Contains("[DefaultPanel]", Screens(output)[0]);
+			Assert.DoesNotContain("[MenuPanel]", Screens(output)[0]);
+			Assert.Equal(16, Regex.Matches(output.Split("Level/Complete/Puzzle")[0], "(?m)^Sound play: SFX/Tiles/DropTile on Cable_Small").Count);
 			Assert.Contains("ConnectLine on Consumer_Large", output);
 			Assert.Equal(2, Regex.Matches(output, "event Level/Complete/Puzzle").Count);
 			Assert.True(Regex.Matches(output, "event Level/Start/Puzzle").Count >= 3);

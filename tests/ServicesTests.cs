@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -8,18 +9,19 @@ namespace Game.Tests
 		static string Done(string level) { return "\"" + level + "\":{\"best\":{\"score\":100,\"stars\":3,\"time\":100,\"isSubmitted\":true},\"last\":{\"score\":100,\"stars\":3,\"time\":100,\"isSubmitted\":true}}"; }
 
 		[Fact]
-		public void WinSubmitsTheScoreToTheLevelsBoardAndReportsAchievements()
+		public void WinSubmitsTheScoreToTheLevelsBoardAndReportsAchievementsThatTheMenuShows()
 		{
 			var dir = PlayerRun.NewSaveDir();
 			// Nine stars from three levels already won: the tenth opens the first group.
 			File.WriteAllText(Path.Combine(dir, "saveData.json"), "{" + Done("windy_hill") + "," + Done("river_town") + "," + Done("storm") + "}");
 			var output = PlayerRun.Run(dir, "wait 6", "click Level", "wait 2", "click Start", "wait 1", "click BtnCheat", "wait 3",
-				"click Highscore", "click Menu", "wait 2");
+				"click Highscore", "click Menu", "wait 2", "click Settings/Open", "wait 1", "click Achievements");
 			Assert.Contains("[GoogleAnalytics] event Level/Start/First light", output);
 			Assert.Contains("[GoogleAnalytics] event Level/Complete/First light value 100", output);
 			Assert.Contains("[Social] score 100 to first_light", output);
 			Assert.Contains("[PlayGames] leaderboard first_light: 100", output);
 			Assert.Contains("[Social] achievement g1 100%", output);
+			Assert.Contains("> click Achievements\n[Social] achievements: g1 100%", output);
 			Assert.DoesNotContain("\"isSubmitted\": false", File.ReadAllText(Path.Combine(dir, "saveData.json")));
 		}
 
@@ -69,6 +71,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void NextPassesTheAdManagerPastItsFreeLevelsToTheNextLevel()
+		{
+			var dir = PlayerRun.NewSaveDir();
+			// Outside Norway two levels go free; the third Next asks for an ad, none is ready, and the level loads.
+			File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), "{\"strings\":{\"SB_COUNTRY\":\"SE\"}}");
+			var next = new[] { "click Start", "wait 1", "click BtnCheat", "wait 1", "click Next", "wait 1" };
+			var output = PlayerRun.Run(dir, new[] { "wait 6", "click Node_01_01_first_light", "wait 1" }.Concat(next).Concat(next).Concat(next).ToArray());
+			Assert.Contains("event Level/Start/Storm", output.Substring(output.LastIndexOf("> click Next")));
+		}
+
+		[Fact]
 		public void AudioHooksPlaySoundsAndSetParameters()
 		{
 			var output = PlayerRun.Run(PlayerRun.NewSaveDir(), "wait 6", "click Level", "wait 2", "click Start", "wait 2");
@@ -94,6 +107,15 @@ namespace Game.Tests
 			var screen = output.Substring(output.LastIndexOf("[TutorialPanel]"));
 			Assert.Contains("text: Hallo hallo!", screen);
 			Assert.Contains("(TextboxButton: Hadet på badet)", screen);
+		}
+
+		[Fact]
+		public void TheNodeMapDebuggerCompletesALevelAndItsStarsGoToTheGate()
+		{
+			var output = PlayerRun.RunWith(new System.Collections.Generic.Dictionary<string, string> { { "DEBUG_TOOLS", "1" } }, PlayerRun.NewSaveDir(),
+				"wait 10", "click Complete_01_01_first_light", "wait 3", "show");
+			Assert.Contains("node 01_01_first_light: 1 Complete stars 3", output);
+			Assert.Contains("Gate_1: 7 stars to go, locked", output);
 		}
 	}
 }
