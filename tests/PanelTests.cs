@@ -108,10 +108,10 @@ namespace Game.Tests
 		public void TransformerSizeButtonShowsTheCountAndBuildsOne()
 		{
 			var s = Screens(Run(Win("01_01_first_light"), Win("01_02_windy_hill"), new[] { "click Node_01_03_river_town", "wait 1", "click Start", "wait 1",
-				"show", "cell 25 17", "wait 1", "click CableSizeTransformer", "cell 25 16", "wait 1", "show" }));
-			Assert.Contains("(CableSizeTransformer: 1)", s[0]);
+				"show", "cell 25 17", "wait 1", "click BtnTransformer", "cell 25 16", "wait 1", "show" }));
+			Assert.Contains("(BtnTransformer: 1)", s[0]);
 			Assert.Contains("[Selected] TRANSFORMER at 25,16", s[1]);
-			Assert.Contains("(CableSizeTransformer: 0)", s[1]);
+			Assert.Contains("(BtnTransformer: 0)", s[1]);
 		}
 
 		[Fact]
