@@ -417,6 +417,7 @@ public class UIPanelEditor : UIPanel
         }
 
         configPanel.UpdateData(_level);
+        UpdateEntityWarning();
 
 		Messenger.Dispatch(new Zalvivo.CShowPanel(null, UIPanelType.EDITOR));
 

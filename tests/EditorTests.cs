@@ -63,8 +63,9 @@ namespace Game.Tests
 		[Fact]
 		public void ConfigPanelSetsEventsAndBudgetsCountsPlacedPiecesAndReadsBadTextAsZero()
 		{
-			var output = Run(PlayerRun.NewSaveDir(), "click EditorConfig", "click ModalWindow/OK", "set Events 3", "set smallInput 120", "show",
-				"set transformerInput 1", "show", "set smallInput abc", "set mediumInput", "show");
+			var dir = PlayerRun.NewSaveDir();
+			var output = Run(dir, "click EditorConfig", "click ModalWindow/OK", "set Events 3", "set smallInput 120", "show",
+				"set transformerInput 1", "show", "set smallInput abc", "set mediumInput", "show", "click EditorMenu", "wait 1");
 			var s = Screens(output);
 			Assert.Contains("Events: 3", s[0]);
 			Assert.Contains("smallInput: 99", s[0]);
@@ -76,6 +77,10 @@ namespace Game.Tests
 			Assert.Contains("mediumInput: 0", s[2]);
 			Assert.DoesNotContain("(alert)", s[2]);
 			Assert.DoesNotContain("correct format", output);
+			// Restarted, the draft's house counts from the opening: 1 + 99 towers + 1 transformer is past the limit.
+			var reopened = PlayerRun.Run(dir, "wait 6", "click EditorBtn", "wait 2", "click ModalWindow/OK", "click EditorConfig",
+				"set smallInput 99", "show");
+			Assert.Contains("(alert)", Screens(reopened)[0]);
 		}
 
 		[Fact]
