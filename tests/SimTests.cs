@@ -5,6 +5,7 @@ using System.IO;
 using Xunit;
 using Zalvivo.Sim;
 using Zalvivo.Sim.Elements;
+using Zalvivo.Sim.Utils;
 
 namespace Game.Tests
 {
@@ -70,6 +71,57 @@ namespace Game.Tests
 			sim.Update();
 			Assert.Equal(5f, small.CurrentAbs, 0.1f);
 			Assert.Equal(10f, big.CurrentAbs, 0.1f);
+		}
+
+		[Fact]
+		public void GroundFillReachesLoadsListedBeforeTheirGrounds()
+		{
+			// plant (0,0)-(1,1) - load (0,0)-(5,0) - load (5,0)-(6,1), listed before the grounds: the first load's ends are
+			// reached from ground only in the fill's second pass, so no node may be tied to ground (a leak) meanwhile.
+			Simulator sim = new Simulator();
+			Circuit c = sim.Circuit;
+			Current plant = c.AddElement<Current>(new Point(0, 0), new Point(1, 1), null);
+			plant.SetCurrentValue(10f);
+			c.AddElement<ResistorPower>(new Point(5, 0), new Point(6, 1), null);
+			c.AddElement<Ground>(new Point(1, 1), 0, 0, 1, 1, null);
+			c.AddElement<Ground>(new Point(6, 1), 0, 0, 1, 1, null);
+			ResistorPower first = c.AddElement<ResistorPower>(new Point(0, 0), new Point(5, 0), null);
+
+			sim.Update();
+			Assert.Equal(10f, first.CurrentAbs, 0.001f);
+		}
+
+		[Fact]
+		public void PathSearchStopsAtItsDepth()
+		{
+			// plant (0) - cable (3) - cable (6) - cable (9): three steps from 0 to 9.
+			Simulator sim = new Simulator();
+			Circuit c = sim.Circuit;
+			Plant(c, new Point(0, 0), 10f);
+			Resistor first = Wire(c, 0, 3);
+			Wire(c, 3, 6);
+			Resistor last = Wire(c, 6, 9);
+			sim.Update();
+
+			FindPathInfo path = new FindPathInfo();
+			path.Reset(FindPathType.INDUCT, null, last.GetNode(1));
+			Assert.True(path.FindPath(last.GetNode(0), 1));
+			path.Reset(FindPathType.INDUCT, null, last.GetNode(1));
+			Assert.False(path.FindPath(first.GetNode(0), 2));
+			path.Reset(FindPathType.INDUCT, null, last.GetNode(1));
+			Assert.True(path.FindPath(first.GetNode(0), 3));
+		}
+
+		[Fact]
+		public void BoundingBoxMovesAndWidensKeepingItsCells()
+		{
+			BoundingBox box = new BoundingBox(2, 3, 4, 5);
+			box.Set(10, 20);
+			Assert.Equal("BoundingBox {x:10, y:20, width:3, height:3}", box.ToString());
+			box.Adjust(11, 21, 12, 22);
+			Assert.Equal("BoundingBox {x:10, y:20, width:3, height:3}", box.ToString());
+			box.Adjust(9, 21, 10, 24);
+			Assert.Equal("BoundingBox {x:9, y:20, width:4, height:5}", box.ToString());
 		}
 
 		[Fact]

@@ -45,7 +45,7 @@ namespace Zalvivo.Sim
 
 		public void Set(int x1, int y1)
 		{
-			SetBounds(x1, y1, x1 + width, y1 + height);
+			SetBounds(x1, y1, width, height);
 		}
 
 		/// <summary>
@@ -85,7 +85,7 @@ namespace Zalvivo.Sim
 			x2 = (int)Math.Max(x + width - 1, x2);
 			y2 = (int)Math.Max(y + height - 1, y2);
 
-			SetBounds(x1, y1, x2 - x1, y2 - y1);
+			SetBounds(x1, y1, x2 - x1 + 1, y2 - y1 + 1);
 		}
 
 		public void Adjust(Point p1, Point p2)

@@ -321,7 +321,7 @@ namespace Zalvivo.Sim
 					{
 						if (!closure[ce.GetNode(j)])
 						{
-							closureChanged = closure[ce.GetNode(j)] = ce.HasGroundConnection(j);
+							closureChanged |= closure[ce.GetNode(j)] = ce.HasGroundConnection(j);
 						}
 						else
 						{

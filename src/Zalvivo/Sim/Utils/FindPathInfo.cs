@@ -38,14 +38,16 @@ namespace Zalvivo.Sim.Utils
             }));
             checkDepth = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
             {
-                depth--;
-                // For integer depth this selector is 0 only when depth == 1. For example, depth -1
-                // gives |-2| = 2, clamped to 1.
+                // For integer depth this selector is 0 only when depth == 0, the limit used up. A
+                // negative depth (no limit) never reaches 0.
                 return (int)Mathf.Clamp01((float)Mathf.Abs(depth));
             })).Left((Func<int, int, bool>)((n1, depth) =>
             {
                 return false;
-            })).Right((Func<int, int, bool>)checkUsed.Validate);
+            })).Right((Func<int, int, bool>)((n1, depth) =>
+            {
+                return checkUsed.Validate(n1, depth - 1);
+            }));
             checkDest = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
             {
                 // Selector is 0 only when n1 == dest; any other node gives 1.
