@@ -27,4 +27,12 @@ public class DataTests
 		Object.Destroy(game);
 		Object.Destroy(pool.gameObject);
 	}
+
+	[Fact]
+	public void ADecorCloneKeepsItsRotationAndGeneralizedName()
+	{
+		var decor = new DecorDefinition { Type = EntityType.DECOR | EntityType.SMALL | EntityType.FOREST, Rotation = 2, LocalizedGeneralizedName = 7106 }.Clone();
+		Assert.Equal(2, decor.Rotation);
+		Assert.Equal(7106, decor.LocalizedGeneralizedName);
+	}
 }

@@ -103,5 +103,12 @@ namespace Game.Tests
 			// Held within the level's bounds radius (8, times 0.7 zoomed out).
 			Assert.InRange(Math.Sqrt(c.x * c.x + c.z * c.z), 4, 5.7);
 		}
+
+		[Fact]
+		public void TheGroundAndEntitiesMasksSelectTheirOwnLayers()
+		{
+			Assert.True(Zalvivo.Utils.LayerMaskUtils.Contains(Zalvivo.Utils.LayerMaskUtils.groundMask, UnityEngine.LayerMask.NameToLayer("Ground")));
+			Assert.True(Zalvivo.Utils.LayerMaskUtils.Contains(Zalvivo.Utils.LayerMaskUtils.entitiesMask, UnityEngine.LayerMask.NameToLayer("Entities")));
+		}
 	}
 }

@@ -186,4 +186,111 @@ namespace Game.Tests
 			Assert.DoesNotContain("[ModalWindow]", s[4]);
 		}
 	}
+
+	// Panels and node-map parts built in this process, for what the start's scenes never lay out (a chained dialog,
+	// a button with an icon, a gate opened before its stars, a destroyed node map).
+	[Collection("Game")]
+	public class PanelPartsTests
+	{
+		static T Add<T>(string name, UnityEngine.Transform parent) where T : UnityEngine.Component
+		{
+			var go = new UnityEngine.GameObject(name);
+			go.AddComponent<UnityEngine.RectTransform>().SetParent(parent, false);
+			return go.GetComponent<T>() ?? go.AddComponent<T>();
+		}
+
+		static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+		}
+
+		[Fact]
+		public void ADialogOpenedFromAnotherDialogsOkOrCancelKeepsItsOwnCallback()
+		{
+			var root = new UnityEngine.GameObject("ModalRoot");
+			root.SetActive(false);
+			var modal = Add<Zalvivo.UI.ModalWindow>("ModalWindow", root.transform);
+			modal.message = Add<TMPro.TextMeshProUGUI>("message", modal.transform);
+			modal.btnOK = Add<UnityEngine.UI.Button>("OK", modal.transform);
+			modal.labelBtnOK = Add<UnityEngine.UI.Text>("Text", modal.btnOK.transform);
+			modal.btnCancel = Add<UnityEngine.UI.Button>("Cancel", modal.transform);
+			modal.labelBtnCancel = Add<UnityEngine.UI.Text>("Text", modal.btnCancel.transform);
+			modal.background = Add<UnityEngine.UI.Image>("background", modal.transform);
+			root.SetActive(true);
+
+			var pressed = new List<string>();
+			SollaVik.Messenger.Dispatch(new Zalvivo.COpenModalWindow { OnOK = () => SollaVik.Messenger.Dispatch(new Zalvivo.COpenModalWindow { OnOK = () => pressed.Add("second OK") }) });
+			modal.btnOK.onClick.Invoke();
+			modal.btnOK.onClick.Invoke();
+			SollaVik.Messenger.Dispatch(new Zalvivo.COpenModalWindow { showCancel = true, OnCancel = () => SollaVik.Messenger.Dispatch(new Zalvivo.COpenModalWindow { showCancel = true, OnCancel = () => pressed.Add("second Cancel") }) });
+			modal.btnCancel.onClick.Invoke();
+			modal.btnCancel.onClick.Invoke();
+			Assert.Equal(new[] { "second OK", "second Cancel" }, pressed);
+			UnityEngine.Object.DestroyImmediate(root);
+		}
+
+		[Fact]
+		public void ATextBoxWhoseButtonHasAnIconAfterItsLabelShowsTheLabel()
+		{
+			var root = new UnityEngine.GameObject("TextboxRoot");
+			root.SetActive(false);
+			root.AddComponent<UnityEngine.Canvas>();
+			var box = Add<Zalvivo.UI.Textbox>("Textbox", root.transform);
+			box.scaler = root.AddComponent<UnityEngine.UI.CanvasScaler>();
+			box.square = Add<UnityEngine.RectTransform>("square", box.transform);
+			box.arrow = Add<UnityEngine.RectTransform>("arrow", box.transform);
+			box.text = Add<UnityEngine.UI.Text>("text", box.transform);
+			box.button = Add<UnityEngine.UI.Button>("button", box.transform);
+			var label = Add<UnityEngine.UI.Text>("label", box.button.transform);
+			Add<UnityEngine.UI.Image>("icon", box.button.transform);
+			root.SetActive(true);
+
+			SollaVik.Messenger.Dispatch(new Zalvivo.CShowTextBox { uiElement = box.square, text = "Build a cable", buttonLabel = "Next", showButton = true });
+			Assert.Equal("Next", label.text);
+			UnityEngine.Object.DestroyImmediate(root);
+		}
+
+		[Fact]
+		public void AGateOpenedBeforeItsStarsStaysClosedUntilTheyAreComplete()
+		{
+			var root = new UnityEngine.GameObject("GateRoot");
+			root.SetActive(false);
+			var gate = Add<Zalvivo.NodeMenu.NodeGateBehaviour>("Gate", root.transform);
+			Set(gate, "requiredStars", 10);
+			Set(gate, "animator", Add<UnityEngine.Animator>("Padlock", gate.transform));
+			Set(gate, "label", Add<TMPro.TextMeshPro>("label", gate.transform));
+			Set(gate, "diamond", Add<UnityEngine.SpriteRenderer>("diamond", gate.transform));
+			var lines = gate.GetType().GetField("powerLines", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(gate);
+			Set(lines, "linesParent", gate.transform);
+			int opened = 0;
+			((UnityEngine.Events.UnityEvent)gate.GetType().GetField("onOpenGate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(gate)).AddListener(() => opened++);
+			root.SetActive(true);
+
+			gate.OpenNode();
+			gate.AddStars(3);
+			Assert.Equal(0, opened);
+			gate.AddStars(10);
+			Assert.Equal(1, opened);
+			UnityEngine.Object.DestroyImmediate(root);
+		}
+
+		[Fact]
+		public void ADestroyedNodeMapLeavesNoListenersBehind()
+		{
+			var cam = new UnityEngine.GameObject("NodeMapCamera").AddComponent<UnityEngine.Camera>();
+			cam.gameObject.AddComponent<UnityEngine.EventSystems.PhysicsRaycaster>();
+			cam.enabled = false;
+			var map = new UnityEngine.GameObject("NodeMap");
+			map.SetActive(false);
+			Set(map.AddComponent<Zalvivo.NodeMenu.NodeMap>(), "cam", cam);
+			var gates = map.AddComponent<Zalvivo.NodeMenu.NodeMapGates>();
+			var follow = map.AddComponent<Zalvivo.NodeMenu.NodeMapCameraFollow>();
+			map.SetActive(true);
+
+			UnityEngine.Object.DestroyImmediate(map);
+			var lookup = (System.Collections.IDictionary)typeof(SollaVik.Messenger).GetField("delegateNonPersistentLookup", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			Assert.DoesNotContain(lookup.Keys.Cast<Delegate>(), d => d.Target == (object)gates || d.Target == (object)follow);
+			UnityEngine.Object.DestroyImmediate(cam.gameObject);
+		}
+	}
 }

@@ -118,4 +118,38 @@ namespace Game.Tests
 			Assert.Contains("Gate_1: 7 stars to go, locked", output);
 		}
 	}
+
+	// The ad manager in this process with an ad that plays: the clock and the random group are the engine's statics.
+	[Collection("Game")]
+	public class AdsManagerTests
+	{
+		class Prefs : IPrefs
+		{
+			readonly System.Collections.Generic.Dictionary<string, object> values = new System.Collections.Generic.Dictionary<string, object> { { "SB_COUNTRY", "SE" } };
+			public bool HasKey(string key) { return values.ContainsKey(key); }
+			public int GetInt(string key) { return (int)values[key]; }
+			public void SetInt(string key, int value) { values[key] = value; }
+			public string GetString(string key) { return (string)values[key]; }
+			public void SetString(string key, string value) { values[key] = value; }
+		}
+
+		class ReadyAds : IAds
+		{
+			public bool Play(string placementID) { return true; }
+		}
+
+		[Fact]
+		public void AnAdSkippedAfterFiveSecondsReportsFiveSecondsShown()
+		{
+			var ads = new Zalvivo.AdsManager();
+			int shown = -1;
+			ads.OnAdSkipped((group, seconds) => shown = seconds);
+			ads.Create(new Prefs(), null, new ReadyAds());
+			// Two free levels, then the ad plays.
+			for (int i = 0; i < 3; i++) ads.OnShowAd(new Zalvivo.CShowAd());
+			UnityEngine.Time.Advance(5.5f);
+			ads.OnAdSkipped();
+			Assert.Equal(5, shown);
+		}
+	}
 }

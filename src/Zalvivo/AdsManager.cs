@@ -214,9 +214,8 @@ namespace Zalvivo
 
         int GetDisplayTime()
         {
-            // Seconds since the last ad began, as playTime is set to start plus 120; for a skip at
-            // 5 s that gives -115.
-            return (int)(Time.time - playTime);
+            // Seconds since the last ad began; playTime is set to its start plus the cool-down.
+            return (int)(Time.time - (playTime - minWaitTime));
         }
 
         int GetGroup(string key)

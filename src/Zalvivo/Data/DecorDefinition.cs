@@ -23,8 +23,7 @@ namespace Zalvivo.Data
 
 		public override IGameEntityDefinition Clone()
 		{
-			// Copies its own fields in place of CloneInTo; LocalizedGeneralizedName and Rotation
-			// are not copied.
+			// Copies its own fields in place of CloneInTo.
 			var d = new DecorDefinition()
 			{
 				Type = this.Type,
@@ -33,7 +32,9 @@ namespace Zalvivo.Data
 				PrefabName = this.PrefabName,
 				ThumbnailName = this.ThumbnailName,
 				LocalizedName = this.LocalizedName,
-				Coord = this.Coord
+				LocalizedGeneralizedName = this.LocalizedGeneralizedName,
+				Coord = this.Coord,
+				Rotation = this.Rotation
 			};
 
 			return d;

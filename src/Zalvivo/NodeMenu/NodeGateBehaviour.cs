@@ -87,7 +87,7 @@ namespace Zalvivo.NodeMenu {
                 Unlock(false);
             }
 
-            if (opened) OpenGate();
+            if (opened && IsComplete()) OpenGate();
         }
 
         public void AddStar(bool animate = true)

@@ -153,8 +153,8 @@ namespace Zalvivo.NodeMenu {
 
         public NodeMap SetCameraAspectRatio(float aspectRatio)
         {
-            cam.aspect = aspectRatio;
             cam.ResetAspect();
+            cam.aspect = aspectRatio;
             return this;
         }
 

@@ -24,6 +24,11 @@ namespace Zalvivo.NodeMenu {
             Messenger.AddListener<NNodeStarAnimDone>(OnAnimDone);
         }
 
+        private void OnDestroy()
+        {
+            Messenger.RemoveListener<NNodeStarAnimDone>(OnAnimDone);
+        }
+
         /// <summary>
         /// The camera focuses on the gate and keeps the star's start point so it can return there;
         /// input stays locked until NNodeStarAnimDone arrives.

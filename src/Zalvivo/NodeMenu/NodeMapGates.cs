@@ -18,6 +18,11 @@ namespace Zalvivo.NodeMenu {
             Messenger.AddListener<NSetupComplete>(OnSetupComplete);
         }
 
+        private void OnDestroy()
+        {
+            Messenger.RemoveListener<NSetupComplete>(OnSetupComplete);
+        }
+
         /// <summary>
         /// Saved stars are filled into gates in order, each up to its requirement. E.g. with 7
         /// stars and requirements 5 and 5, the gates get 5 and 2.

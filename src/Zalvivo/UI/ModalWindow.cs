@@ -55,13 +55,14 @@ namespace Zalvivo.UI
 		private void OnClickOK()
 		{
 			// Hides before the callback so a callback that opens another dialog isn't hidden right
-			// away; the callback is cleared afterwards so it fires only once.
+			// away; the callback is cleared before it runs so it fires only once and a dialog it
+			// opens keeps its own.
 			Hide();
 
-			if (onOKCallback != null)
-				onOKCallback();
-
+			var callback = onOKCallback;
 			onOKCallback = null;
+			if (callback != null)
+				callback();
 		}
 
 		private void VoidClick()
@@ -72,10 +73,10 @@ namespace Zalvivo.UI
 		{
 			Hide();
 
-			if (onCancelCallback != null)
-				onCancelCallback();
-
+			var callback = onCancelCallback;
 			onCancelCallback = null;
+			if (callback != null)
+				callback();
 		}
 	}
 }

@@ -48,9 +48,9 @@ namespace Zalvivo.UI
 			foreach (Transform child in button.transform)
 			{
 				buttonLabel = child.GetComponent<Text>();
-				if (buttonLabel == null)
+				if (buttonLabel != null)
 				{
-					continue;
+					break;
 				}
 			}
 

@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Zalvivo.Utils {
 
     public class LayerMaskUtils {
-        public static LayerMask groundMask = LayerMask.NameToLayer("Ground");
-        public static LayerMask entitiesMask = LayerMask.NameToLayer("Entities");
+        public static LayerMask groundMask = 1 << LayerMask.NameToLayer("Ground");
+        public static LayerMask entitiesMask = 1 << LayerMask.NameToLayer("Entities");
 
         public LayerMaskUtils() {
         }
