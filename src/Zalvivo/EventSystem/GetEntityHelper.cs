@@ -119,9 +119,7 @@ namespace Zalvivo.EventSystem
 				return null;
 			}
 
-			// Rounding makes the first and last entries half as likely as the others. For a count
-			// of 3, index 0 occurs for values below 0.25.
-			var index = Mathf.RoundToInt(UnityEngine.Random.value * (stageEntities.Count-1));
+			var index = UnityEngine.Random.Range(0, stageEntities.Count);
 			return stageEntities[index];
 		}
 	}

@@ -42,6 +42,8 @@ namespace Zalvivo.Helpers {
 		public SceneLoader LoadAsync(SceneName name, LoadSceneMode mode = LoadSceneMode.Additive) {
 			// Unknown scene keys are ignored silently.
 			if (!sceneNames.ContainsKey(name)) return this;
+			// A new batch starts with an empty scene list.
+			if (numLoaders == 0) mAllScenesLoaded.scenes.Clear();
 
 			LoadOperation op = new LoadOperation {
 				name = name,
@@ -64,8 +66,6 @@ namespace Zalvivo.Helpers {
 					loaders.RemoveAt(i);
 
 					Scene s = SceneManager.GetSceneByName(sceneNames[sceneName]);
-					// The scene list is never cleared, so later batches are added on top of
-					// earlier ones.
 					mAllScenesLoaded.scenes.Add(s);
 
 					mSceneLoaded.sceneName = sceneName;

@@ -221,7 +221,7 @@ namespace Zalvivo.UI
 
 			var levelList = modules.saveData.LevelList;
 			// A cap of zero or less means every level in the save list gets a button.
-			int levelsToDistribute = defaults.playableLevelsCap <= 0 ? levelList.Count : defaults.playableLevelsCap;
+			int levelsToDistribute = defaults.playableLevelsCap <= 0 ? levelList.Count : Mathf.Min(defaults.playableLevelsCap, levelList.Count);
 
 			levelButtons.Capacity = levelsToDistribute;
 			// Rounds up so a partial last grid still exists, e.g. 10 levels at 4 per grid make 3

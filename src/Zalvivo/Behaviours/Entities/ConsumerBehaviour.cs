@@ -95,7 +95,7 @@ namespace Zalvivo.Behaviours.Entities
 
     public LineData GetLine(int n)
     {
-      return _lines.Count >= n ? _lines[n] : null;
+      return _lines.Count > n ? _lines[n] : null;
     }
 
     public void SetLine(int n, LineData value)
@@ -106,7 +106,7 @@ namespace Zalvivo.Behaviours.Entities
         _lines[n] = value;
     }
 
-    public void ClearLine(int n) { if (_lines.Count >= n) _lines[n] = null; }
+    public void ClearLine(int n) { if (_lines.Count > n) _lines[n] = null; }
 
     /// <summary>
     /// Runs on every enable, so the window and wire lists start empty each time. Window state
@@ -118,6 +118,7 @@ namespace Zalvivo.Behaviours.Entities
       consumptionChanged = new NConsumptionChanged();
 
       // Initialize lists.
+      hasWindows = false;
       windows = new List<Renderer>(20);
       windowsDark = new List<Renderer>(20);
       windowsLit = new List<Renderer>(20);

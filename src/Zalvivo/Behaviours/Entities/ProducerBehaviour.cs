@@ -109,7 +109,7 @@ namespace Zalvivo.Behaviours.Entities
 
     public LineData GetLine(int n)
     {
-      return _lines.Count >= n ? _lines[n] : null;
+      return _lines.Count > n ? _lines[n] : null;
     }
 
     public void SetLine(int n, LineData value)
@@ -120,7 +120,7 @@ namespace Zalvivo.Behaviours.Entities
         _lines[n] = value;
     }
 
-    public void ClearLine(int n) { if (_lines.Count >= n) _lines[n] = null; }
+    public void ClearLine(int n) { if (_lines.Count > n) _lines[n] = null; }
     
     private Transform _wireHolder;
     public Transform WireHolder { get { return _wireHolder; } }

@@ -219,7 +219,7 @@ namespace Zalvivo.Behaviours.Entities
 
     public LineData GetLine(int n)
     {
-      return _lines.Count >= n ? _lines[n] : null;
+      return _lines.Count > n ? _lines[n] : null;
     }
 
     public void SetLine(int n, LineData value)
@@ -230,6 +230,6 @@ namespace Zalvivo.Behaviours.Entities
         _lines[n] = value;
     }
 
-    public void ClearLine(int n) { if (_lines.Count >= n) _lines[n] = null; }
+    public void ClearLine(int n) { if (_lines.Count > n) _lines[n] = null; }
   }
 }

@@ -45,9 +45,7 @@ namespace Zalvivo.Behaviours.Entities
 		private List<LineData> _lines;
 		public LineData GetLine(int n)
 		{
-			// The bound check lets n equal Count through, so callers must keep n below the list
-			// size.
-			return _lines.Count >= n ? _lines[n] : null;
+			return _lines.Count > n ? _lines[n] : null;
 		}
 
 		public void SetLine(int n, LineData value)
@@ -65,7 +63,7 @@ namespace Zalvivo.Behaviours.Entities
 
 		public void ClearLine(int n)
 		{
-			if (_lines.Count < n)
+			if (_lines.Count <= n)
 				return;
 
 			_lines[n] = null;
