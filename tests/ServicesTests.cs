@@ -118,4 +118,45 @@ namespace Game.Tests
 			Assert.Contains("Gate_1: 7 stars to go, locked", output);
 		}
 	}
+
+	// The audio hooks' fades in this process: the volume buses and the message bus are statics.
+	[Collection("Game")]
+	public class AudioFadeTests
+	{
+		[Fact]
+		public void PauseAndUnloadFadesGiveEachBusBackItsOwnVolume()
+		{
+			var buses = Zalvivo.Managers.AudioManager.ObjectReferences;
+			var pause = new Zalvivo.NEnterPanel { type = Zalvivo.UI.UIPanelType.MENU_PAUSE };
+			var resume = new Zalvivo.NExitPanel { type = Zalvivo.UI.UIPanelType.MENU_PAUSE };
+			buses.AmbController.SetVolume(0.5f);
+			new Zalvivo.Managers.AudioHooks();
+			try
+			{
+				// Paused, then left to the menu (unloaded) and the pause panel closed: both volumes come back.
+				SollaVik.Messenger.Dispatch(pause);
+				UnityEngine.EngineLoop.Step();
+				SollaVik.Messenger.Dispatch(new Zalvivo.NLevelBeforeUnloading());
+				SollaVik.Messenger.Dispatch(resume);
+				UnityEngine.EngineLoop.Run(2f);
+				Assert.Equal(1f, buses.SFXController.Volume);
+				Assert.Equal(0.5f, buses.AmbController.Volume);
+				// Paused during the unload's fade-out: silent while paused, the volumes from before it when resumed.
+				SollaVik.Messenger.Dispatch(new Zalvivo.NLevelBeforeUnloading());
+				UnityEngine.EngineLoop.Run(0.5f);
+				SollaVik.Messenger.Dispatch(pause);
+				UnityEngine.EngineLoop.Run(0.5f);
+				Assert.Equal(0f, buses.SFXController.Volume);
+				SollaVik.Messenger.Dispatch(resume);
+				UnityEngine.EngineLoop.Step();
+				Assert.Equal(1f, buses.SFXController.Volume);
+				Assert.Equal(0.5f, buses.AmbController.Volume);
+			}
+			finally
+			{
+				buses.SFXController.SetVolume(1f);
+				buses.AmbController.SetVolume(1f);
+			}
+		}
+	}
 }

@@ -27,6 +27,13 @@ namespace Zalvivo.Managers
 		public float LevelsVolume = 1f;
 
 		/// <summary>
+		/// The running fade, and how far up it has brought the buses (1 at the saved volumes, 0
+		/// silent). A new fade stops the running one; the volumes are saved only at 1.
+		/// </summary>
+		Coroutine transition;
+		float level = 1f;
+
+		/// <summary>
 		/// Objects with a running Tension loop. Tracking them gives each object one loop and lets
 		/// all of them be stopped on unload.
 		/// </summary>
@@ -801,12 +808,15 @@ namespace Zalvivo.Managers
 			{
 				case UIPanelType.MENU_PAUSE:
 					{
-						// Pause saves the current volumes for OnExitPanel, then drops both buses
-						// to 0 at once.
-						SFXVolume = AudioManager.ObjectReferences.SFXController.Volume;
-						AmbVolume = AudioManager.ObjectReferences.AmbController.Volume;
+						// Pause saves the current volumes for OnExitPanel, unless a fade has them
+						// away from the saved ones, then drops both buses to 0 at once.
+						if (level >= 1f)
+						{
+							SFXVolume = AudioManager.ObjectReferences.SFXController.Volume;
+							AmbVolume = AudioManager.ObjectReferences.AmbController.Volume;
+						}
 
-						TransitionSound(SFXVolume, 0, 0f);
+						TransitionSound(level, 0, 0f);
 					}
 					break;
 			}
@@ -818,8 +828,8 @@ namespace Zalvivo.Managers
 			{
 				case UIPanelType.MENU_PAUSE:
 					{
-						// With a duration of 0, SFXVolume is restored on the first frame.
-						TransitionSound(0, SFXVolume, 0.0f);
+						// With a duration of 0, the saved volumes are restored on the first frame.
+						TransitionSound(0, 1, 0.0f);
 					}
 					break;
 			}
@@ -835,12 +845,15 @@ namespace Zalvivo.Managers
 
 		private void MuteSounds()
 		{
-			SFXVolume = AudioManager.ObjectReferences.SFXController.Volume;
-			AmbVolume = AudioManager.ObjectReferences.AmbController.Volume;
+			if (level >= 1f)
+			{
+				SFXVolume = AudioManager.ObjectReferences.SFXController.Volume;
+				AmbVolume = AudioManager.ObjectReferences.AmbController.Volume;
+			}
 
-			// The current volumes are captured first so UnMuteSounds can fade back to them. The
-			// fade out takes 1.2 seconds.
-			TransitionSound(SFXVolume, 0, 1.2f);
+			// The current volumes are captured first (unless a fade or pause has the buses away
+			// from them) so UnMuteSounds can fade back to them. The fade out takes 1.2 seconds.
+			TransitionSound(level, 0, 1.2f);
 		}
 
 		private void UnMuteSounds()
@@ -850,15 +863,16 @@ namespace Zalvivo.Managers
 			if (SFXVolume < 0.01 && AmbVolume < 0.01)
 				return;
 
-			// Fades in over 3 seconds to the SFX volume saved by the last MuteSounds or pause.
-			TransitionSound(0, SFXVolume, 3);
+			// Fades in over 3 seconds to the volumes saved by the last MuteSounds or pause.
+			TransitionSound(0, 1, 3);
 		}
 
 		private void TransitionSound(float start, float end, float duration)
 		{
 			// AudioHooks is not a MonoBehaviour, so the fade runs as a coroutine on the
 			// CoroutineHelper singleton.
-			MonoSingleton<CoroutineHelper>.instance.StartCoroutine(Transition(start, end, duration));
+			if (transition != null) MonoSingleton<CoroutineHelper>.instance.StopCoroutine(transition);
+			transition = MonoSingleton<CoroutineHelper>.instance.StartCoroutine(Transition(start, end, duration));
 		}
 
 		IEnumerator Transition(float start, float end, float duration)
@@ -873,11 +887,10 @@ namespace Zalvivo.Managers
 				if (t >= 1.0f)
 					t = 1.0f;
 
-				float changeValue = Mathf.Lerp(start,end , t);
-				// Both buses get the same value, so the ambient bus also fades to SFXVolume.
-				// AmbVolume is only read by the check in UnMuteSounds.
-				AudioManager.ObjectReferences.SFXController.SetVolume(changeValue);
-				AudioManager.ObjectReferences.AmbController.SetVolume(changeValue);
+				level = Mathf.Lerp(start,end , t);
+				// Each bus fades between silence and its own saved volume.
+				AudioManager.ObjectReferences.SFXController.SetVolume(level * SFXVolume);
+				AudioManager.ObjectReferences.AmbController.SetVolume(level * AmbVolume);
 				yield return null;
 			}
 		}
