@@ -206,4 +206,21 @@ namespace Game.Tests
 			Assert.DoesNotContain("Exception", output);
 		}
 	}
+
+	// The repairer on the message bus in this process.
+	[Collection("Game")]
+	public class RepairerTests
+	{
+		[Fact]
+		public void ADisposedRepairerTakesNoMoreRepairRequests()
+		{
+			int asked = 0;
+			SollaVik.Messenger.MessageDelegate<Zalvivo.QCurrencyAvailable> onAsk = m => asked++;
+			SollaVik.Messenger.AddListener(onAsk);
+			new Zalvivo.Managers.EntityRepairer().Dispose();
+			SollaVik.Messenger.Dispatch(new Zalvivo.QRepairRequest());
+			SollaVik.Messenger.RemoveListener(onAsk);
+			Assert.Equal(0, asked);
+		}
+	}
 }

@@ -31,7 +31,8 @@ namespace Zalvivo.Managers
 
         public void Dispose()
         {
-
+            Messenger.RemoveListener<QRepairRequest>(OnRepairRequest);
+            Messenger.RemoveListener<NLevelUnloading>(OnUnloadLevel);
         }
 
         public void Update()
