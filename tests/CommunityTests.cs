@@ -54,10 +54,11 @@ namespace Game.Tests
 			return JObject.Parse(http.Send(req).Content.ReadAsStringAsync().Result);
 		}
 
-		// Stores a bundled level under this name; its hash.
-		public string Seed(string name)
+		// Stores a bundled level under this name, with one more piece at the head of its stage if given; its hash.
+		public string Seed(string name, string piece = null)
 		{
 			var data = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Levels", "01_01_first_light.json"));
+			if (piece != null) data = data.Replace("\"stage\": [", "\"stage\": [" + piece + ",");
 			var link = (string)Post("AddLevelData", "data", data, "name", name)["commands"][0]["value"];
 			return link.Substring(Url.Length);
 		}
@@ -112,6 +113,17 @@ namespace Game.Tests
 			var output = PlayerRun.RunWith(new Dictionary<string, string> { { "SELVALIN_SERVER", server.Url }, { "FIREBASE_DEEP_LINK", server.Url + hash } },
 				PlayerRun.NewSaveDir(), "wait 6", "show");
 			Assert.Contains("Trying to start level from hash: " + hash, output);
+			Assert.Contains("levelName: Community level", output);
+		}
+
+		[Fact]
+		public void ALinkedLevelWithAPieceThatHasNoPoolHereLoadsWithoutIt()
+		{
+			var hash = server.Seed("Bird", "{\"$type\": \"Zalvivo.Data.DecorDefinition\", \"_type\": \"DECOR, SMALL, BIRD\", \"_coord\": {\"x\": 18, \"y\": 15}}");
+			var output = PlayerRun.RunWith(new Dictionary<string, string> { { "SELVALIN_SERVER", server.Url }, { "FIREBASE_DEEP_LINK", server.Url + hash } },
+				PlayerRun.NewSaveDir(), "wait 6", "show");
+			Assert.Contains("could not find a pool for SMALL, DECOR, BIRD", output);
+			Assert.DoesNotContain("Exception", output);
 			Assert.Contains("levelName: Community level", output);
 		}
 

@@ -679,9 +679,10 @@ namespace Zalvivo.Managers
 
             foreach (var definition in stage)
             {
-                // Spawn uses the definition's defaults; a null result from a missing pool is
-                // passed on here unchanged.
-                PlaceOnBoard(Spawn(definition), definition.Coord);
+                // Spawn uses the definition's defaults; a definition it cannot spawn (no pool)
+                // is left off the board after Spawn's warning.
+                IGameEntityBehaviour entity = Spawn(definition);
+                if (entity != null) PlaceOnBoard(entity, definition.Coord);
             }
         }
 
