@@ -873,13 +873,19 @@ namespace Zalvivo.Managers
             }
 
             CableBehaviour cableBeh = other as CableBehaviour;
+            TransformerBehaviour transformerBeh = other as TransformerBehaviour;
             Resistor tempRes;
 
-            // Only cable neighbours keep resistor lists here; transformer resistors are removed
-            // separately in RemoveEntity.
+            // Cable and transformer neighbours both keep resistor lists, so the cut wires leave
+            // either.
             foreach (CircuitElement ce in elements)
             {
                 tempRes = ce as Resistor;
+
+                if (transformerBeh != null && tempRes != null)
+                {
+                    transformerBeh.RemoveResistor(tempRes);
+                }
 
                 if (cableBeh == null)
                 {
