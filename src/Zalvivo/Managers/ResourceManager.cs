@@ -127,9 +127,13 @@ namespace Zalvivo.Managers
             Resources.UnloadAsset(level);
         }
 
+        /// <summary>
+        /// A prefab cannot be unloaded on its own: it goes with the other unused assets once
+        /// nothing refers to it.
+        /// </summary>
         public static void UnloadPrefab(GameObject instance)
         {
-            Resources.UnloadAsset(instance);
+            Resources.UnloadUnusedAssets();
         }
 
         public static GameObject LoadPrefab(string name)
