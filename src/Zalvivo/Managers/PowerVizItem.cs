@@ -512,7 +512,9 @@ namespace Zalvivo.Managers
             }
 
             // Both caches are cleared so that the next CreateMesh calls can Add under the same
-            // keys. The mesh objects themselves are not destroyed here.
+            // keys. The meshes made here go with them; the shared loaded DottedLine stays.
+            foreach (Mesh mesh in _meshes.Values)
+                if (mesh != null && mesh.name != "DottedLine") Destroy(mesh);
             _meshes.Clear();
             _colours.Clear();
         }
