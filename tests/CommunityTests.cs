@@ -149,6 +149,35 @@ namespace Game.Tests
 			Assert.DoesNotContain("Exception", output);
 		}
 
+		// A server that answers every call with an HTML error page: the calls fail and the next ones still go out.
+		[Fact]
+		public void ErrorPageInsteadOfJsonGivesAnAlertAndLaterCallsStillGoOut()
+		{
+			var free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			var url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+			free.Stop();
+			var listener = new HttpListener();
+			listener.Prefixes.Add(url);
+			listener.Start();
+			new Thread(() => {
+				try {
+					while (true) {
+						var c = listener.GetContext();
+						c.Response.StatusCode = 502;
+						var body = Encoding.UTF8.GetBytes("<html><body>Bad Gateway</body></html>");
+						c.Response.OutputStream.Write(body, 0, body.Length);
+						c.Response.Close();
+					}
+				} catch (HttpListenerException) { }
+			}) { IsBackground = true }.Start();
+			var output = PlayerRun.RunWith(new Dictionary<string, string> { { "SELVALIN_SERVER", url } }, PlayerRun.NewSaveDir(),
+				"wait 6", "click Community", "wait 2", "alert OK", "click Random", "wait 2");
+			listener.Stop();
+			Assert.Contains("Alert: No connection - Could not get the community levels", output);
+			Assert.Contains("SelvaLin: Failed to parse server response", output.Substring(output.IndexOf("> click Random")));
+		}
+
 		static string Regex(string s) { return System.Text.RegularExpressions.Regex.Escape(s); }
 	}
 }

@@ -384,14 +384,23 @@ namespace SelvaLin
                 D.Log(jsonString);
             }
 
-            BackendResponse newRes = JsonUtility.FromJson<BackendResponse>(jsonString);
-            if (newRes != null && newRes.type == 1)
+            BackendResponse newRes;
+            try
             {
-                newRes = JsonUtility.FromJson<LevelResponseData>(jsonString);
+                newRes = JsonUtility.FromJson<BackendResponse>(jsonString);
+                if (newRes != null && newRes.type == 1)
+                {
+                    newRes = JsonUtility.FromJson<LevelResponseData>(jsonString);
+                }
+                else if(newRes != null && newRes.type == 2)
+                {
+                    newRes = JsonUtility.FromJson<LevelListData>(jsonString);
+                }
             }
-            else if(newRes != null && newRes.type == 2)
+            catch (ArgumentException)
             {
-                newRes = JsonUtility.FromJson<LevelListData>(jsonString);
+                // A body that is no JSON, such as an HTML error page, counts as unparsed.
+                return null;
             }
 
             if (newRes == null)
