@@ -104,4 +104,28 @@ namespace Game.Tests
 			Assert.InRange(Math.Sqrt(c.x * c.x + c.z * c.z), 4, 5.7);
 		}
 	}
+
+	// The camera rig built in this process (the bus is static): run with the other tests that use the engine.
+	[Collection("Game")]
+	public class CameraZoomTests
+	{
+		[Fact]
+		public void ZoomOfAnOrthographicCameraIsAnnouncedToo()
+		{
+			var rig = new UnityEngine.GameObject("OrthographicRig");
+			var cam = new UnityEngine.GameObject("Camera");
+			cam.transform.SetParent(rig.transform);
+			cam.AddComponent<UnityEngine.Camera>().orthographic = true;
+			cam.AddComponent<SyvoTra.TouchInputController>();
+			var touchCamera = cam.AddComponent<SyvoTra.MobileTouchCamera>();
+			float announced = -1;
+			SollaVik.Messenger.MessageDelegate<Zalvivo.NCameraZoomChange> onZoom = m => announced = m.cameraZoom;
+			SollaVik.Messenger.AddListener(onZoom);
+
+			touchCamera.CamZoom = 6;
+			SollaVik.Messenger.RemoveListener(onZoom);
+			UnityEngine.Object.DestroyImmediate(rig);
+			Assert.Equal(0.75f, announced);
+		}
+	}
 }

@@ -81,10 +81,9 @@ public float CamZoom {
     set {
         if( Cam.orthographic )
             Cam.orthographicSize = value;
-        else {
+        else
             Cam.fieldOfView = value;
-            DispatchZoomEvent();
-        }
+        DispatchZoomEvent();
     }
 }
 
