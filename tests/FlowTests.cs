@@ -87,4 +87,26 @@ namespace Game.Tests
 			Assert.DoesNotContain("Exception", output);
 		}
 	}
+
+	// The clock's component run frame by frame in this process (the clock is static): with the other tests that use the engine.
+	[Collection("Game")]
+	public class GameClockTests
+	{
+		[Fact]
+		public void PausedFlagOfTheClockComponentPausesAndResumesTheClock()
+		{
+			var go = new UnityEngine.GameObject("Clock");
+			var clock = go.AddComponent<SollaVik.HyperTimeBehaviour>();
+			UnityEngine.EngineLoop.Step();
+
+			clock.paused = true;
+			UnityEngine.EngineLoop.Step();
+			bool pausedByFlag = SollaVik.HyperTime.paused;
+			clock.paused = false;
+			UnityEngine.EngineLoop.Step();
+			UnityEngine.Object.DestroyImmediate(go);
+			Assert.True(pausedByFlag);
+			Assert.False(SollaVik.HyperTime.paused);
+		}
+	}
 }

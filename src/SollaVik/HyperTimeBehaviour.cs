@@ -21,7 +21,10 @@ namespace SollaVik {
 		}
 
 		void Update () {
-			paused = HyperTime.paused;
+			// The clock's state is taken unless the flag was set here since the last frame.
+			if(t_paused == paused) {
+				paused = HyperTime.paused;
+			}
 			// Calls Pause or Start only on a change, so Start does not reset previousTime every
 			// frame.
 			if(t_paused != paused) {
@@ -35,6 +38,10 @@ namespace SollaVik {
 			}
 
 			HyperTime.Update();
+		}
+
+		void OnDestroy() {
+			HyperTime.OnPaused -= OnPaused;
 		}
 
 		void OnApplicationFocus (bool hasFocus)
