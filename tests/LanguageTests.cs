@@ -75,4 +75,29 @@ namespace Game.Tests
 			Assert.Null(LocalizationHelper.GetLocals(german));
 		}
 	}
+
+	// Loc is a static facade: with the other tests that use the engine's statics.
+	[Collection("Game")]
+	public class LocTests
+	{
+		// The text's own subscribers, the no-op it starts with included.
+		static int Subscribers(Localization loc, int id)
+		{
+			var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			var cache = (LocalizationCache)typeof(Localization).GetField("cache", flags).GetValue(loc);
+			return ((Delegate)typeof(LocalEntry).GetField("onChange", flags).GetValue(cache.entries[id])).GetInvocationList().Length;
+		}
+
+		[Fact]
+		public void SynchronousGetReturnsTheTextAndLeavesNoCallbackBehind()
+		{
+			var previous = Loc.instance;
+			var loc = new Localization().Load(SystemLanguage.English);
+			Loc.SetInstance(loc);
+			var texts = Enumerable.Range(0, 3).Select(i => Loc.Get(1012)).ToArray();
+			Loc.SetInstance(previous);
+			Assert.Equal(new[] { "Start", "Start", "Start" }, texts);
+			Assert.Equal(1, Subscribers(loc, 1012));
+		}
+	}
 }

@@ -18,14 +18,16 @@ namespace SollaVik {
 		}
 
 		/// <summary>
-		/// Returns synchronously because the cache calls back at once, but an unknown key gives an
-		/// empty string and the callback stays registered.
+		/// Returns synchronously because the cache calls back at once, and forgets the callback again;
+		/// an unknown key gives an empty string.
 		/// </summary>
 		public static string Get(int key) {
 			var res = string.Empty;
-			instance.Get (key, (string s) => {
+			Action<string> callback = (string s) => {
 				res = s;
-			});
+			};
+			instance.Get (key, callback);
+			instance.Forget (key, callback);
 			return res;
 		}
 
