@@ -13,7 +13,8 @@ namespace SollaVik {
 
 			foreach( Transform child in parent ) {
 				T comp = child.GetComponent<T> ();
-				if( comp == null ) {
+				// The editor hands back a placeholder for a missing component that only equals null.
+				if( comp == null || comp.Equals( null ) ) {
 					continue;
 				}
 				found.Add( comp );

@@ -196,18 +196,19 @@ namespace SollaVik {
 					currentDelList.Add(d);
 				}
 
-				for(int i = 0; i < currentDelList.Count; i++) {
-					var d = currentDelList[i];
-					// Skips a listener that an earlier handler removed during this same dispatch;
-					// a listener added during the dispatch waits for the next one.
-					if (del.Contains(d)) {
-						d(msg, filter);
+				try {
+					for(int i = 0; i < currentDelList.Count; i++) {
+						var d = currentDelList[i];
+						// Skips a listener that an earlier handler removed during this same dispatch;
+						// a listener added during the dispatch waits for the next one.
+						if (del.Contains(d)) {
+							d(msg, filter);
+						}
 					}
+				} finally {
+					// Also when a handler throws, so the reuse depth stays right.
+					listindex--;
 				}
-
-				// An exception thrown by a handler skips this decrement and leaves the reuse depth
-				// off by one.
-				listindex--;
 			}
 
 			if (delegatesPersistent.TryGetValue(msg.GetType(), out del)) {
@@ -223,14 +224,16 @@ namespace SollaVik {
 					currentDelList.Add(d);
 				}
 
-				for(int i = 0; i < currentDelList.Count; i++) {
-					var d = currentDelList[i];
-					if (del.Contains(d)) {
-						d(msg, filter);
+				try {
+					for(int i = 0; i < currentDelList.Count; i++) {
+						var d = currentDelList[i];
+						if (del.Contains(d)) {
+							d(msg, filter);
+						}
 					}
+				} finally {
+					listindex--;
 				}
-
-				listindex--;
 			}
 		}
 	}
