@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Swaps the sprite of a sibling Image on Start; nothing happens without an Image.
+/// Swaps the sprite of a sibling Image on Start on Android; nothing happens on other platforms or
+/// without an Image.
 /// </summary>
 public class ChangeSpriteIfAndroid : MonoBehaviour
 {
@@ -11,8 +12,10 @@ public class ChangeSpriteIfAndroid : MonoBehaviour
     // Use this for initialization
     void Start()
     {
+#if UNITY_ANDROID
         Image myImage = GetComponent<Image>();
         if (myImage != null)
             myImage.sprite = replacementSprite;
+#endif
     }
 }

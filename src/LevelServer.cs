@@ -141,11 +141,11 @@ public class LevelServer : MonoBehaviour
             }
             else
             {
-                // The indicator is stopped here as well, since the retry starts it again and the
-                // success path stops it only after the menu loads.
+                // The indicator is stopped here as well, before the retry starts it again, since
+                // the success path stops it only after the menu loads.
+                Handheld.StopActivityIndicator();
                 if(!isRetry) 
                     StartLevelFromHash(hash, isRetry: true);
-                Handheld.StopActivityIndicator();
             }
 
         }, form, isRetry, retryOnInternet: true);

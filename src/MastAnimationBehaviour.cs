@@ -60,6 +60,16 @@ public class MastAnimationBehaviour : MonoBehaviour
         Messenger.AddListener<NBreakDownEntity>(OnBreakdown);
         Messenger.AddListener<NEntityConnected>(OnConnected);
         Messenger.AddListener<NLevelBeforeUnloading>(OnUnload);
+        Messenger.AddListener<NRemovedEntity>(OnRemoved);
+    }
+
+    private void OnDestroy()
+    {
+        Messenger.RemoveListener<NOverloadedEntity>(OnOverloaded);
+        Messenger.RemoveListener<NBreakDownEntity>(OnBreakdown);
+        Messenger.RemoveListener<NEntityConnected>(OnConnected);
+        Messenger.RemoveListener<NLevelBeforeUnloading>(OnUnload);
+        Messenger.RemoveListener<NRemovedEntity>(OnRemoved);
     }
 
     /// <summary>

@@ -272,6 +272,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		Close();
 		Messenger.RemoveListener<NFocusedEntityChanged>(OnFocusChange);
 		Messenger.RemoveListener<CSetNotificationIconAlpha>(OnSetIconAlpha);
+		Messenger.RemoveListener<NDeletedEntity>(OnEntityDeleted);
 	}
 
 	private void setupIconNotifiction(NotificationManager.NotificationSettings settings)
@@ -423,7 +424,10 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 
 	private void OnEntityDeleted(NDeletedEntity msg)
 	{
-		Close();
+		if (msg.entity == owner)
+		{
+			Close();
+		}
 	}
 
 	private void OnUpdatedHz(NHzUpdated msg)
@@ -500,7 +504,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		// "12.0", and since the whole part has more than one digit only "12" is shown. 0 gives
 		// "0".
 		float num = ((!EntityTypeHelper.HasTag(owner.Data.Type, EntityType.SWEDEN)) ? (owner as IProducer).Data.PotentialProduction : (owner as SwedenBehaviour).Data.PotentialProduction);
-		string text = (num / 10f).ToString("0.0");
+		string text = (num / 10f).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
 		string[] array = text.Split('.');
 		string text2 = array[0];
 		// If the formatted text has no '.', the decimal part counts as "0".

@@ -18,6 +18,11 @@ public class PositionAtFarFrustum : MonoBehaviour {
         Messenger.AddListener<NCameraZoomChange>(OnCamZoomChange);
     }
 
+    private void OnDestroy() {
+        Messenger.RemoveListener<NCameraPositionChange>(OnCamPosChange);
+        Messenger.RemoveListener<NCameraZoomChange>(OnCamZoomChange);
+    }
+
     private void OnCamPosChange( NCameraPositionChange msg ) 
     {
         UpdatePlane();

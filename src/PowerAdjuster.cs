@@ -392,6 +392,12 @@ public class PowerAdjuster : MonoBehaviour
         SetMode(Mode.Percentage);
     }
 
+    private void OnDestroy()
+    {
+        HyperTime.OnPaused -= OnPaused;
+        HyperTime.OnPlaying -= OnPlaying;
+    }
+
     private void OnLocalizeOff(string str)
     {
         onOff[0] = str;

@@ -27,6 +27,13 @@ public class ProducerParticles : MonoBehaviour
         _producerBehaviour = transform.parent.GetComponent<ProducerBehaviour>();
     }
 
+    private void OnDestroy()
+    {
+        Messenger.RemoveListener<NLevelLoaded>(OnLoaded);
+        Messenger.RemoveListener<NLevelBeforeUnloading>(OnUnloading);
+        Messenger.RemoveListener<NProductionChanged>(OnChangedProduction);
+    }
+
     private void OnLoaded(NLevelLoaded msg)
     {
         // Applies the producer's state once on load rather than only on later production changes.

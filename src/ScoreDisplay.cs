@@ -9,8 +9,12 @@ public class ScoreDisplay : MonoBehaviour
 
     void Start()
     {
-        // The listener is never removed.
         Messenger.AddListener<NScoreUpdated>(OnScoreUpdate);
+    }
+
+    void OnDestroy()
+    {
+        Messenger.RemoveListener<NScoreUpdated>(OnScoreUpdate);
     }
 
     private void OnScoreUpdate(NScoreUpdated msg)

@@ -55,6 +55,13 @@ public class WeatherEffectsController : MonoBehaviour
 		SollaVik.Messenger.AddListener<CUnloadLevel>(OnLevelUnloaded);
 	}
 
+	void OnDestroy()
+	{
+		SollaVik.Messenger.RemoveListener<NWeatherUpdated>( WeatherUpdated );
+		SollaVik.Messenger.RemoveListener<NLevelLoading>(OnLevelLoaded);
+		SollaVik.Messenger.RemoveListener<CUnloadLevel>(OnLevelUnloaded);
+	}
+
 	void OnLevelLoaded(NLevelLoading msg)
 	{
 		//turn off frostEffect

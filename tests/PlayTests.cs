@@ -206,4 +206,73 @@ namespace Game.Tests
 			Assert.DoesNotContain("Exception", output);
 		}
 	}
+
+	// Parts of play on scene objects, in this process with the engine stand-in (so with the other tests that use it).
+	[Collection("Game")]
+	public class PlayPartTests
+	{
+		// Runs a frame so that the parts' Start subscribes them, destroys the root, then runs a frame to let the destroy happen.
+		static void StartThenDestroy(UnityEngine.GameObject root)
+		{
+			UnityEngine.EngineLoop.Step();
+			UnityEngine.Object.Destroy(root);
+			UnityEngine.EngineLoop.Step();
+		}
+
+		[Fact]
+		public void ASwipeMarkerWhoseUiTargetIsMissingIsSkipped()
+		{
+			new Assets.Scripts.EventSystem.Events.ShowSwipeMarker { uiHierarchyPath = "UI/NoSuchPanel", Anchor = Assets.Scripts.EventSystem.Events.ShowSwipeMarker.type.GUI }.Activate();
+		}
+
+		[Fact]
+		public void DestroyedScoreDisplayProducerParticlesAndFarPlaneHearNoMore()
+		{
+			var root = new UnityEngine.GameObject("Parts");
+			var hud = new UnityEngine.GameObject("Score");
+			var emitter = new UnityEngine.GameObject("EmitterHolder");
+			var plane = new UnityEngine.GameObject("FarPlane");
+			foreach (var go in new[] { hud, emitter, plane }) go.transform.SetParent(root.transform);
+			var label = hud.AddComponent<UnityEngine.UI.Text>();
+			hud.AddComponent<ScoreDisplay>().scoreLabel = label;
+			var smoke = emitter.AddComponent<UnityEngine.ParticleSystem>();
+			emitter.AddComponent<ProducerParticles>().particles = smoke;
+			plane.AddComponent<PositionAtFarFrustum>();
+			StartThenDestroy(root);
+
+			SollaVik.Messenger.Dispatch(new Zalvivo.NScoreUpdated { score = 7 });
+			SollaVik.Messenger.Dispatch(new Zalvivo.NLevelBeforeUnloading());
+			SollaVik.Messenger.Dispatch(new Zalvivo.NCameraPositionChange());
+			Assert.NotEqual("7", label.text);
+			Assert.True(smoke.enableEmission);
+			Assert.Equal(UnityEngine.Vector3.zero, plane.transform.position);
+		}
+
+		[Fact]
+		public void ARemovedBrokenMastLosesItsSparksAndADestroyedMastMakesNoMore()
+		{
+			var mast = new UnityEngine.GameObject("Mast");
+			new UnityEngine.GameObject("Powerlines").transform.SetParent(mast.transform);
+			var cable = mast.AddComponent<Zalvivo.Behaviours.Entities.CableBehaviour>();
+			mast.AddComponent<UnityEngine.Animator>().states = new[] { new UnityEngine.Animator.State { tag = "AnimationComplete" } };
+			mast.GetComponent<UnityEngine.Animator>().Rebind();
+			var sparks = new UnityEngine.GameObject("Sparks");
+			sparks.AddComponent<UnityEngine.ParticleSystem>();
+			var anim = mast.AddComponent<MastAnimationBehaviour>();
+			anim.overloadParticlePrefab = sparks;
+			anim.overloadPoint = mast.transform;
+			UnityEngine.EngineLoop.Step();
+
+			SollaVik.Messenger.Dispatch(new Zalvivo.NBreakDownEntity { entity = cable });
+			Assert.NotNull(UnityEngine.GameObject.Find("Sparks(Clone)"));
+			SollaVik.Messenger.Dispatch(new Zalvivo.NRemovedEntity { entity = cable });
+			UnityEngine.EngineLoop.Run(6);
+			Assert.Null(UnityEngine.GameObject.Find("Sparks(Clone)"));
+
+			StartThenDestroy(mast);
+			SollaVik.Messenger.Dispatch(new Zalvivo.NOverloadedEntity { entity = cable });
+			Assert.Null(UnityEngine.GameObject.Find("Sparks(Clone)"));
+			UnityEngine.Object.Destroy(sparks);
+		}
+	}
 }

@@ -37,10 +37,11 @@ namespace Assets.Scripts.EventSystem.Events
 			get
 			{
 				// A non-empty path always wins: the target is looked up again on each read, so the
-				// stored reference only matters when the path is empty.
+				// stored reference only matters when the path is empty. No match gives null.
 				if (uiHierarchyPath != string.Empty)
 				{
-					this._target = GameObject.Find (this.uiHierarchyPath).GetComponent<RectTransform> ();
+					var targetObject = GameObject.Find (this.uiHierarchyPath);
+					this._target = targetObject != null ? targetObject.GetComponent<RectTransform> () : null;
 				}
 				return this._target;
 			}
