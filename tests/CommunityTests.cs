@@ -54,10 +54,11 @@ namespace Game.Tests
 			return JObject.Parse(http.Send(req).Content.ReadAsStringAsync().Result);
 		}
 
-		// Stores a bundled level under this name; its hash.
-		public string Seed(string name)
+		// Stores a bundled level under this name (its residents' opinions off on request); its hash.
+		public string Seed(string name, bool showOpinions = true)
 		{
 			var data = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Levels", "01_01_first_light.json"));
+			if (!showOpinions) data = data.Replace("\"showOpinions\": true", "\"showOpinions\": false");
 			var link = (string)Post("AddLevelData", "data", data, "name", name)["commands"][0]["value"];
 			return link.Substring(Url.Length);
 		}
@@ -124,6 +125,18 @@ namespace Game.Tests
 			var card = server.Post("list")["top"].First(l => (string)l["hash"] == hash);
 			Assert.Equal(100, (int)card["rating"]);
 			Assert.Equal(1, (int)card["votes"]);
+		}
+
+		[Fact]
+		public void ALevelWithoutOpinionsLeavesTheNextLevelsResidentsTheirIdleTime()
+		{
+			var hash = server.Seed("Quiet", false);
+			var output = server.Run("wait 6", "click Community", "wait 2", "click " + hash + "/Play", "wait 3", "click Start", "wait 3",
+				"click PauseButton", "click Menu", "wait 3", "click Node_01_01_first_light", "wait 1", "click Start", "wait 1.5", "show", "wait 1");
+			var play = output.Substring(output.LastIndexOf("> click Start")).Split("> show");
+			// A resident speaks after 2 s without input, not sooner.
+			Assert.DoesNotContain("Popup/Open", play[0]);
+			Assert.Contains("Popup/Open on Consumer_Large", play[1]);
 		}
 
 		[Fact]

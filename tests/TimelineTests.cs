@@ -1,5 +1,5 @@
 // The timeline's rule: an entry fires when score progress crosses its time, upward for progress entries, downward
-// for stagnation entries, once unless it repeats.
+// for stagnation entries, once unless it repeats; and the event manager's queue of events it updates.
 using System.Linq;
 using Xunit;
 using Zalvivo;
@@ -56,6 +56,44 @@ namespace Game.Tests
 		{
 			var fired = Fire(new[] { new TimeLineEntry { time = 30, repeat = true } }, 0.4f, 0.2f, 0.4f, 0.2f, 0.4f);
 			Assert.Equal(new[] { 3 }, fired);
+		}
+	}
+
+	// The event manager's queue of updated events (a tornado's); the manager listens on the bus.
+	[Collection("Game")]
+	public class EventManagerTests
+	{
+		class Ticks : IUpdateableEvent
+		{
+			public int updates;
+			public void Update(float deltaTime) { updates++; }
+		}
+
+		// In its own update it starts another event and stops it again at once.
+		class StartsAndStops : IUpdateableEvent
+		{
+			public EventManager events;
+			public IUpdateableEvent other;
+			public void Update(float deltaTime)
+			{
+				if (other == null) return;
+				events.AddToUpdate(other);
+				events.RemoveFromUpdate(other);
+				other = null;
+			}
+		}
+
+		[Fact]
+		public void EventStartedAndStoppedInOneUpdateNeverRuns()
+		{
+			var events = new EventManager();
+			var timeLine = new TimeLine();
+			timeLine.Init(events, new ModuleRefs { scoreManager = (ScoreManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ScoreManager)) });
+			typeof(EventManager).GetField("timeLine", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(events, timeLine);
+			var ticks = new Ticks();
+			events.AddToUpdate(new StartsAndStops { events = events, other = ticks });
+			for (int i = 0; i < 3; i++) events.Update();
+			Assert.Equal(0, ticks.updates);
 		}
 	}
 }

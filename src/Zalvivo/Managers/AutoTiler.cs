@@ -38,6 +38,7 @@ namespace Zalvivo.Managers
 		{
 			this.GetNeighbours(coord, delegate (List<Point> neighbours) {
 				UpdateEntity(coord, neighbours);
+				UpdateNeighbours(coord, neighbours);
 			});
 		}
 

@@ -152,9 +152,10 @@ namespace Zalvivo.Managers
                     {
                         // j is the bit index (bit = 1 << j), so each set side maps to a rotation.
                         int degrees = M.GetDegrees(j);
-                        // SpawnSelBox returns null when the pool is empty, and the calls below
-                        // assume it does not.
+                        // SpawnSelBox returns null when the pool is empty; the edges left get no
+                        // face.
                         Transform selBox = SpawnSelBox();
+                        if (selBox == null) return;
                         selBox.GetComponent<Animator>().SetTrigger("Spawn");
                         Vector3 pos = Vector3.zero;
                         grid.ConvertRealCoordToWorldSpace(tile.x, tile.y, ref pos);

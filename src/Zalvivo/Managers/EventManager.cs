@@ -123,6 +123,8 @@ namespace Zalvivo.Managers
 
         public void RemoveFromUpdate(IUpdateableEvent evt)
         {
+            // An event still waiting to be added is dropped from the queue as well.
+            _toAdd.Remove(evt);
             _toRemove.Add(evt);
         }
     }

@@ -77,7 +77,7 @@ namespace Zalvivo.Managers
             }
         }
 
-        private void SubmitScore(string leaderboard, float score)
+        private void SubmitScore(string leaderboard, float score, Level level = null)
         {
             // No leaderboard name (no level, or an unnamed one) means there is nowhere to post, so
             // the score is dropped.
@@ -93,7 +93,7 @@ namespace Zalvivo.Managers
                 {
                     if (success && Social.localUser.authenticated)
                     {
-                        SubmitScore(leaderboard, score);
+                        SubmitScore(leaderboard, score, level);
                     }
                     else
                     {
@@ -107,7 +107,7 @@ namespace Zalvivo.Managers
             // becomes 1234.
             long submitScore = System.Convert.ToInt64(Mathf.Floor(score));
 
-            Social.ReportScore(submitScore, leaderboard, (success) => OnScoreSubmitted(success));
+            Social.ReportScore(submitScore, leaderboard, (success) => OnScoreSubmitted(success, level));
         }
 
         /// <summary>
@@ -190,21 +190,22 @@ namespace Zalvivo.Managers
 
         public static void ReportScore(long score)
         {
-            instance.SubmitScore(LeaderBoardName(), score);
+            instance.SubmitScore(LeaderBoardName(), score, currentLevel);
         }
 
         /// <summary>
-        /// Only the last score is flagged here, both in memory and in the save data. A failed
-        /// report leaves it unsubmitted so SubmitAllNewScores can retry it. Outside a level only
-        /// stored scores are sent, and SubmitAllNewScores flags those.
+        /// Only the last score of the level it was reported for is flagged here, both in memory
+        /// and in the save data, even when that level has been left since. A failed report leaves
+        /// it unsubmitted so SubmitAllNewScores can retry it. Stored scores come with no level, and
+        /// SubmitAllNewScores flags those.
         /// </summary>
-        public void OnScoreSubmitted(bool success)
+        public void OnScoreSubmitted(bool success, Level level)
         {
-            if (success && currentLevel != null)
+            if (success && level != null)
             {
-                var scoreData = SaveDataManager.GetLevelScore(currentLevel.fileName);
+                var scoreData = SaveDataManager.GetLevelScore(level.fileName);
                 scoreData.last.isSubmitted = true;
-                saveData.SetScoresToSubmitted(LevelHelper.GetName(currentLevel.fileName));
+                saveData.SetScoresToSubmitted(LevelHelper.GetName(level.fileName));
             }
         }
 

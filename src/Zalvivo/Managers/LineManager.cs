@@ -571,7 +571,7 @@ namespace Zalvivo.Managers
                     Transform child = cable.WireHolder.GetChild(i);
                     if (child.name.Contains(WIRE_PREFIX))
                     {
-                        cable.DOKill(false);
+                        child.DOKill(false);
                         cable.Wires.Remove(child.gameObject);
                         GameObject.DestroyImmediate(child.gameObject);
                     }
@@ -1467,7 +1467,7 @@ namespace Zalvivo.Managers
                         Transform child = cable.WireHolder.GetChild(i);
                         if (child.name.Contains(WIRE_PREFIX))
                         {
-                            cable.DOKill(false);
+                            child.DOKill(false);
                             cable.Wires.Remove(child.gameObject);
                             GameObject.DestroyImmediate(child.gameObject);
                         }
@@ -1617,7 +1617,7 @@ namespace Zalvivo.Managers
                         LinkedListNode<ICircuitEntityBehaviour> node = lineData.segments.Last;
                         while (node != null)
                         {
-                            innerLineData.segments.AddLast(node.Value);
+                            newList.AddLast(node.Value);
 
                             node = node.Previous;
                         }

@@ -181,15 +181,14 @@ namespace Zalvivo.Managers
 
         private void OnLevelUnloading(NLevelBeforeUnloading msg)
         {
-            // Only listeners that OnLevelLoaded added are removed. The Update hook is added by
-            // OnPlayLevel whatever the level's opinion setting is, but it is removed here only
-            // when opinions are active.
+            // The Update hook is added by OnPlayLevel whatever the level's opinion setting is, so
+            // it is always removed; only listeners that OnLevelLoaded added are removed after it.
+            levelManager.OnUpdate -= Update;
+
             if(!opinionsActive) return;
 
             Messenger.RemoveListener<NNotificationShow>(OnNotification);
             Messenger.RemoveListener<NNotificationClose>(OnNotificationClose);
-
-            levelManager.OnUpdate -= Update;
         }
 
         private void Update()
@@ -243,9 +242,7 @@ namespace Zalvivo.Managers
         private string GetOpinion(bool positive)
         {
             int count = positive ? positiveOpinions.Length : negativeOpinions.Length;
-            // Random.value can return 1, which gives i equal to count and an index past the end of
-            // the array.
-            int i = Mathf.FloorToInt(UnityEngine.Random.value * count);
+            int i = UnityEngine.Random.Range(0, count);
 
             return positive ? positiveOpinions[i] : negativeOpinions[i];
         }
