@@ -29,7 +29,7 @@ public class EntityMover : MonoBehaviour,
 	}
 
 	bool holding;
-	bool draging;
+	bool dragging;
 	float holdBeginTime;
 
 	public Action<float> 	holdTimeUpdated = f=>{};
@@ -39,7 +39,7 @@ public class EntityMover : MonoBehaviour,
 	/// <summary>
 	/// This is compared with a squared distance, so 4 means moving more than 2 pixels.
 	/// </summary>
-	const float dragTreshold = 4;
+	const float dragThreshold = 4;
 	static float holdTime = .5F;
 
 	void Update()
@@ -76,8 +76,8 @@ public class EntityMover : MonoBehaviour,
 	{
 		if( !active ) return;
 
-		if( !draging ) return;
-		draging = false;
+		if( !dragging ) return;
+		dragging = false;
 
 		if( EndDrag != null) EndDrag();
 	}
@@ -92,13 +92,13 @@ public class EntityMover : MonoBehaviour,
 		{
 			// A drag can only begin while the hold is pending. After Lift or pointer up, moving
 			// never raises BeginDrag.
-			if ( (dragStart - eventData.position).sqrMagnitude > dragTreshold)  {
+			if ( (dragStart - eventData.position).sqrMagnitude > dragThreshold)  {
 
 				holding = false;
 				holdTimeUpdated(-1f);
 				if( BeginDrag != null ) BeginDrag();
 
-				draging = true;
+				dragging = true;
 			}
 		}
 	}
