@@ -10,8 +10,8 @@ public class LanguageList : MonoBehaviour
 		var languages = Loc.GetLanguages();
 		foreach(var l in languages){
 			// Each button is named after its language and parented under this list.
-			var label = GOAssembler.Instantiate(languageBtnPrefab).SetName(l.language.ToString()).SetParent(transform, true).gameObject.GetComponent<LanguageBtn>();
-			label.SetLanguage(l);
+			var languageBtn = GOAssembler.Instantiate(languageBtnPrefab).SetName(l.language.ToString()).SetParent(transform, true).gameObject.GetComponent<LanguageBtn>();
+			languageBtn.SetLanguage(l);
 		}
 	}
 }
