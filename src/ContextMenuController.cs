@@ -46,7 +46,7 @@ public class ContextMenuController : MonoBehaviour
 
 	ContextButton CreateButton(string icon, Action command)
 	{
-		var go = Instantiate(btnPrefab) as GameObject;
+		var go = Instantiate(btnPrefab);
 		// Buttons start inactive; Show turns on only the ones the config allows.
 		go.SetActive(false);
 		go.transform.SetParent(container, false);
