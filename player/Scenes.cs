@@ -279,14 +279,14 @@ namespace Player
 			var plant = screen.Find("PowerPlantInfoPanel").GetComponent<PowerPlantInfoPanel>();
 			plant.adjuster = Go("Adjuster", plant.transform, typeof(RectTransform), typeof(PowerAdjuster)).GetComponent<PowerAdjuster>();
 			Place(plant.adjuster.transform, 0, 0.5f, 100, 0, 160, 400);
-			var dial = Go("Scroll View", plant.adjuster.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect), typeof(ScrolRectSimpleSnap));
+			var dial = Go("Scroll View", plant.adjuster.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect), typeof(ScrollRectSimpleSnap));
 			Place(dial.transform, 0.5f, 0.5f, 0, 0, 160, 400);
 			Place(Go("Viewport", dial.transform, typeof(RectTransform)).transform, 0.5f, 0.5f, 0, 0, 160, 400);
 			var labels = Go("Labels", dial.transform, typeof(RectTransform));
 			Place(labels.transform, 0.5f, 0.5f, 0, 0, 160, 1200);
 			dial.GetComponent<ScrollRect>().content = (RectTransform)labels.transform;
 			SetField(plant.adjuster, "scrolRect", dial.GetComponent<ScrollRect>());
-			SetField(plant.adjuster, "snapper", dial.GetComponent<ScrolRectSimpleSnap>());
+			SetField(plant.adjuster, "snapper", dial.GetComponent<ScrollRectSimpleSnap>());
 			SetField(plant.adjuster, "labelContainer", labels.transform);
 			SetField(plant.adjuster, "labelPrefab", Go("Label", plant.adjuster.transform, typeof(RectTransform), typeof(Text), typeof(LayoutElement)).GetComponent<Text>());
 			var value = Go("valueAdjuster", plant.adjuster.transform, typeof(RectTransform));

@@ -51,7 +51,7 @@ public class PowerAdjuster : MonoBehaviour
     ///List all possible values for the scroll view, refferd to anchorminy on the scroll bar
     [SerializeField] private Text labelPrefab;
     [SerializeField] private Transform labelContainer;
-    [SerializeField] private ScrolRectSimpleSnap snapper;
+    [SerializeField] private ScrollRectSimpleSnap snapper;
 
     public enum Mode
     {

@@ -9,7 +9,7 @@ namespace Zalvivo.UI
 	/// of snapSteps equal steps. A snapSteps below 1 leaves it free.
 	/// </summary>
 	[RequireComponent(typeof(ScrollRect))]
-	public class ScrolRectSimpleSnap : MonoBehaviour, IEndDragHandler
+	public class ScrollRectSimpleSnap : MonoBehaviour, IEndDragHandler
 	{
 		public int snapSteps = -1;
 
