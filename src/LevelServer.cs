@@ -134,7 +134,7 @@ public class LevelServer : MonoBehaviour
                 {
                     Handheld.StopActivityIndicator();
 
-                    var msg = new CLoadComunityLevel();        
+                    var msg = new CLoadCommunityLevel();        
                     msg.responseData = levelResponse;
                     Messenger.Dispatch(msg);
                 });

@@ -81,7 +81,7 @@ public class PausePanel : UIPanel {
         
         // This remembers the level type so that returning to the menu can jump to the community
         // panel.
-        NodeMapPanel.ComunityDirect = levelManager.ComunityLevel;
+        NodeMapPanel.CommunityDirect = levelManager.ComunityLevel;
 
         menuButtons.Menu.gameObject.SetActive(!LevelManager.playFromEditor);
         menuButtons.Editor.gameObject.SetActive(LevelManager.playFromEditor);

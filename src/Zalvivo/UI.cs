@@ -19,7 +19,7 @@ namespace Zalvivo
 	public class COpenLevelEditor : Message { }
 
 
-	public class CLoadComunityLevel : Message
+	public class CLoadCommunityLevel : Message
 	{
 		public LevelResponseData responseData;
 	}

@@ -58,7 +58,7 @@ namespace Zalvivo.Managers
             Messenger.AddListener<CPlayLevel>(OnPlayLevel);
             Messenger.AddListener<NLevelLoading>(OnLevelLoading);
             Messenger.AddListener<CUnloadLevel>(OnUnloadLevel);
-            Messenger.AddListener<CLoadComunityLevel>(OnLoadComunityLevel);
+            Messenger.AddListener<CLoadCommunityLevel>(OnLoadComunityLevel);
             Messenger.AddListener<NSetupComplete>(OnSetupComplete);
         }
 
@@ -211,7 +211,7 @@ namespace Zalvivo.Managers
             Load(deserLevel, false);
         }
 
-        private void OnLoadComunityLevel(CLoadComunityLevel msg)
+        private void OnLoadComunityLevel(CLoadCommunityLevel msg)
         {
             if (IsLevelLoaded()) Messenger.Dispatch(new CUnloadLevel());
 

@@ -25,7 +25,7 @@ namespace Zalvivo.UI
 		{
 			base.Show();
 			// Back on the menu from here stays on the menu.
-			NodeMapPanel.ComunityDirect = false;
+			NodeMapPanel.CommunityDirect = false;
 			SelvaLinCall.Call("list", OnList);
 		}
 

@@ -74,7 +74,7 @@ namespace Zalvivo.UI
         public override void Show()
         {
             // Records whether the finished level was a community level.
-            NodeMapPanel.ComunityDirect = modules.level.ComunityLevel;
+            NodeMapPanel.CommunityDirect = modules.level.ComunityLevel;
             menuButtons.Next.gameObject.SetActive (!LevelManager.playFromEditor);
 
             // The highscore button shows only for regular levels not started from the editor and

@@ -32,7 +32,7 @@ namespace Zalvivo.UI {
         /// <summary>
         /// When set, entering the menu goes straight on to the community panel.
         /// </summary>
-        public static bool ComunityDirect;
+        public static bool CommunityDirect;
         
         private RenderTexture renderTexture;
         
@@ -71,7 +71,7 @@ namespace Zalvivo.UI {
             
             nodeMap.CameraOn();
             
-            if (ComunityDirect)
+            if (CommunityDirect)
             {
                 Messenger.Dispatch(new CShowPanel(null, UIPanelType.COMMUNITY));
             }
