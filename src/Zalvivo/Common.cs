@@ -486,7 +486,7 @@ namespace Zalvivo
 		public float newvalue;
 	}
 
-	public class NConsumerHappynessChanged : IEntityMessage, Message
+	public class NConsumerHappinessChanged : IEntityMessage, Message
 	{
 		IGameEntityBehaviour IEntityMessage.entity
 		{

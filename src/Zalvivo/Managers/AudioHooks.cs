@@ -68,7 +68,7 @@ namespace Zalvivo.Managers
 			Messenger.AddListener<CSelectEntity>(OnSelectEntity);
 			
 			Messenger.AddListener<NProductionChanged>(OnProductionChanged);
-			Messenger.AddListener<NConsumerHappynessChanged>(OnConsumerHappynessChanged);
+			Messenger.AddListener<NConsumerHappinessChanged>(OnConsumerHappynessChanged);
 
 			Messenger.AddListener<NLevelLoaded>(OnLevelLoaded);
 			Messenger.AddListener<NLevelBeforeUnloading>(OnLevelUnload);
@@ -480,7 +480,7 @@ namespace Zalvivo.Managers
 			);
 		}
 
-		private void OnConsumerHappynessChanged(NConsumerHappynessChanged msg)
+		private void OnConsumerHappynessChanged(NConsumerHappinessChanged msg)
 		{
 			GameObject audioHolderGo = ((Component)msg.entity.AudioHolder).gameObject;
 

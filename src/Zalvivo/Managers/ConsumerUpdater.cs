@@ -7,12 +7,12 @@ namespace Zalvivo.Managers
     public class ConsumerUpdater
     {
 		private EntityUpdater entityUpdater;
-        private NConsumerHappynessChanged happyness;
+        private NConsumerHappinessChanged happyness;
 
         public ConsumerUpdater(EntityUpdater entityUpdater)
 		{
 			this.entityUpdater = entityUpdater;
-            this.happyness = new NConsumerHappynessChanged();
+            this.happyness = new NConsumerHappinessChanged();
 		}
 
 		public void Update(IConsumer consumer)
