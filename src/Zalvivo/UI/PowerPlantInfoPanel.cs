@@ -32,13 +32,13 @@ namespace Zalvivo.UI
             Messenger.AddListener<NDeselectedEntity>(OnDeselectedEntity);
             // Queries are combined with OR across listeners, so any open adjuster makes the answer
             // true.
-            Messenger.AddListener<QVisibleAdjuster>(OnVisibleQuerry);
+            Messenger.AddListener<QVisibleAdjuster>(OnVisibleQuery);
             Messenger.AddListener<NSetupComplete>(OnSetupComplete);
 
             adjuster.isOpen = false;
         }
 
-        private void OnVisibleQuerry(QVisibleAdjuster msg)
+        private void OnVisibleQuery(QVisibleAdjuster msg)
         {
             msg.value |= adjuster.isOpen;
         }
