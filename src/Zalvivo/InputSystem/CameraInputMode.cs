@@ -21,7 +21,7 @@ namespace Zalvivo.InputSystem
         }
 
         // Cancel the entire original InputMode flow since
-        // touch (down and up) is not processed the same was as click (down, up, click)
+        // touch (down and up) is not processed the same way as click (down, up, click)
         public override bool OnPointerDown(PointerEventData data)
         {
             InputModes.Instance.ignoreClick = true;
@@ -33,12 +33,12 @@ namespace Zalvivo.InputSystem
         {
             // During a pan or pinch the release is consumed and marked to be ignored as a click,
             // so lower modes never act on it.
-            if (CameraControllActive())
+            if (CameraControlActive())
             {
                 InputModes.Instance.ignoreClick = true;
                 return false;
             }
-            // Restore, Need to check if last event was darg processing
+            // Restore, Need to check if last event was drag processing
             return true;
         }
 
@@ -54,27 +54,27 @@ namespace Zalvivo.InputSystem
         /// </summary>
         public override bool OnPointerExit(PointerEventData data)
         {
-            return !CameraControllActive();
+            return !CameraControlActive();
         }
 
         public override bool OnBeginDrag(PointerEventData data)
         {
-            return !CameraControllActive();
+            return !CameraControlActive();
         }
 
         public override bool OnDrag(PointerEventData data)
         {
-            return !CameraControllActive();
+            return !CameraControlActive();
         }
 
         public override bool OnEndDrag(PointerEventData data)
         {
-            return !CameraControllActive();
+            return !CameraControlActive();
         }
 
         public override bool OnDrop(PointerEventData data)
         {
-            return !CameraControllActive();
+            return !CameraControlActive();
         }
 
         private bool LayerMatch(PointerEventData data)
@@ -83,7 +83,7 @@ namespace Zalvivo.InputSystem
             return result.gameObject == null ? false : InputModes.Instance.entitiesMask == data.pointerCurrentRaycast.gameObject.layer;
         }
 
-        private bool CameraControllActive()
+        private bool CameraControlActive()
         {
             if (touchcam == null)
             {
