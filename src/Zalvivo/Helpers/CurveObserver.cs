@@ -4,14 +4,14 @@ namespace Zalvivo.Helpers {
 	/// </summary>
 	public class CurveObserver {
 		private float prevValue;
-		private float tempThrough;
-		private float currentThrough;
+		private float tempTrough;
+		private float currentTrough;
 		private float tempPeak;
 		private float currentPeak;
 		private bool goingUp;
 
 		public float Peak { get { return currentPeak; } }
-		public float Through { get { return currentThrough; } }
+		public float Trough { get { return currentTrough; } }
 
 		public CurveObserver() {}
 
@@ -20,9 +20,9 @@ namespace Zalvivo.Helpers {
 			if (value > prevValue) {
 				if (!goingUp) {
 					goingUp = true;
-					currentThrough = prevValue;
+					currentTrough = prevValue;
 				}
-				// tempPeak and tempThrough are updated but not read; Peak and Through come from
+				// tempPeak and tempTrough are updated but not read; Peak and Trough come from
 				// the turning points.
 				if (value > tempPeak)
 					tempPeak = value;
@@ -31,8 +31,8 @@ namespace Zalvivo.Helpers {
 					currentPeak = prevValue;
 					goingUp = false;
 				}
-				if (value < tempThrough)
-					tempThrough = value;
+				if (value < tempTrough)
+					tempTrough = value;
 			}
 
 			prevValue = value;
