@@ -80,7 +80,7 @@ namespace Zalvivo.InputSystem
         private bool LayerMatch(PointerEventData data)
         {
             RaycastResult result = data.pointerCurrentRaycast;
-            return result.gameObject == null ? false : InputModes.Instance.entitiesMask == data.pointerCurrentRaycast.gameObject.layer;
+            return result.gameObject != null && InputModes.Instance.entitiesMask == data.pointerCurrentRaycast.gameObject.layer;
         }
 
         private bool CameraControlActive()

@@ -214,7 +214,7 @@ namespace Zalvivo.InputSystem
         private bool HitUI(PointerEventData data)
         {
             RaycastResult result = data.pointerCurrentRaycast;
-            return result.gameObject != null ? data.pointerCurrentRaycast.gameObject.layer == uiMask : false;
+            return result.gameObject != null && data.pointerCurrentRaycast.gameObject.layer == uiMask;
         }
     }
 }

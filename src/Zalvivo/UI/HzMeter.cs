@@ -185,7 +185,7 @@ namespace Zalvivo.UI
                     // Only producer arrows are hidden, when the plant is off or its circuit
                     // carries no load; consumer arrows keep whatever state the pool spawned them
                     // in.
-                    bool active = circuit == null ? false : entity.Data.On && ((circuit.production != 0) || (circuit.consumption != 0));
+                    bool active = circuit != null && entity.Data.On && ((circuit.production != 0) || (circuit.consumption != 0));
 
                     // An arrow reappearing after being hidden jumps straight to the current value
                     // instead of tweening from a stale position.

@@ -8,7 +8,7 @@ namespace Zalvivo.Utils {
 
         public static bool IsEven(float num) {
             // Non-integers are never even, so IsOdd(2.5) is true.
-            return  num % 2 == 0 ? true : false;
+            return  num % 2 == 0;
         }
 
         public static bool IsOdd(float num) {
