@@ -104,8 +104,7 @@ namespace Zalvivo.UI
 			data.miniCard = Instantiate(this.minicardPrefab, Vector3.zero, Quaternion.identity).GetComponent<RectTransform>();
 			data.miniCard.SetParent(this.miniContainer.transform);
 			data.miniCard.gameObject.SetActive(true);
-			Vector2 s = this.minicardPrefab.GetComponent<RectTransform>().sizeDelta;
-			data.miniCard.sizeDelta = s;
+			data.miniCard.sizeDelta = this.minicardPrefab.GetComponent<RectTransform>().sizeDelta;
 			data.miniCard.localScale = this.minicardPrefab.GetComponent<RectTransform>().localScale;
 			// Entry time is read as a percentage of the timeline: time 25 puts the card a quarter
 			// of the way across.

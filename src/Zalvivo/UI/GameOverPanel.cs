@@ -136,10 +136,9 @@ namespace Zalvivo.UI
 			float bestScore = -1;
 			if (!string.IsNullOrEmpty(fileName) ) 
             {
-				SaveDataManager levels = modules.saveData;
                 // The new result is saved before the best score is read, so the best already
                 // includes this game.
-                LevelScoreData scoreData = levels.UpdateScoreData(fileName, new ScoreData{time = msg.time, score = msg.score, stars = msg.stars });
+                LevelScoreData scoreData = modules.saveData.UpdateScoreData(fileName, new ScoreData{time = msg.time, score = msg.score, stars = msg.stars });
                 if (scoreData != null)
                 {
                     bestScore = scoreData.best.score;

@@ -226,7 +226,7 @@ namespace Zalvivo.UI
 			levelButtons.Capacity = levelsToDistribute;
 			// Rounds up so a partial last grid still exists, e.g. 10 levels at 4 per grid make 3
 			// grids.
-			int numGroups = Mathf.CeilToInt((float)levelsToDistribute / (float)levelsPerGrid);
+			int numGroups = Mathf.CeilToInt((float)levelsToDistribute / levelsPerGrid);
 
 			int iLevel = 0;
 

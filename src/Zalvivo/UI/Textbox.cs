@@ -114,8 +114,8 @@ namespace Zalvivo.UI
         {
             // Default target size of 32 canvas units for world targets, used to push the box off
             // the target.
-            targetSize.x = 1.0f * 32;
-            targetSize.y = 1.0f * 32;
+            targetSize.x = 32f;
+            targetSize.y = 32f;
 
 			Point coord = Point.zero;
 	        screenOffset = msg.screenOffset;
