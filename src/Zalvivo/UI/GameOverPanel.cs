@@ -33,7 +33,7 @@ namespace Zalvivo.UI
 		CShowPanel showPanel;
 		public ModuleRefs modules;
 
-        string[] bestScore;
+        string[] bestScoreWords;
         StringBuilder strBuilder;
 
         bool hideGameCenter;
@@ -61,7 +61,7 @@ namespace Zalvivo.UI
                 {                                       
                     // Words of the localized best-score text, each later searched for the [SCORE]
                     // token.
-                    bestScore = str.Split(' ');  
+                    bestScoreWords = str.Split(' ');  
                 });         
 		}
 
@@ -93,10 +93,10 @@ namespace Zalvivo.UI
         {
             // The shared builder is cleared before each use.
             sb.Remove (0,sb.Length);
-            for (int i = 0; i < bestScore.Length; ++i)
+            for (int i = 0; i < bestScoreWords.Length; ++i)
             {
                 // A space follows every word, so the result ends with a trailing space.
-                sb.Append(bestScore[i].Replace("[SCORE]", score));
+                sb.Append(bestScoreWords[i].Replace("[SCORE]", score));
                 sb.Append(" ");
             }
             return sb.ToString();
