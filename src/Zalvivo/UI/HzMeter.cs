@@ -92,14 +92,14 @@ namespace Zalvivo.UI
             // is on; only circuits with neither keep the clicked entity itself.
             if (circuit.consumers + circuit.producers > 0)
             {
-                foreach (var entities in circuit.entities)
+                foreach (var circuitEntity in circuit.entities)
                 {
-                    if ((entities.Data.Type & (EntityType.CONSUMER | EntityType.PRODUCER)) == 0)
+                    if ((circuitEntity.Data.Type & (EntityType.CONSUMER | EntityType.PRODUCER)) == 0)
                         continue;
 
-                    selectedBehaviour = entities;
+                    selectedBehaviour = circuitEntity;
 
-                    if (entities.Data.On)
+                    if (circuitEntity.Data.On)
                         break;
                 }
             }
@@ -213,7 +213,7 @@ namespace Zalvivo.UI
 
                     DOTween.To(
                     () => rt.anchorMax,
-                    value1 => { rt.anchorMax = rt.anchorMin = value1; _hzUpdated = true; },
+                    anchor => { rt.anchorMax = rt.anchorMin = anchor; _hzUpdated = true; },
                     new Vector2(value, 0), animationSpeed
                 );
                 }
@@ -260,7 +260,7 @@ namespace Zalvivo.UI
                         // The sphere's position along the meter, 0 for the first and 1 for the
                         // last, is compared with the arrow's anchor. Needs at least two spheres,
                         // otherwise the division is by zero.
-                        scale = Mathf.Max(scale, f(i / (float)(spheres.Length - 1), x));
+                        scale = Mathf.Max(scale, Bump(i / (float)(spheres.Length - 1), x));
                     }
 
                 }
@@ -272,7 +272,7 @@ namespace Zalvivo.UI
                             continue;
 
                         float value = (arrow.transform as RectTransform).anchorMax.x;
-                        scale = Mathf.Max(scale, f(i / (float)(spheres.Length - 1), value));
+                        scale = Mathf.Max(scale, Bump(i / (float)(spheres.Length - 1), value));
                     }
                 }
 
@@ -284,7 +284,7 @@ namespace Zalvivo.UI
         /// Gaussian bump peaking at 1 when x equals b. At a distance of 0.2 it is exp(-0.8), about
         /// 0.45; at 0.4 it is about 0.04.
         /// </summary>
-        float f(float x, float b)
+        float Bump(float x, float b)
         {
             return Mathf.Exp(-(x - b) * (x - b) * 20);
         }
