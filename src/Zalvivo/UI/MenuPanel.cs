@@ -196,14 +196,14 @@ namespace Zalvivo.UI
 
 		void SetUnlockAnimationTo(RectTransform target)
 		{
-			Vector3[] v = new Vector3[4];
-			target.GetWorldCorners(v);
+			Vector3[] corners = new Vector3[4];
+			target.GetWorldCorners(corners);
 
 			// Midpoint of the top-left and bottom-right world corners, at depth 20 in front of the
 			// main camera.
 			Vector3 position = new Vector3(
-				(v[1].x + v[3].x) / 2f,
-				(v[1].y + v[3].y) / 2f,
+				(corners[1].x + corners[3].x) / 2f,
+				(corners[1].y + corners[3].y) / 2f,
 				20f);
 
 			unlockAnimation.transform.position = Camera.main.ScreenToWorldPoint(position);
@@ -239,10 +239,10 @@ namespace Zalvivo.UI
 				{
 					string levelName = levelList[iLevel].fileName;
 
-					int num;
+					int levelNumber;
 					// The two digits after the world give the shown level number; a name that
 					// doesn't parse stops setup, leaving only the grids and buttons built so far.
-					if (!Int32.TryParse(levelName.Substring(3, 2), out num))
+					if (!Int32.TryParse(levelName.Substring(3, 2), out levelNumber))
 					{
 						D.Err("Error in loading level list");
 						return;
@@ -255,7 +255,7 @@ namespace Zalvivo.UI
 						Messenger.Dispatch(new CLoadLevel(levelName));
 					});
 
-					levelButton.levelNumber.text = num.ToString();
+					levelButton.levelNumber.text = levelNumber.ToString();
 					levelButton.levelName = levelName;
 					levelButtons.Add(levelButton);
 
