@@ -37,20 +37,20 @@ namespace Zalvivo.UI
 			switch (this.type) {
 				case EntityNotificationType.POWER_SHORTAGE:
 					{
-						float d = 0;
+						float ratio = 0;
 						if (EntityTypeHelper.HasTag(this.entity.Data.Type, EntityType.CONSUMER)) {
 							if (EntityTypeHelper.HasTag(this.entity.Data.Type, EntityType.SWEDEN)) {
 								SwedenBehaviour consumer = this.entity as SwedenBehaviour;
 								// A zero demand gives 0 to avoid dividing by zero; otherwise 30
 								// supplied of 60 demanded fills half the bar.
-								d = consumer.Data.Consumption == 0 ? 0 : consumer.ActualConsumption / consumer.Data.Consumption;
+								ratio = consumer.Data.Consumption == 0 ? 0 : consumer.ActualConsumption / consumer.Data.Consumption;
 							}
 							else {
 								IConsumer consumer = this.entity as IConsumer;
-								d = consumer.Data.Consumption == 0 ? 0 : consumer.ActualConsumption / consumer.Data.Consumption;
+								ratio = consumer.Data.Consumption == 0 ? 0 : consumer.ActualConsumption / consumer.Data.Consumption;
 							}
 						}
-						this.Progress = d;
+						this.Progress = ratio;
 						break;
 					}
 				case EntityNotificationType.UNDER_CONSTRUCTION:
