@@ -185,7 +185,7 @@ namespace Zalvivo.UI
 			this.closeButton.gameObject.SetActive(false);
 			this.closeButton.image.DOColor(new Color(0, 0, 0, 0), 1f);
 			Vector3 pos = this.currentEventCard.miniCard.position + new Vector3(12, 15, 0) / this.canvasScaler.scaleFactor;
-			Vector3 s = Vector3.zero;
+			Vector3 scale = Vector3.zero;
 			// A breakdown card flies to the broken entity on screen and the camera zooms there; a
 			// repeating card shrinks back onto its mini card; any other card flies 20 units
 			// downward and vanishes at zero scale.
@@ -197,13 +197,13 @@ namespace Zalvivo.UI
 				Messenger.Dispatch(camMsg);
 			}
 			else if (this.currentEventCard.entry.repeat) {
-				s = Vector3.one / 15f;
+				scale = Vector3.one / 15f;
 			}
 			else {
 				pos += new Vector3(0, -20, 0);
 			}
 			this.bigCard.DOLocalRotate(new Vector3(0, 180, 30), 1f, RotateMode.Fast).SetEase(Ease.InSine);
-			this.bigCard.DOScale(s, 1f).SetEase(Ease.InSine);
+			this.bigCard.DOScale(scale, 1f).SetEase(Ease.InSine);
 			this.bigCard.DOMove(pos, 1f).SetEase(Ease.InSine).OnComplete(this.StartTime);
 
 			Messenger.Dispatch(this.eventCardClose);
