@@ -147,10 +147,10 @@ namespace Zalvivo.UI
 
 	            // Only world targets get a camera zoom to their grid coordinate; UI targets do not
 	            // move the camera.
-	            CZoomToCoord z = new CZoomToCoord();
-	            z.coord = coord;
-	            z.zoomLevel = CameraZoomLevel.NONE;
-	            Messenger.Dispatch(z);
+	            CZoomToCoord zoom = new CZoomToCoord();
+	            zoom.coord = coord;
+	            zoom.zoomLevel = CameraZoomLevel.NONE;
+	            Messenger.Dispatch(zoom);
             }
 
             gameObject.SetActive(true);
