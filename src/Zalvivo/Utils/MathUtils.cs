@@ -25,13 +25,13 @@ namespace Zalvivo.Utils {
             anchor.x = Mathf.Clamp01(anchor.x);
             anchor.y = Mathf.Clamp01(anchor.y);
             anchor.z = Mathf.Clamp01(anchor.z);
-            Vector3 relativeRoadCenter = anchor;
+            Vector3 relativeCenter = anchor;
             if (orientation == Orientation.Horizontal) {
                 // The anchor picks which point of the plane sits at the origin. Example: width 10
                 // with anchor.x 0 puts the vertices from 0 to 10; 0.5 centres them.
-                relativeRoadCenter = new Vector3(width * anchor.x - width * 0.5f, anchor.y, length * anchor.z - length * 0.5f);
+                relativeCenter = new Vector3(width * anchor.x - width * 0.5f, anchor.y, length * anchor.z - length * 0.5f);
             } else {
-                relativeRoadCenter = new Vector3(width * anchor.x - width * 0.5f, length * anchor.y - length * 0.5f, anchor.z);
+                relativeCenter = new Vector3(width * anchor.x - width * 0.5f, length * anchor.y - length * 0.5f, anchor.z);
             }
 
             Mesh m = new Mesh();
@@ -56,9 +56,9 @@ namespace Zalvivo.Utils {
             for (float z = 0.0f; z < v; z++) {
                 for (float x = 0.0f; x < h; x++) {
                     if (orientation == Orientation.Horizontal) {
-                        verts[index] = new Vector3(x * segmentWidth - width / 2.0f - relativeRoadCenter.x, relativeRoadCenter.y, z * segmentLength - length / 2.0f - relativeRoadCenter.z);
+                        verts[index] = new Vector3(x * segmentWidth - width / 2.0f - relativeCenter.x, relativeCenter.y, z * segmentLength - length / 2.0f - relativeCenter.z);
                     } else {
-                        verts[index] = new Vector3(x * segmentWidth - width / 2.0f - relativeRoadCenter.x, z * segmentLength - length / 2.0f - relativeRoadCenter.y, relativeRoadCenter.z);
+                        verts[index] = new Vector3(x * segmentWidth - width / 2.0f - relativeCenter.x, z * segmentLength - length / 2.0f - relativeCenter.y, relativeCenter.z);
                     }
                     tangents[index] = tangent;
                     uvs[index++] = new Vector2(x / widthSegments, z / lengthSegments);
