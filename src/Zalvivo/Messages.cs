@@ -109,7 +109,7 @@ namespace Zalvivo
         }
 
         /// <summary>
-        /// non copmle messages
+        /// non complex messages
         /// </summary>
         public class NCustomEvent : SollaVik.Message {
 

@@ -8,7 +8,7 @@ namespace Zalvivo.Helpers {
         /// Gets a unique ID for using unity window calls as every window needs a unique ID. 
         /// GUI.Window() needs this.
         /// </summary>
-        /// <returns>Uniquie id for windows</returns>
+        /// <returns>Unique id for windows</returns>
         public static int GetFreeWindowID() {
             // The first ID is 2000, and IDs are never handed out twice while the counter lives.
             return m_WinIDCounter++;
