@@ -33,7 +33,7 @@ namespace Zalvivo.UI
 		CShowPanel showPanel;
 		public ModuleRefs modules;
 
-        string[] bestScore;
+        string[] bestScoreWords;
         StringBuilder strBuilder;
 
         bool hideGameCenter;
@@ -61,7 +61,7 @@ namespace Zalvivo.UI
                 {                                       
                     // Words of the localized best-score text, each later searched for the [SCORE]
                     // token.
-                    bestScore = str.Split(' ');  
+                    bestScoreWords = str.Split(' ');  
                 });         
 		}
 
@@ -74,7 +74,7 @@ namespace Zalvivo.UI
         public override void Show()
         {
             // Records whether the finished level was a community level.
-            NodeMapPanel.ComunityDirect = modules.level.ComunityLevel;
+            NodeMapPanel.CommunityDirect = modules.level.ComunityLevel;
             menuButtons.Next.gameObject.SetActive (!LevelManager.playFromEditor);
 
             // The highscore button shows only for regular levels not started from the editor and
@@ -93,10 +93,10 @@ namespace Zalvivo.UI
         {
             // The shared builder is cleared before each use.
             sb.Remove (0,sb.Length);
-            for (int i = 0; i < bestScore.Length; ++i)
+            for (int i = 0; i < bestScoreWords.Length; ++i)
             {
                 // A space follows every word, so the result ends with a trailing space.
-                sb.Append(bestScore[i].Replace("[SCORE]", score));
+                sb.Append(bestScoreWords[i].Replace("[SCORE]", score));
                 sb.Append(" ");
             }
             return sb.ToString();
@@ -136,10 +136,9 @@ namespace Zalvivo.UI
 			float bestScore = -1;
 			if (!string.IsNullOrEmpty(fileName) ) 
             {
-				SaveDataManager levels = modules.saveData;
                 // The new result is saved before the best score is read, so the best already
                 // includes this game.
-                LevelScoreData scoreData = levels.UpdateScoreData(fileName, new ScoreData{time = msg.time, score = msg.score, stars = msg.stars });
+                LevelScoreData scoreData = modules.saveData.UpdateScoreData(fileName, new ScoreData{time = msg.time, score = msg.score, stars = msg.stars });
                 if (scoreData != null)
                 {
                     bestScore = scoreData.best.score;

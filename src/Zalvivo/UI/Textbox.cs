@@ -114,8 +114,8 @@ namespace Zalvivo.UI
         {
             // Default target size of 32 canvas units for world targets, used to push the box off
             // the target.
-            targetSize.x = 1.0f * 32;
-            targetSize.y = 1.0f * 32;
+            targetSize.x = 32f;
+            targetSize.y = 32f;
 
 			Point coord = Point.zero;
 	        screenOffset = msg.screenOffset;
@@ -147,10 +147,10 @@ namespace Zalvivo.UI
 
 	            // Only world targets get a camera zoom to their grid coordinate; UI targets do not
 	            // move the camera.
-	            CZoomToCoord z = new CZoomToCoord();
-	            z.coord = coord;
-	            z.zoomLevel = CameraZoomLevel.NONE;
-	            Messenger.Dispatch(z);
+	            CZoomToCoord zoom = new CZoomToCoord();
+	            zoom.coord = coord;
+	            zoom.zoomLevel = CameraZoomLevel.NONE;
+	            Messenger.Dispatch(zoom);
             }
 
             gameObject.SetActive(true);
