@@ -27,7 +27,7 @@ namespace Zalvivo.Managers
 
             ResetUpdateTime();
 
-            CurrentWeater = new WeatherData();
+            CurrentWeather = new WeatherData();
 
             weatherUpdated = new NWeatherUpdated();
 
@@ -41,22 +41,22 @@ namespace Zalvivo.Managers
         }
 
         #region Properties
-        public WeatherData CurrentWeater { get; private set; }
+        public WeatherData CurrentWeather { get; private set; }
 
-        public float CurrentTemperature { get { return CurrentWeater.temperature; }}
+        public float CurrentTemperature { get { return CurrentWeather.temperature; }}
 
-        public float CurrentSun { get { return CurrentWeater.sun; }}
+        public float CurrentSun { get { return CurrentWeather.sun; }}
 
-        public float CurrentWind { get { return CurrentWeater.wind; }}
+        public float CurrentWind { get { return CurrentWeather.wind; }}
 
         /// <summary>
         /// Needs OnDefaultsLoaded to have run first, since formulas starts null.
         /// </summary>
-        public float CurrentConsumprion { get { return formulas.ConsumptionByTemperature.Evaluate(CurrentWeater.temperature); } }
+        public float CurrentConsumption { get { return formulas.ConsumptionByTemperature.Evaluate(CurrentWeather.temperature); } }
 
-        public float CurrentWindProduction { get { return formulas.ProductionByWindSpeed.Evaluate(CurrentWeater.wind); } }
+        public float CurrentWindProduction { get { return formulas.ProductionByWindSpeed.Evaluate(CurrentWeather.wind); } }
 
-        public float CurrentSunProduction { get { return formulas.ProductionBySunEnergy.Evaluate(CurrentWeater.sun); } }
+        public float CurrentSunProduction { get { return formulas.ProductionBySunEnergy.Evaluate(CurrentWeather.sun); } }
         #endregion
 
 
@@ -89,7 +89,7 @@ namespace Zalvivo.Managers
         {
             if (consumer.Data.UseWeather)
             {
-                consumer.Data.ConsumptionPercentage = CurrentConsumprion;
+                consumer.Data.ConsumptionPercentage = CurrentConsumption;
             }
         }
 
@@ -140,10 +140,10 @@ namespace Zalvivo.Managers
 
         void UpdateWeather()
         {
-            CurrentWeater.Reset(currentData);
+            CurrentWeather.Reset(currentData);
 
             // The same message object is reused for every dispatch.
-            weatherUpdated.weatherData = CurrentWeater;
+            weatherUpdated.weatherData = CurrentWeather;
             Messenger.Dispatch(weatherUpdated);
         }
         #endregion
