@@ -352,10 +352,10 @@ namespace Zalvivo.Managers
         void Init()
         {
             if (hideGameCenter) return;
-            AcitvateGameCenter();
+            ActivateGameCenter();
         }
 
-        void AcitvateGameCenter()
+        void ActivateGameCenter()
         {
             didAskPermission = true;
 
