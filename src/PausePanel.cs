@@ -81,7 +81,7 @@ public class PausePanel : UIPanel {
         
         // This remembers the level type so that returning to the menu can jump to the community
         // panel.
-        NodeMapPanel.ComunityDirect = levelManager.ComunityLevel;
+        NodeMapPanel.ComunityDirect = levelManager.CommunityLevel;
 
         menuButtons.Menu.gameObject.SetActive(!LevelManager.playFromEditor);
         menuButtons.Editor.gameObject.SetActive(LevelManager.playFromEditor);
@@ -97,7 +97,7 @@ public class PausePanel : UIPanel {
         }
 
         Level lvl = levelManager.CurrentLevel;
-        if (levelManager.ComunityLevel)
+        if (levelManager.CommunityLevel)
         {
             levelNumber.text = string.Empty;
             Loc.Get(LocPlayComunityLevelName, s => levelName.text = s);
@@ -123,7 +123,7 @@ public class PausePanel : UIPanel {
             BackButtonManager.state = BackButtonManager.State.START;
             
             menuButtons.Restart.gameObject.SetActive(false);
-            menuButtons.Highscore.gameObject.SetActive(!hideGameCenter && !LevelManager.playFromEditor && !levelManager.ComunityLevel);
+            menuButtons.Highscore.gameObject.SetActive(!hideGameCenter && !LevelManager.playFromEditor && !levelManager.CommunityLevel);
             menuButtons.Continue.gameObject.SetActive(false);
             menuButtons.Start.gameObject.SetActive(true);
             
@@ -137,7 +137,7 @@ public class PausePanel : UIPanel {
             menuButtons.Restart.gameObject.SetActive(true);
             smallPlayButton.gameObject.SetActive(true);
             menuButtons.Continue.gameObject.SetActive(true);
-            menuButtons.Highscore.gameObject.SetActive(!hideGameCenter && !LevelManager.playFromEditor && !levelManager.ComunityLevel);
+            menuButtons.Highscore.gameObject.SetActive(!hideGameCenter && !LevelManager.playFromEditor && !levelManager.CommunityLevel);
             menuButtons.Start.gameObject.SetActive(false);
             
             playButtonText.text = playBtnPlaying;

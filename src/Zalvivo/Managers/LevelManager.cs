@@ -58,19 +58,19 @@ namespace Zalvivo.Managers
             Messenger.AddListener<CPlayLevel>(OnPlayLevel);
             Messenger.AddListener<NLevelLoading>(OnLevelLoading);
             Messenger.AddListener<CUnloadLevel>(OnUnloadLevel);
-            Messenger.AddListener<CLoadComunityLevel>(OnLoadComunityLevel);
+            Messenger.AddListener<CLoadComunityLevel>(OnLoadCommunityLevel);
             Messenger.AddListener<NSetupComplete>(OnSetupComplete);
         }
 
-        public bool ComunityLevel
+        public bool CommunityLevel
         {
             get
             {
-                return comunityLevelResponseData != null;
+                return communityLevelResponseData != null;
             }
         }
 
-        public LevelResponseData comunityLevelResponseData { get; private set; }
+        public LevelResponseData communityLevelResponseData { get; private set; }
 
         private void OnSetupComplete(NSetupComplete msg)
         {
@@ -136,7 +136,7 @@ namespace Zalvivo.Managers
 
             DisposeGrid();
 
-            comunityLevelResponseData = null;
+            communityLevelResponseData = null;
 
             currentLevel = null;
             playFromEditor = false;
@@ -174,10 +174,10 @@ namespace Zalvivo.Managers
                 if (levelJson != null)
                 {
                     // Unloaded first like every other load, keeping where the level came from.
-                    var response = comunityLevelResponseData;
+                    var response = communityLevelResponseData;
                     bool fromEditor = playFromEditor;
                     if (IsLevelLoaded()) Messenger.Dispatch(new CUnloadLevel());
-                    comunityLevelResponseData = response;
+                    communityLevelResponseData = response;
                     playFromEditor = fromEditor;
                     LoadJsonLevel(levelJson, showPauseMenu);
                     return;
@@ -203,7 +203,7 @@ namespace Zalvivo.Managers
             // on.
             deserLevel.fileName = levelFilePath;
 
-            comunityLevelResponseData = null;
+            communityLevelResponseData = null;
             // Clearing the stored JSON makes a later "current" reload use the path instead of
             // stale JSON.
             this.levelJson = null;
@@ -211,11 +211,11 @@ namespace Zalvivo.Managers
             Load(deserLevel, false);
         }
 
-        private void OnLoadComunityLevel(CLoadComunityLevel msg)
+        private void OnLoadCommunityLevel(CLoadComunityLevel msg)
         {
             if (IsLevelLoaded()) Messenger.Dispatch(new CUnloadLevel());
 
-            comunityLevelResponseData = msg.responseData;
+            communityLevelResponseData = msg.responseData;
             playFromEditor = false;
 
             LoadJsonLevel(msg.responseData.data, true);
@@ -225,7 +225,7 @@ namespace Zalvivo.Managers
         {
             if (IsLevelLoaded()) Messenger.Dispatch(new CUnloadLevel());
 
-            comunityLevelResponseData = null;
+            communityLevelResponseData = null;
             playFromEditor = true;
 
             LoadJsonLevel(json, showPauseMenu);

@@ -74,12 +74,12 @@ namespace Zalvivo.UI
         public override void Show()
         {
             // Records whether the finished level was a community level.
-            NodeMapPanel.ComunityDirect = modules.level.ComunityLevel;
+            NodeMapPanel.ComunityDirect = modules.level.CommunityLevel;
             menuButtons.Next.gameObject.SetActive (!LevelManager.playFromEditor);
 
             // The highscore button shows only for regular levels not started from the editor and
             // while game center is not hidden.
-            menuButtons.Highscore.gameObject.SetActive (!modules.level.ComunityLevel && !hideGameCenter &&  !LevelManager.playFromEditor);
+            menuButtons.Highscore.gameObject.SetActive (!modules.level.CommunityLevel && !hideGameCenter &&  !LevelManager.playFromEditor);
 
             menuButtons.Editor   .gameObject.SetActive (LevelManager.playFromEditor);
             content.gameObject.SetActive(!LevelManager.playFromEditor);
@@ -147,7 +147,7 @@ namespace Zalvivo.UI
 			}
 
             // Community and editor-played levels show neither a level name nor a best score.
-            if (modules.level.ComunityLevel || LevelManager.playFromEditor)
+            if (modules.level.CommunityLevel || LevelManager.playFromEditor)
             {
                 labelLevel.text = string.Empty;
                 labelBestScore.text = string.Empty;

@@ -27,7 +27,7 @@ namespace Zalvivo.UI
         {
             // modules is null until NSetupComplete has arrived, so a game over before that throws
             // here.
-            if (modules.level.ComunityLevel)
+            if (modules.level.CommunityLevel)
             {
                 Messenger.Dispatch(new CShowPanel(null, UIPanelType.VOTE));
             }
@@ -37,13 +37,13 @@ namespace Zalvivo.UI
         {
             // Vote is sent as the string "1" for up and "0" for down, then the game-over panel is
             // shown.
-            LevelServer.SendVote(modules.level.comunityLevelResponseData.hash, "1");
+            LevelServer.SendVote(modules.level.communityLevelResponseData.hash, "1");
             Messenger.Dispatch(new CShowPanel(null, UIPanelType.GAME_OVER));
         }
 
         void OnNegativeClick()
         {
-            LevelServer.SendVote(modules.level.comunityLevelResponseData.hash, "0");
+            LevelServer.SendVote(modules.level.communityLevelResponseData.hash, "0");
             Messenger.Dispatch(new CShowPanel(null, UIPanelType.GAME_OVER));
         }
 
