@@ -72,10 +72,10 @@ namespace Zalvivo.Managers
 			List<ICircuitEntityBehaviour> neighbours = new List<ICircuitEntityBehaviour>(4);
 			entities.GetNeighbours<ICircuitEntityBehaviour>(coord, ref neighbours);
 
-			var validNeigbours = ConnectionValidator.FilterNeighbours(coord, neighbours);
+			var validNeighbours = ConnectionValidator.FilterNeighbours(coord, neighbours);
 
-			var neighbourCoords = new List<Point>(validNeigbours.Count);
-			foreach (ICircuitEntityBehaviour neighbour in validNeigbours)
+			var neighbourCoords = new List<Point>(validNeighbours.Count);
+			foreach (ICircuitEntityBehaviour neighbour in validNeighbours)
 			{
 				neighbourCoords.Add(neighbour.Data.Coord);
 			}

@@ -7,12 +7,12 @@ namespace Zalvivo.Managers
     public class ConsumerUpdater
     {
 		private EntityUpdater entityUpdater;
-        private NConsumerHappynessChanged happyness;
+        private NConsumerHappynessChanged happiness;
 
         public ConsumerUpdater(EntityUpdater entityUpdater)
 		{
 			this.entityUpdater = entityUpdater;
-            this.happyness = new NConsumerHappynessChanged();
+            this.happiness = new NConsumerHappynessChanged();
 		}
 
 		public void Update(IConsumer consumer)
@@ -28,11 +28,11 @@ namespace Zalvivo.Managers
             // Update "consumption" tension based on difference in power
             consumer.ConsumptionTension.Difference(consumer.ActualConsumption, consumer.Data.Consumption, 1F);
 
-            this.happyness.entity = consumer;
+            this.happiness.entity = consumer;
             // Happiness is the met share of demand, clamped to 0..1. It is 0 when demand is zero,
             // which avoids dividing by zero.
-            this.happyness.value = (consumer.Data.Consumption == 0F) ? 0F : Mathf.Clamp01(consumer.ActualConsumption / consumer.Data.Consumption);
-            SollaVik.Messenger.Dispatch(this.happyness);
+            this.happiness.value = (consumer.Data.Consumption == 0F) ? 0F : Mathf.Clamp01(consumer.ActualConsumption / consumer.Data.Consumption);
+            SollaVik.Messenger.Dispatch(this.happiness);
 
             // HACK - cast to IGameEntityBehaviour to read/write notification property
             IGameEntityBehaviour behaviour = consumer as IGameEntityBehaviour;
