@@ -14,7 +14,7 @@ namespace Zalvivo.Managers
             mCurrencyUpdated = new NCurrencyUpdated();
             mSetEntBuildSize = new CSetEntityBuildSize();
 
-            Messenger.AddListener<NLevelLoading>(OnLevelLoaded);
+            Messenger.AddListener<NLevelLoading>(OnLevelLoading);
             Messenger.AddListener<QCurrencyAvailable>(OnCurrencyAvailable);
             Messenger.AddListener<CUpdateCurrency>(OnUpdateCurrency);
             Messenger.AddListener<NDeletedEntity>(OnDeletedEntity);
@@ -44,7 +44,7 @@ namespace Zalvivo.Managers
             }
         }
 
-        private void OnLevelLoaded(NLevelLoading msg)
+        private void OnLevelLoading(NLevelLoading msg)
         {
             // The level's currency array is used directly, so changes here modify that level data.
             currencies = msg.level.levelData.currencies;

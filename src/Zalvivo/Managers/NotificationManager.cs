@@ -101,7 +101,7 @@ namespace Zalvivo.Managers
 
             Messenger.AddListener<NEntityNotification>(OnEntityNotification);
             Messenger.AddListener<NRemovedEntity>(OnEntityRemoved);
-            Messenger.AddListener<NLevelLoading>(OnLevelLoaded);
+            Messenger.AddListener<NLevelLoading>(OnLevelLoading);
             Messenger.AddListener<CUnloadLevel>(OnUnloadLevel);
         }
 
@@ -122,7 +122,7 @@ namespace Zalvivo.Managers
             pool.Reset();
         }
 
-        private void OnLevelLoaded(NLevelLoading msg)
+        private void OnLevelLoading(NLevelLoading msg)
         {
             foreach (var go in pool.Actives)
             {
