@@ -113,11 +113,11 @@ namespace Zalvivo.Managers
         {
             foreach (var go in pool.Actives)
             {
-                NotificationWindow not = go.GetComponent<NotificationWindow>();
+                NotificationWindow window = go.GetComponent<NotificationWindow>();
                 // Hide is used here instead of HideAndDespawn because pool.Reset reclaims every
                 // window right afterwards.
-                not.OnHide = Hide;
-                not.Hide();
+                window.OnHide = Hide;
+                window.Hide();
             }
             pool.Reset();
         }
@@ -126,9 +126,9 @@ namespace Zalvivo.Managers
         {
             foreach (var go in pool.Actives)
             {
-                NotificationWindow not = go.GetComponent<NotificationWindow>();
-                not.OnHide = Hide;
-                not.Hide();
+                NotificationWindow window = go.GetComponent<NotificationWindow>();
+                window.OnHide = Hide;
+                window.Hide();
             }
 
             pool.Reset();
@@ -215,7 +215,7 @@ namespace Zalvivo.Managers
             // Notifications are ignored while the editor panel is active.
             if(UIPanelEditor.inEditor) return;
 
-            NotificationWindow lastProduced = null;
+            NotificationWindow entityWindow = null;
             int activesCount = pool.Actives.Count;
             GameObject go = null;
             int index;
@@ -228,17 +228,17 @@ namespace Zalvivo.Managers
 
                 if (window.owner == notification.entity)
                 {
-                    lastProduced = window;
+                    entityWindow = window;
                     break;
                 }
             }
 
             // A hide request for an entity with no window falls through. Its show flag is false,
             // so none of the later branches act on it.
-            if (!notification.show && lastProduced != null)
+            if (!notification.show && entityWindow != null)
             {
-                lastProduced.OnHide = HideAndDespawn;
-                lastProduced.Hide();
+                entityWindow.OnHide = HideAndDespawn;
+                entityWindow.Hide();
                 return;
             }
 
@@ -251,34 +251,34 @@ namespace Zalvivo.Managers
             }
 
 
-            if (notification.show && lastProduced != null)
+            if (notification.show && entityWindow != null)
             {
                 // The window is reconfigured only when the type changes, but it is re-shown on
                 // every repeat so it stays visible.
-                if (notification.type != lastProduced.notificationType)
+                if (notification.type != entityWindow.notificationType)
                 {
-                    lastProduced.Show(settings);
+                    entityWindow.Show(settings);
                 }
 
-                lastProduced.ReShow();
+                entityWindow.ReShow();
                 return;
             }
 
-            if (notification.show && lastProduced  == null)
+            if (notification.show && entityWindow  == null)
             {
-                GameObject go2 = null;
+                GameObject spawned = null;
                 // Spawn can fail, for example when the pool has no free window. The notification
                 // is then dropped without any message.
-                if (pool.Spawn(ref go2))
+                if (pool.Spawn(ref spawned))
                 {
                     // The pool does not toggle GameObjects, so the window has to be activated
                     // here.
-                    go2.SetActive(true);
-                    lastProduced = go2.GetComponent<NotificationWindow>();
-                    lastProduced.canvasScaler = canvasScaler;
-                    lastProduced.owner = notification.entity;
-                    lastProduced.Show(settings);
-                    lastProduced.ReShow();
+                    spawned.SetActive(true);
+                    entityWindow = spawned.GetComponent<NotificationWindow>();
+                    entityWindow.canvasScaler = canvasScaler;
+                    entityWindow.owner = notification.entity;
+                    entityWindow.Show(settings);
+                    entityWindow.ReShow();
                 }
                 return;
             }
