@@ -98,11 +98,11 @@ namespace Zalvivo.Managers
 
             job.entity = entity;
             
-            var n = new NRepairJobUpdated();
-            n.entity = entity;
-            n.status = GenericStatus.BEGIN;
+            var notice = new NRepairJobUpdated();
+            notice.entity = entity;
+            notice.status = GenericStatus.BEGIN;
 
-            Messenger.Dispatch(n);
+            Messenger.Dispatch(notice);
 
             return job;
         }
@@ -126,11 +126,11 @@ namespace Zalvivo.Managers
                 Messenger.Dispatch(updateWorker);
             }
 
-            var n = new NRepairJobUpdated();
-            n.entity = job.entity;
-            n.status = GenericStatus.END;
+            var notice = new NRepairJobUpdated();
+            notice.entity = job.entity;
+            notice.status = GenericStatus.END;
 
-            Messenger.Dispatch(n);
+            Messenger.Dispatch(notice);
         }
 
         private void FinishAllRepairJobs()

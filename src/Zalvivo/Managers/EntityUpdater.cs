@@ -46,11 +46,11 @@ namespace Zalvivo.Managers
         /// </summary>
         private void PlacedEntity(NPlacedEntity msg)
         {
-            IGameEntityBehaviour jep = msg.entity;
-            if(jep is IProducer)
-                modules.weather.UpdateProducer(jep as IProducer);
-            if(jep is IConsumer)
-                modules.weather.UpdateConsumer(jep as IConsumer);
+            IGameEntityBehaviour entity = msg.entity;
+            if(entity is IProducer)
+                modules.weather.UpdateProducer(entity as IProducer);
+            if(entity is IConsumer)
+                modules.weather.UpdateConsumer(entity as IConsumer);
         }
 
         public void Update()

@@ -90,26 +90,26 @@ namespace Zalvivo.Managers
         {
             timeLine.Update(HyperTime.deltaTime);
 
-            int num = 0;
+            int count = 0;
             
             // Events added during the previous frame start updating in this frame.
-            num = _toAdd.Count;
-            for (int i = 0; i < num; i++)
+            count = _toAdd.Count;
+            for (int i = 0; i < count; i++)
             {
                 _activeEvents.Add(_toAdd[i]);
             }
             _toAdd.Clear();
             
-            num = _activeEvents.Count;
-            for (int i = 0; i < num; i++)
+            count = _activeEvents.Count;
+            for (int i = 0; i < count; i++)
             {
                 _activeEvents[i].Update(HyperTime.deltaTime);
             }
 
             // Events are removed after this frame's pass, so an event that removes itself still
             // finishes the current update.
-            num = _toRemove.Count;
-            for (int i = 0; i < num; i++)
+            count = _toRemove.Count;
+            for (int i = 0; i < count; i++)
             {
                 _activeEvents.Remove(_toRemove[i]);
             }

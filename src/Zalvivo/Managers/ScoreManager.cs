@@ -231,9 +231,9 @@ namespace Zalvivo.Managers
             bool isOverLimit = false;
             bool isUnderLimit = false;
             circuitData = this.circuitMonitor.GetCircuits();
-            int n2 = circuitData.Count;
+            int circuitCount = circuitData.Count;
             
-            for (int i = 0; i < n2; i++)
+            for (int i = 0; i < circuitCount; i++)
             {
                 CircuitData c = circuitData[i];
                 HzMonitor.HzBalanceStatus status = HzMonitor.GetStatus(c.Hz);
