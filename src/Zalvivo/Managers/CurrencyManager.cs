@@ -34,7 +34,7 @@ namespace Zalvivo.Managers
                 case EntityType.TRANSFORMER:
                     EntityType sizeType = EntityTypeHelper.GetSizeType(msg.entity.Data.Type);
                     // A type with no size bits refunds the TRANSFORMER-sized currency.
-                    if (sizeType == (EntityType)0)
+                    if (sizeType == EntityType.SIZE_DEFAULT)
                         sizeType = EntityType.TRANSFORMER;
 
                     // Each removed cable or transformer refunds exactly one unit of its size's
