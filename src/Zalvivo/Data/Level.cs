@@ -20,7 +20,7 @@ namespace Zalvivo.Data
 		public bool tested;
 
 		public GenericLevelData levelData;
-		public WeatherControllData startWeather;
+		public WeatherControlData startWeather;
 
 		public Grid grid;
 		public List<IGameEntityDefinition> stage;
@@ -59,7 +59,7 @@ namespace Zalvivo.Data
 			};
 			level.stage = new List<IGameEntityDefinition>();
 			level.grid = new Grid(16, 16, 1, 1, 2, 2);
-			level.startWeather = new WeatherControllData();
+			level.startWeather = new WeatherControlData();
 			level.timeLine = new TimeLine(); 
 			level.fileName = "Default";
 

@@ -17,7 +17,7 @@ namespace Zalvivo.Data
 		public float wind;
 
 		public WeatherData() { }
-		public WeatherData(WeatherControllData wcd) 
+		public WeatherData(WeatherControlData wcd) 
 		{
 			Reset(wcd);
 		}
@@ -25,7 +25,7 @@ namespace Zalvivo.Data
 		/// <summary>
 		/// Each field is drawn from its own min..max range. Equal bounds give a fixed value.
 		/// </summary>
-		public void Reset(WeatherControllData cdata)
+		public void Reset(WeatherControlData cdata)
 		{
 			temperature = UnityEngine.Random.Range(cdata.minTemperature, cdata.maxTemperature);
 			sun = UnityEngine.Random.Range(cdata.minSun, cdata.maxSun);
@@ -34,7 +34,7 @@ namespace Zalvivo.Data
 	}
 
 	[Serializable()]
-	public class WeatherControllData 
+	public class WeatherControlData 
 	{
 		public float minTemperature;
 		public float maxTemperature;
@@ -49,6 +49,6 @@ namespace Zalvivo.Data
 		public float minWind = 5;
 		public float maxWind = 5;
 
-		public WeatherControllData () {}
+		public WeatherControlData () {}
 	}
 }

@@ -7,7 +7,7 @@ namespace Zalvivo.Managers
     public class WeatherManager
     {
         #region Fields
-        WeatherControllData currentData;
+        WeatherControlData currentData;
 
         WeatherFormulas formulas;
 
@@ -78,7 +78,7 @@ namespace Zalvivo.Managers
             }
         }
 
-        public void SetWeather(WeatherControllData weatherData)
+        public void SetWeather(WeatherControlData weatherData)
         {
             currentData = weatherData;
             // Applies at once without moving the season deadline.

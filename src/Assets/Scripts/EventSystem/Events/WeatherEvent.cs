@@ -12,7 +12,7 @@ namespace Assets.Scripts.EventSystem.Events
     public class WeatherEvent : EventBase
     {
         [SerializeField]
-        public WeatherControllData weatherData;
+        public WeatherControlData weatherData;
 
         public override void Activate()
         {
