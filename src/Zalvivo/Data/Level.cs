@@ -71,12 +71,12 @@ namespace Zalvivo.Data
 		/// Returns the amount of the first matching entry. A type with no entry gives 0, and a null
 		/// currencies array throws.
 		/// </summary>
-		public int GetCurrencyValue(CurrencyType currecny)
+		public int GetCurrencyValue(CurrencyType currencyType)
 		{
 			for (int i = 0; i < levelData.currencies.Length; i++)
 			{
 				var currency = levelData.currencies[i];
-				if (currency.type == currecny)
+				if (currency.type == currencyType)
 				{
 					return currency.amount;
 				}
