@@ -25,7 +25,7 @@ namespace Zalvivo.Sim.Utils
             used = new bool[100];
             // The three branches are chained: checkDest runs first, its Right hands over to
             // checkDepth, whose Right hands over to checkUsed, and only checkUsed reaches
-            // OtherCalc.
+            // SearchFrom.
             checkUsed = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
             {
                 return Convert.ToInt32(!used[n1]);
@@ -34,7 +34,7 @@ namespace Zalvivo.Sim.Utils
                 return false;
             })).Right((Func<int, int, bool>)((n1, depth) =>
             {
-                return OtherCalc(n1, depth);
+                return SearchFrom(n1, depth);
             }));
             checkDepth = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
             {
@@ -86,7 +86,7 @@ namespace Zalvivo.Sim.Utils
             return checkDest.Validate(n1, depth);
         }
 
-        private bool OtherCalc(int n1, int depth)
+        private bool SearchFrom(int n1, int depth)
         {
             // Marks n1 as visited before recursing; Reset clears the marks for the next search.
             used[n1] = true;
