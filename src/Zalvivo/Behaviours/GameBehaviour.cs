@@ -49,7 +49,7 @@ public class GameBehaviour : MonoBehaviour
 		DeviceInfo devInfo = DeviceTable.Instance.GetInfo();
 		// Scales the native size by the device factor, for example 1080 by 1920 at 0.5 gives 540
 		// by 960, capped at 30 Hz.
-		Screen.SetResolution((int)((float)Screen.width * devInfo.resolution),(int)((float)Screen.height * devInfo.resolution),true, 30); //performance reasons on android
+		Screen.SetResolution((int)(Screen.width * devInfo.resolution),(int)(Screen.height * devInfo.resolution),true, 30); //performance reasons on android
 		LocalizationManager.Create();
 		this.audioHooks = new AudioHooks();
 

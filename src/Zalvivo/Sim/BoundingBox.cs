@@ -80,10 +80,10 @@ namespace Zalvivo.Sim
 				y2 = tmp;
 			}
 
-			x1 = (int)Math.Min(x, x1);
-			y1 = (int)Math.Min(y, y1);
-			x2 = (int)Math.Max(x + width - 1, x2);
-			y2 = (int)Math.Max(y + height - 1, y2);
+			x1 = Math.Min(x, x1);
+			y1 = Math.Min(y, y1);
+			x2 = Math.Max(x + width - 1, x2);
+			y2 = Math.Max(y + height - 1, y2);
 
 			SetBounds(x1, y1, x2 - x1 + 1, y2 - y1 + 1);
 		}

@@ -1060,7 +1060,7 @@ namespace Zalvivo.Sim
 			// Any change to the element list marks the circuit for a fresh Analyze.
 			this.NeedAnalyzing = true;
 			
-			return (T)Convert.ChangeType(ce, typeof(T));
+			return ce;
 		}
 
 		/// <summary>
@@ -1098,7 +1098,7 @@ namespace Zalvivo.Sim
 
 			foreach (CircuitElement elm in this.elements)
 			{
-				if ((object)validator != null)
+				if (validator != null)
 				{
 					if (!validator(elm))
 						continue;

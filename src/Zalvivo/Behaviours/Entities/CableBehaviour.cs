@@ -206,8 +206,8 @@ namespace Zalvivo.Behaviours.Entities
 
         public float tension {
             get {
-                // Explicit conversion from ValueTension each time this is read.
-                return (float)LoadTension;
+                // Converted from ValueTension each time this is read.
+                return LoadTension;
             }
         }
 

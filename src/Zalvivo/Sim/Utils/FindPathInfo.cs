@@ -26,36 +26,36 @@ namespace Zalvivo.Sim.Utils
             // The three branches are chained: checkDest runs first, its Right hands over to
             // checkDepth, whose Right hands over to checkUsed, and only checkUsed reaches
             // SearchFrom.
-            checkUsed = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
+            checkUsed = Branch<int, int>.Create((n1, depth) =>
             {
                 return Convert.ToInt32(!used[n1]);
-            })).Left((Func<int, int, bool>)((n1, depth) =>
+            }).Left((n1, depth) =>
             {
                 return false;
-            })).Right((Func<int, int, bool>)((n1, depth) =>
+            }).Right((n1, depth) =>
             {
                 return SearchFrom(n1, depth);
-            }));
-            checkDepth = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
+            });
+            checkDepth = Branch<int, int>.Create((n1, depth) =>
             {
                 // For integer depth this selector is 0 only when depth == 0, the limit used up. A
                 // negative depth (no limit) never reaches 0.
-                return (int)Mathf.Clamp01((float)Mathf.Abs(depth));
-            })).Left((Func<int, int, bool>)((n1, depth) =>
+                return (int)Mathf.Clamp01(Mathf.Abs(depth));
+            }).Left((n1, depth) =>
             {
                 return false;
-            })).Right((Func<int, int, bool>)((n1, depth) =>
+            }).Right((n1, depth) =>
             {
                 return checkUsed.Validate(n1, depth - 1);
-            }));
-            checkDest = Branch<int, int>.Create((Func<int, int, int>)((n1, depth) =>
+            });
+            checkDest = Branch<int, int>.Create((n1, depth) =>
             {
                 // Selector is 0 only when n1 == dest; any other node gives 1.
-                return (int)Mathf.Clamp01((float)Mathf.Abs(n1 - dest));
-            })).Left((Func<int, int, bool>)((n1, depth) =>
+                return (int)Mathf.Clamp01(Mathf.Abs(n1 - dest));
+            }).Left((n1, depth) =>
             {
                 return true;
-            })).Right((Func<int, int, bool>)checkDepth.Validate);
+            }).Right(checkDepth.Validate);
         }
 
         public static void Init(Circuit p_circuit)
