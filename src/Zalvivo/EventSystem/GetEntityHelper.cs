@@ -70,16 +70,15 @@ namespace Zalvivo.EventSystem
 			for (int i = index; i >= 0; i--)
 			{
 				var type = stageEntities[i].Data.Type;
-				var remove = true;
-				// The variable named remove actually means keep. An empty filter group accepts any
-				// entity. Otherwise the entity's flags for that group must be fully contained in
-				// the filter's flags.
-				remove &= Data.EntityTypeHelper.GetBaseType(filter) == 0 || Data.EntityTypeHelper.HasTag(filter.GetBaseType(), type.GetBaseType());
-				remove &= Data.EntityTypeHelper.GetProductionType(filter) == 0 || Data.EntityTypeHelper.HasTag(filter.GetProductionType(), type.GetProductionType());
-				remove &= Data.EntityTypeHelper.GetSizeType(filter) == 0 || Data.EntityTypeHelper.HasTag(filter.GetSizeType(), type.GetSizeType());
+				var keep = true;
+				// An empty filter group accepts any entity. Otherwise the entity's flags for that
+				// group must be fully contained in the filter's flags.
+				keep &= Data.EntityTypeHelper.GetBaseType(filter) == 0 || Data.EntityTypeHelper.HasTag(filter.GetBaseType(), type.GetBaseType());
+				keep &= Data.EntityTypeHelper.GetProductionType(filter) == 0 || Data.EntityTypeHelper.HasTag(filter.GetProductionType(), type.GetProductionType());
+				keep &= Data.EntityTypeHelper.GetSizeType(filter) == 0 || Data.EntityTypeHelper.HasTag(filter.GetSizeType(), type.GetSizeType());
 
 				// Looping backwards keeps the indices valid while items are removed.
-				if (!remove)
+				if (!keep)
 				{
 					stageEntities.RemoveAt(i);
 				}
