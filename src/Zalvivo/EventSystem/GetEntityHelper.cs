@@ -94,10 +94,8 @@ namespace Zalvivo.EventSystem
 
 			var camPos = touchCamera.focusPoint.position;
 			var closestDist = Mathf.Infinity;
-			var count = 0;
 			foreach (var entity in stageEntities)
 			{
-				count++;
 				var dist = (entity.transform.position - camPos).sqrMagnitude;
 
 				if(dist < closestDist)

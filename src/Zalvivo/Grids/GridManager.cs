@@ -38,7 +38,7 @@ namespace Zalvivo.Grids
             for (int i = 1; i < num; i++)
             {
                 Transform t = GOAssembler.Instantiate(gridMarker).SetParent(parent).SetName("GridMarker_" + i.ToString("00")).transform;
-                inactiveMarkers.Add(t.transform);
+                inactiveMarkers.Add(t);
             }
         }
 
@@ -79,7 +79,6 @@ namespace Zalvivo.Grids
             // The mesh spans Width-1 by Height-1 units, with one quad per unit. For example, a
             // 10x8 grid gives a 9x7 plane.
             int width = grid.Width - 1, height = grid.Height - 1;
-            Vector2 size = new Vector2(width, height);
 
             Mesh gridMesh = MeshUtils.CreatePlane(width, height, width, height, Orientation.Horizontal, new Vector3(0.5f, 0f, 0.5f));
 
@@ -87,10 +86,8 @@ namespace Zalvivo.Grids
             
             // The Ground layer is what EntitySelector.OnPointerClick treats as a click on empty
             // ground.
-            GOAssembler grd = GOAssembler.Create().SetName("Grid").SetParent(parent).SetLayer("Ground")
+            return GOAssembler.Create().SetName("Grid").SetParent(parent).SetLayer("Ground")
                 .SetBoxCollider(new Vector3(width, 0f, height), Vector3.zero).SetMesh(gridMesh);
-
-            return grd;
         }
     }
 
