@@ -43,32 +43,32 @@ namespace Zalvivo.Data {
         public new EntityTags Tags {
             get { return _tags; }
             set {
-                var changed = _tags;
+                var oldTags = _tags;
                 _tags = value;
-                var hadChanges = false;
+                var repaired = false;
 
                 // XOR of old and new tags leaves only changed flags, so dispatch happens only when
                 // BROKEN actually flips.
-                if (TagsUtil.HasTag(changed ^ _tags, EntityTags.BROKEN)) {
+                if (TagsUtil.HasTag(oldTags ^ _tags, EntityTags.BROKEN)) {
                     if (TagsUtil.HasTag(_tags, EntityTags.BROKEN)) {
 						Messenger.Dispatch(new NBreakDownEntity() { entity = this.Owner });
-						NEntityNotification notific = new NEntityNotification();
-						notific.entity = this.Owner;
-						notific.type = EntityNotificationType.BREAKDOWN;
-						notific.show = true;
-                        Messenger.Dispatch(notific);
+						NEntityNotification notification = new NEntityNotification();
+						notification.entity = this.Owner;
+						notification.type = EntityNotificationType.BREAKDOWN;
+						notification.show = true;
+                        Messenger.Dispatch(notification);
                     }
                     else {
-						NEntityNotification notific = new NEntityNotification();
-						notific.entity = this.Owner;
-						notific.type = EntityNotificationType.BREAKDOWN;
-						notific.show = false;
-						Messenger.Dispatch(notific);
-						hadChanges = true;
+						NEntityNotification notification = new NEntityNotification();
+						notification.entity = this.Owner;
+						notification.type = EntityNotificationType.BREAKDOWN;
+						notification.show = false;
+						Messenger.Dispatch(notification);
+						repaired = true;
                     }
 
                     // A flip of BROKEN sets On: true when it was just cleared, false when set.
-                    this.On = hadChanges;
+                    this.On = repaired;
                 }
             }
         }
