@@ -84,13 +84,13 @@ namespace Zalvivo.Behaviours.Entities
     {
       get
       {
-        float prodcons = Data.ProductionPercentage;
+        float percentage = Data.ProductionPercentage;
 
         CircuitData circuit = Modules.simulator.CircuitMonitor.GetCircuit(this);
         if (circuit == null || circuit.consumers == 0)
-          return prodcons != 0f ? HzMonitor.maxHz : 100f;
+          return percentage != 0f ? HzMonitor.maxHz : 100f;
 
-        return prodcons != 0f ? circuit.Hz : 0f;
+        return percentage != 0f ? circuit.Hz : 0f;
       }
     }
     public Current CircuitElement
