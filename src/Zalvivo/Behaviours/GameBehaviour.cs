@@ -84,7 +84,7 @@ public class GameBehaviour : MonoBehaviour
 		this.modules.gridmanager = new GridManager();
 		this.modules.eventManager = new EventManager();
 
-		//Managers add their listerners
+		//Managers add their listeners
 		this.modules.wireMan.AddListeners();
 		this.modules.entities.AddListeners();
 

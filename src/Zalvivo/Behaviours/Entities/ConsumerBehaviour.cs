@@ -198,7 +198,7 @@ namespace Zalvivo.Behaviours.Entities
     /// </summary>
     public void Placed()
     {
-      // Fix #411 - this function is called twice.
+      // This function is called twice.
       // To prevent issues with duplicated elements in the windows list, bail out if we have windows.
       if (hasWindows)
         return;
