@@ -62,9 +62,9 @@ namespace Zalvivo.Data {
 
 		public void GreaterThanOverTime(float value, float lower, float upper, float duration) 
 		{
-			float tmp = (value - lower) / (upper - lower);
+			float ratio = (value - lower) / (upper - lower);
 			// Only the sign matters here, so the climb is positive whenever value is above lower.
-			int sign = tmp > 0 ? 1 : (tmp < 0 ? -1 : 0);
+			int sign = ratio > 0 ? 1 : (ratio < 0 ? -1 : 0);
 			tension += SollaVik.HyperTime.deltaTime / duration * sign;
 			tension = Mathf.Clamp01(tension);
 		}
