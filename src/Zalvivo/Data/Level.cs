@@ -20,7 +20,7 @@ namespace Zalvivo.Data
 		public bool tested;
 
 		public GenericLevelData levelData;
-		public WeatherControllData startWeather;
+		public WeatherControlData startWeather;
 
 		public Grid grid;
 		public List<IGameEntityDefinition> stage;
@@ -59,7 +59,7 @@ namespace Zalvivo.Data
 			};
 			level.stage = new List<IGameEntityDefinition>();
 			level.grid = new Grid(16, 16, 1, 1, 2, 2);
-			level.startWeather = new WeatherControllData();
+			level.startWeather = new WeatherControlData();
 			level.timeLine = new TimeLine(); 
 			level.fileName = "Default";
 
@@ -71,12 +71,12 @@ namespace Zalvivo.Data
 		/// Returns the amount of the first matching entry. A type with no entry gives 0, and a null
 		/// currencies array throws.
 		/// </summary>
-		public int GetCurrencyValue(CurrencyType currecny)
+		public int GetCurrencyValue(CurrencyType currencyType)
 		{
 			for (int i = 0; i < levelData.currencies.Length; i++)
 			{
 				var currency = levelData.currencies[i];
-				if (currency.type == currecny)
+				if (currency.type == currencyType)
 				{
 					return currency.amount;
 				}
