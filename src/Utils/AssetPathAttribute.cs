@@ -7,11 +7,11 @@ namespace Utils
     /// Fields only; the type is stored exactly as passed, including null.
     /// </summary>
     [AttributeUsage(AttributeTargets.Field)]
-    public class AssetPathAttruibute:PropertyAttribute
+    public class AssetPathAttribute:PropertyAttribute
     {
         public Type type;
         
-        public AssetPathAttruibute(Type type)
+        public AssetPathAttribute(Type type)
         {
            
             this.type = type;
