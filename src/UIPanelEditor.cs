@@ -1018,7 +1018,7 @@ public class UIPanelEditor : UIPanel
 		}
 		isDragging = true;
 		contextMenu.Hide();
-		modules.mobileTouchCamera.LockPaning();
+		modules.mobileTouchCamera.LockPanning();
 	}
 
 	void OnEndDrag()

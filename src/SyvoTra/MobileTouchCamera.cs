@@ -553,7 +553,7 @@ private Vector3 GetVelocityFromMoveHistory() {
 private void InputControllerOnDragStart(Vector3 dragPosStart) {
     if (LockedFromUserInput)
         return;
-    // isLocked is set by LockPaning and cleared on finger up, so panning stays blocked until the
+    // isLocked is set by LockPanning and cleared on finger up, so panning stays blocked until the
     // finger lifts.
     if (!isLocked) {
         cameraScrollVelocity = Vector3.zero;
@@ -684,7 +684,7 @@ private bool isLocked;
 /// </summary>
 private const int momentumSamplesCount = 5;
 
-public void LockPaning() {
+public void LockPanning() {
     isLocked = true;
 }
 }
