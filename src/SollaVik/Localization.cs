@@ -41,9 +41,8 @@ namespace SollaVik {
 			// Resources.Load takes a path with no extension, which is why the extension is removed
 			// above.
 			var file = Resources.Load<TextAsset> (localizationDir + "/" + fileName);
-			var info = LocalizationHelper.Deserialize<T> (file.text);
 
-			return info;
+			return LocalizationHelper.Deserialize<T> (file.text);
 		}
 
 		private Localization LoadManifest() {

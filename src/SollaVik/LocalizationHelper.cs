@@ -51,9 +51,8 @@ namespace SollaVik {
 		public static LocalizationManifest ReadManifest() {
 			string fileUrl = localizationDir + "/" + manifestFile;
 			string text = System.IO.File.ReadAllText(fileUrl);
-			var des = Deserialize<LocalizationManifest> (text);
 
-			return des;
+			return Deserialize<LocalizationManifest> (text);
 		}
 
 		public static void WriteManifest(LocalizationManifest manifest) {
