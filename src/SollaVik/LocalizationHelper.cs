@@ -41,8 +41,8 @@ namespace SollaVik {
 		/// Valid only when every id appears in every language file that could be read.
 		/// </summary>
 		public static bool Validate() {
-			var manifestManager = ReadManifest ();
-			var locals = GetLocals (manifestManager.GetDefinitions ());
+			var manifest = ReadManifest ();
+			var locals = GetLocals (manifest.GetDefinitions ());
 			var orphans = GetOrphanIDs (locals);
 
 			return orphans.Count == 0;
@@ -127,7 +127,7 @@ namespace SollaVik {
 			allIds.Sort();
 
 			var prev = -1;
-			var currentOccurances = 0;
+			var currentOccurrences = 0;
 			// Walks backward so RemoveRange never shifts items that are still to be visited; each
 			// id can occur at most once per file.
 			for (int i = allIds.Count - 1; i >= 0; i--) {
@@ -135,12 +135,12 @@ namespace SollaVik {
 
 				if (current != prev) {
 					prev = current;
-					currentOccurances = 1;
+					currentOccurrences = 1;
 				} else {
-					currentOccurances++;
+					currentOccurrences++;
 				}
 
-				if (currentOccurances == locals.Length) {
+				if (currentOccurrences == locals.Length) {
 					allIds.RemoveRange(i, locals.Length);
 					// Resetting prev makes the next id start a fresh count.
 					prev = -1;
