@@ -65,8 +65,6 @@ namespace SelvaLin
 
         public static void SetHsToken(string token)
         {
-            // changed is computed but not used.
-            bool changed = hsToken != token;
             hsToken = token;
         }
 

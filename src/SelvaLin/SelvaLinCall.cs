@@ -96,7 +96,6 @@ namespace SelvaLin
 
         private static IEnumerator CallRoutine(string page, WWWForm form, Action<BackendResponse> callBack = null, bool authenticate = false, bool important = false, int attempt = 0)
         {
-            float startTime = Time.time;
             // Ordinary calls wait for isCalling to clear. Important calls ignore it and can run
             // alongside others.
             if (!important)
