@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
+using Hyper.ABTest;
 
 namespace SelvaLin
 {
@@ -252,7 +253,7 @@ namespace SelvaLin
             }
 
             // Only "requestReceipt" is recognized; other command keys are ignored.
-            if(response.StatusCode == 200)
+            if(response.StatusCode == HTTPStatusCode.OK)
             {
                 if (SelvaLinSettings.instance.IsVerbose)
                 {
@@ -409,7 +410,7 @@ namespace SelvaLin
 
             // Session and token are replaced only on status 200 and only with non-empty values, so
             // an empty field keeps the old value.
-            if(newRes.StatusCode == 200)
+            if(newRes.StatusCode == HTTPStatusCode.OK)
             {
                 if (!string.IsNullOrEmpty(newRes.sid))
                 {
