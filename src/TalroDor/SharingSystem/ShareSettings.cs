@@ -7,7 +7,7 @@ namespace TalroDor.SharingSystem
 	/// </summary>
 	public class ShareSettings : ScriptableObject {
 		/// <summary>
-		/// Settings asset holding the share button state and platform options.
+		/// The state of the share button.
 		/// </summary>
 		public ButtonShareState state;
 
