@@ -194,7 +194,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		ProgressWithIcon.entity = null;
 		notificationType = settings.type;
         selectButton.entity = owner;
-		setupIconNotifiction(settings);
+		setupIconNotification(settings);
 		// Listeners registered here must match the removals in Hide for the same notificationType.
 		// Hide must therefore run before the type changes.
 		if (notificationType == EntityNotificationType.PRODUCER)
@@ -275,7 +275,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		Messenger.RemoveListener<NDeletedEntity>(OnEntityDeleted);
 	}
 
-	private void setupIconNotifiction(NotificationManager.NotificationSettings settings)
+	private void setupIconNotification(NotificationManager.NotificationSettings settings)
 	{
 		switch (settings.type)
 		{
