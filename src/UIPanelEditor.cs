@@ -648,7 +648,7 @@ public class UIPanelEditor : UIPanel
 	/// Clears the selection only at the end of the frame, so a deselect followed by a select in the
 	/// same frame keeps the delete panel from closing and reopening.
 	/// </summary>
-	IEnumerator DelesectDelayed()
+	IEnumerator DeselectDelayed()
 	{
 		yield return new WaitForEndOfFrame();
 		if(selectedEntity != null)
@@ -670,7 +670,7 @@ public class UIPanelEditor : UIPanel
 			HideEntityMovers();
 			// Only one deferred deselect runs at a time. A later non-null selection stops it.
 			if(deselectEntityRoutine == null)
-				deselectEntityRoutine = StartCoroutine(DelesectDelayed());
+				deselectEntityRoutine = StartCoroutine(DeselectDelayed());
 			return;
 		} else
 		{
