@@ -67,7 +67,7 @@ public class PowerAdjuster : MonoBehaviour
     /// </summary>
     private static string[] onOff = new[] { "Off", "On" };
     private static string[] defaults = { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" };
-    private bool fistTime;
+    private bool firstTime;
 
     public bool isOpen { get; set; }
 
@@ -376,7 +376,7 @@ public class PowerAdjuster : MonoBehaviour
             UpdateProduction(Mathf.Clamp01(1 - value.y));
         });
 
-        fistTime = true;
+        firstTime = true;
 
         // The object is toggled off and on once during Awake.
         gameObject.SetActive(false);
@@ -468,10 +468,10 @@ public class PowerAdjuster : MonoBehaviour
     {
         // The first placement waits a frame, since the layout may not be ready for a normalized
         // position yet.
-        if (fistTime)
+        if (firstTime)
         {
             StartCoroutine(SetPosition(1 - value));
-            fistTime = false;
+            firstTime = false;
         }
         else
             scrolRect.verticalNormalizedPosition = 1 - value;
