@@ -15,7 +15,7 @@ public class SwipeHinter : UIBehaviour
 	Transform targetWorld;
 	Vector3 targetWorldVector;
 	RectTransform targetUIElement;
-	Vector2 offsett;
+	Vector2 offset;
 	public Animator animator;
 	public CanvasScaler canvasScaler;
 	ModuleRefs modules;
@@ -84,7 +84,7 @@ public class SwipeHinter : UIBehaviour
 				calculator = CalcTargetUIElementPos;
 			}
 
-			offsett = msg.ssOffsett;
+			offset = msg.ssOffsett;
 			// Position is set before activation so the first visible frame is already placed.
 			SetPosition();
 			gameObject.SetActive(true);
@@ -103,9 +103,9 @@ public class SwipeHinter : UIBehaviour
 	{
 		if (calculator == null) return;
 
-		// calculator returns canvas units (screen pixels divided by scaleFactor), so offsett is in
+		// calculator returns canvas units (screen pixels divided by scaleFactor), so offset is in
 		// canvas units too.
-		Vector2 pos = calculator() + offsett;
+		Vector2 pos = calculator() + offset;
 		(transform as RectTransform).anchoredPosition = pos;
 	}
 

@@ -14,7 +14,7 @@ public class TappHinter : UIBehaviour
     Transform targetWorld;
     Vector3 targetWorldVector;
     RectTransform targetUIElement;
-    Vector2 offsett;
+    Vector2 offset;
     public CanvasScaler canvasScaler;
     ModuleRefs modules;
     Func<Vector2> calculator;
@@ -80,7 +80,7 @@ public class TappHinter : UIBehaviour
                 calculator = CalcTargetUIElementPos;
             }
 
-            offsett = msg.ssOffsett;
+            offset = msg.ssOffsett;
             // Placed before SetActive so the marker never shows a frame at a stale position.
             SetPosition();
             gameObject.SetActive(true);
@@ -99,7 +99,7 @@ public class TappHinter : UIBehaviour
     {
         if (calculator == null) return;
 
-        Vector2 pos = calculator() + offsett;
+        Vector2 pos = calculator() + offset;
         (transform as RectTransform).anchoredPosition = pos;
     }
 
