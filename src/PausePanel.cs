@@ -14,8 +14,8 @@ public class PausePanel : UIPanel {
     /// </summary>
     private const int LocPlay = 1012;
     private const int LocContinue = 1013;
-    private const int LocPlayComunityLevelName = 1034;
-    private const int LocPlayComunityLevelDescription = 1035;
+    private const int LocPlayCommunityLevelName = 1034;
+    private const int LocPlayCommunityLevelDescription = 1035;
     private const int LocPlayEditorLevelName = 1040;
     private const int LocPlayEditorLevelDescription = 1041;
 
@@ -100,8 +100,8 @@ public class PausePanel : UIPanel {
         if (levelManager.ComunityLevel)
         {
             levelNumber.text = string.Empty;
-            Loc.Get(LocPlayComunityLevelName, s => levelName.text = s);
-            Loc.Get(LocPlayComunityLevelDescription, s => levelDescription.text = s);
+            Loc.Get(LocPlayCommunityLevelName, s => levelName.text = s);
+            Loc.Get(LocPlayCommunityLevelDescription, s => levelDescription.text = s);
         }
         else if (LevelManager.playFromEditor) {
             levelNumber.text = string.Empty;
