@@ -86,7 +86,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 
 	private string[] powerOffTexts;
 
-	private NNotificationShow mNotShow;
+	private NNotificationShow notificationShow;
 
 	private const float _offscreenLimitTop = 50f;
 
@@ -98,9 +98,9 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 
     private float _hz = 50f;
 
-    private QVisibleCableButtons Qbt = new QVisibleCableButtons();
+    private QVisibleCableButtons cableButtonsQuery = new QVisibleCableButtons();
 
-	private QVisibleAdjuster Qad = new QVisibleAdjuster();
+	private QVisibleAdjuster adjusterQuery = new QVisibleAdjuster();
 
 	private static NFlashingWarning _flashingWarning = new NFlashingWarning();
 
@@ -122,7 +122,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 
 	protected override void Awake()
 	{
-		mNotShow = new NNotificationShow();
+		notificationShow = new NNotificationShow();
 		// Each callback fills its own slot by index, so the order does not depend on when Loc
 		// answers.
 		powerOffTexts = new string[9];
@@ -178,10 +178,10 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 	/// </summary>
 	public void ReShow()
 	{
-		mNotShow.entity = owner;
-		mNotShow.type = notificationType;
-		mNotShow.window = this;
-		Messenger.Dispatch(mNotShow);
+		notificationShow.entity = owner;
+		notificationShow.type = notificationType;
+		notificationShow.window = this;
+		Messenger.Dispatch(notificationShow);
 	}
 
 	public void Show(NotificationManager.NotificationSettings settings)
@@ -313,9 +313,9 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		{
 			// Reset before dispatch; a responder sets the value to true when the adjuster is
 			// visible.
-			Qad.value = false;
-			Messenger.Dispatch(Qad);
-			return (!Qad.value) ? 25 : 100;
+			adjusterQuery.value = false;
+			Messenger.Dispatch(adjusterQuery);
+			return (!adjusterQuery.value) ? 25 : 100;
 		}
 	}
 
@@ -325,9 +325,9 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		{
 			// Reset before dispatch; a responder sets the value to true when the cable buttons are
 			// visible.
-			Qbt.value = false;
-			Messenger.Dispatch(Qbt);
-			return (!Qbt.value) ? 25 : 100;
+			cableButtonsQuery.value = false;
+			Messenger.Dispatch(cableButtonsQuery);
+			return (!cableButtonsQuery.value) ? 25 : 100;
 		}
 	}
 
@@ -351,16 +351,16 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		}
 		// Screen positions are divided by scaleFactor to get canvas units. Without an anchor, the
 		// label sits 0.8 units above the entity.
-		Vector2 a = (!(owner.NotificationAnchor != null)) ? ((Vector2)Camera.main.WorldToScreenPoint(owner.transform.position + Vector3.up * 0.8f) / canvasScaler.scaleFactor) : ((Vector2)Camera.main.WorldToScreenPoint(owner.NotificationAnchor.position) / canvasScaler.scaleFactor);
-		a += Vector2.up * 25f;
-		Vector2 b = (Vector2)Camera.main.WorldToScreenPoint(owner.transform.position) / canvasScaler.scaleFactor;
-		float num = 0f;
+		Vector2 labelPos = (!(owner.NotificationAnchor != null)) ? ((Vector2)Camera.main.WorldToScreenPoint(owner.transform.position + Vector3.up * 0.8f) / canvasScaler.scaleFactor) : ((Vector2)Camera.main.WorldToScreenPoint(owner.NotificationAnchor.position) / canvasScaler.scaleFactor);
+		labelPos += Vector2.up * 25f;
+		Vector2 entityPos = (Vector2)Camera.main.WorldToScreenPoint(owner.transform.position) / canvasScaler.scaleFactor;
+		float angle = 0f;
 		// Off-screen means the label point falls outside offscreenLimit, not outside the raw
 		// screen.
-		bool flag = !offscreenLimit.Contains(a);
+		bool offscreen = !offscreenLimit.Contains(labelPos);
 		if (notificationType == EntityNotificationType.PRODUCER)
 		{
-			if (flag)
+			if (offscreen)
 			{
 				DefaultIcon.gameObject.SetActive(value: true);
 				ProducerIcon.gameObject.SetActive(value: false);
@@ -373,23 +373,23 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 				Rotation.gameObject.SetActive(value: false);
 			}
 		}
-		if (flag)
+		if (offscreen)
 		{
 			Close();
 			// PointToNormalized clamps to 0..1, so mapping there and back yields the nearest point
 			// on the limit rectangle's edge.
-			Vector2 a2 = Rect.PointToNormalized(this.offscreenLimit, a) * 2f - Vector2.one;
-			Vector2 b2 = Rect.NormalizedToPoint(this.offscreenLimit, (a2 + Vector2.one) / 2f);
+			Vector2 normalized = Rect.PointToNormalized(this.offscreenLimit, labelPos) * 2f - Vector2.one;
+			Vector2 edgePos = Rect.NormalizedToPoint(this.offscreenLimit, (normalized + Vector2.one) / 2f);
 			// The arrow points from the clamped edge point toward the entity's own screen
 			// position.
-			Vector2 direction = b - b2;
+			Vector2 direction = entityPos - edgePos;
 			if (direction != Vector2.zero)
 			{
 				// atan2(x, -y) measures the angle so that 0 points straight down; it is converted
 				// to degrees below (57.29578 per radian).
-				num = Mathf.Atan2(direction.x, 0f - direction.y);
+				angle = Mathf.Atan2(direction.x, 0f - direction.y);
 			}
-			a = b2;
+			labelPos = edgePos;
 			base.transform.localScale = Vector3.one * 0.6f;
 			selectButton.enabled = false;
 		}
@@ -400,9 +400,9 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		}
 		if (Rotation != null)
 		{
-			Rotation.localRotation = Quaternion.Euler(0f, 0f, num * 57.29578f);
+			Rotation.localRotation = Quaternion.Euler(0f, 0f, angle * 57.29578f);
 		}
-		(base.transform as RectTransform).anchoredPosition = a;
+		(base.transform as RectTransform).anchoredPosition = labelPos;
 	}
 
 	private void DoHide()
@@ -503,27 +503,27 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		// Worked example: PotentialProduction 37 gives "3.7", shown as "3" and ",7". 120 gives
 		// "12.0", and since the whole part has more than one digit only "12" is shown. 0 gives
 		// "0".
-		float num = ((!EntityTypeHelper.HasTag(owner.Data.Type, EntityType.SWEDEN)) ? (owner as IProducer).Data.PotentialProduction : (owner as SwedenBehaviour).Data.PotentialProduction);
-		string text = (num / 10f).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
-		string[] array = text.Split('.');
-		string text2 = array[0];
+		float production = ((!EntityTypeHelper.HasTag(owner.Data.Type, EntityType.SWEDEN)) ? (owner as IProducer).Data.PotentialProduction : (owner as SwedenBehaviour).Data.PotentialProduction);
+		string formatted = (production / 10f).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
+		string[] parts = formatted.Split('.');
+		string main = parts[0];
 		// If the formatted text has no '.', the decimal part counts as "0".
-		string text3 = ((array.Length <= 1) ? "0" : array[1]);
+		string post = ((parts.Length <= 1) ? "0" : parts[1]);
 		// A zero value, or one of ten or more, drops the decimal and uses the single text field.
-		if (text2 == "0" && text3 == "0" || text2.Length > 1)
+		if (main == "0" && post == "0" || main.Length > 1)
 		{
 			decimalValueText.enabled = false;
 			mainValueText.enabled = false;
 			noDecimalValueText.enabled = true;
-			noDecimalValueText.text = text2;
+			noDecimalValueText.text = main;
 		}
 		else
 		{
 			noDecimalValueText.enabled = false;
 			mainValueText.enabled = true;
 			decimalValueText.enabled = true;
-			mainValueText.text = text2;
-			decimalValueText.text = "," + text3;
+			mainValueText.text = main;
+			decimalValueText.text = "," + post;
 		}
 	}
 
@@ -547,23 +547,23 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 			producer = owner;
 		}
 		Color hzColor = HzMonitor.GetHzColor(_hz);
-		bool flag = false;
-		bool flag2 = false;
+		bool isOn = false;
+		bool userEditable = false;
 		if (EntityTypeHelper.HasTag(owner.Data.Type, EntityType.SWEDEN))
 		{
 			SwedenBehaviour swedenBehaviour = owner as SwedenBehaviour;
-			flag = swedenBehaviour.Data.On;
-			flag2 = swedenBehaviour.Data.UserEditable;
+			isOn = swedenBehaviour.Data.On;
+			userEditable = swedenBehaviour.Data.UserEditable;
 		}
 		else
 		{
 			IProducer producer = owner as IProducer;
-			flag = producer.Data.On;
-			flag2 = producer.Data.UserEditable;
+			isOn = producer.Data.On;
+			userEditable = producer.Data.UserEditable;
 		}
 		// A producer that is off and not user editable, or whose frequency colour is black, shows
 		// black and stops flashing.
-		if ((!(_on && flag) && !flag2) || hzColor == ColorManager.instance.black)
+		if ((!(_on && isOn) && !userEditable) || hzColor == ColorManager.instance.black)
 		{
 			hzDisplay.color = ColorManager.instance.black;
 			this.iconOnly.Color = ColorManager.instance.black;
@@ -605,11 +605,11 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 			if (status != HzMonitor.HzBalanceStatus.Balanced)
 			{
 				isFlashing = true;
-				// num is the deviation from perfectHz as a share of the span up to maxHz. For
+				// flashOffLevel is the deviation from perfectHz as a share of the span up to maxHz. For
 				// example, halfway to maxHz gives 0.5 and halves the off time. A bigger imbalance
 				// flashes faster, never below minFlashOffTime.
-				float num = Mathf.Abs(_hz - HzMonitor.perfectHz) / (HzMonitor.maxHz - HzMonitor.perfectHz);
-				flashOffTime = Mathf.Clamp((1f - num) * PowerAdjuster.maxFlashOffTime, PowerAdjuster.minFlashOffTime, PowerAdjuster.maxFlashOffTime);
+				float flashOffLevel = Mathf.Abs(_hz - HzMonitor.perfectHz) / (HzMonitor.maxHz - HzMonitor.perfectHz);
+				flashOffTime = Mathf.Clamp((1f - flashOffLevel) * PowerAdjuster.maxFlashOffTime, PowerAdjuster.minFlashOffTime, PowerAdjuster.maxFlashOffTime);
 			}
 			else
 			{
@@ -736,7 +736,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 	private string SelectPowerOffText()
 	{
 		int max = powerOffTexts.Length - 1;
-		int num = Mathf.FloorToInt(UnityEngine.Random.value * (float)max);
-		return powerOffTexts[num];
+		int index = Mathf.FloorToInt(UnityEngine.Random.value * (float)max);
+		return powerOffTexts[index];
 	}
 }
