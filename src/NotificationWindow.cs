@@ -338,8 +338,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 			// Margins: 25 at the bottom, 50 at the top, and 25 or 100 at each side, depending on
 			// whether the adjuster or cable buttons are visible. Example: width 1920 at scale 2
 			// with both sides at 25 gives 960 - 50 = 910.
-			Rect result = new Rect(_offscreenLimitLeft, 25f, (float)Screen.width / canvasScaler.scaleFactor - _offscreenLimitLeft - _offscreenLimitRight, (float)Screen.height / canvasScaler.scaleFactor - 25f - 50f);
-			return result;
+			return new Rect(_offscreenLimitLeft, 25f, Screen.width / canvasScaler.scaleFactor - _offscreenLimitLeft - _offscreenLimitRight, Screen.height / canvasScaler.scaleFactor - 25f - 50f);
 		}
 	}
 
@@ -529,8 +528,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 
 	public void SetAlpha(float alpha)
 	{
-		CanvasGroup[] array = alphaGroups;
-		foreach (CanvasGroup canvasGroup in array)
+		foreach (CanvasGroup canvasGroup in alphaGroups)
 		{
 			canvasGroup.alpha = alpha;
 		}
@@ -590,7 +588,6 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 			nextOnTime = SollaVik.HyperTime.time + flashOffTime;
 			nextOffTime = SollaVik.HyperTime.time + 0.1f + flashOffTime;
 		}
-		IconVisualization iconOnly = this.iconOnly;
 		Color color = ((!currentFlashState) ? hzColor : ColorManager.instance.redFlash);
 		hzDisplay.color = color;
 		iconOnly.Color = color;
@@ -736,7 +733,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 	private string SelectPowerOffText()
 	{
 		int max = powerOffTexts.Length - 1;
-		int index = Mathf.FloorToInt(UnityEngine.Random.value * (float)max);
+		int index = Mathf.FloorToInt(UnityEngine.Random.value * max);
 		return powerOffTexts[index];
 	}
 }
