@@ -338,7 +338,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 			// Margins: 25 at the bottom, 50 at the top, and 25 or 100 at each side, depending on
 			// whether the adjuster or cable buttons are visible. Example: width 1920 at scale 2
 			// with both sides at 25 gives 960 - 50 = 910.
-			return new Rect(_offscreenLimitLeft, 25f, Screen.width / canvasScaler.scaleFactor - _offscreenLimitLeft - _offscreenLimitRight, Screen.height / canvasScaler.scaleFactor - 25f - 50f);
+			return new Rect(_offscreenLimitLeft, _offscreenLimitBottom, Screen.width / canvasScaler.scaleFactor - _offscreenLimitLeft - _offscreenLimitRight, Screen.height / canvasScaler.scaleFactor - _offscreenLimitBottom - _offscreenLimitTop);
 		}
 	}
 
@@ -577,8 +577,8 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		else if (nextOnTime < SollaVik.HyperTime.time)
 		{
 			currentFlashState = true;
-			nextOnTime = SollaVik.HyperTime.time + 0.1f + flashOffTime;
-			nextOffTime = SollaVik.HyperTime.time + 0.1f;
+			nextOnTime = SollaVik.HyperTime.time + flashOnTime + flashOffTime;
+			nextOffTime = SollaVik.HyperTime.time + flashOnTime;
 			_flashingWarning.owner = owner.gameObject;
 			Messenger.Dispatch(_flashingWarning);
 		}
@@ -586,7 +586,7 @@ public class NotificationWindow : UIBehaviour, ISelectHandler, IPointerClickHand
 		{
 			currentFlashState = false;
 			nextOnTime = SollaVik.HyperTime.time + flashOffTime;
-			nextOffTime = SollaVik.HyperTime.time + 0.1f + flashOffTime;
+			nextOffTime = SollaVik.HyperTime.time + flashOnTime + flashOffTime;
 		}
 		Color color = ((!currentFlashState) ? hzColor : ColorManager.instance.redFlash);
 		hzDisplay.color = color;
