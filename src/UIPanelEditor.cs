@@ -573,7 +573,7 @@ public class UIPanelEditor : UIPanel
 		Point[] tiles = selectedEntity.Data.Tiles;
 		int originalIndex = selectedEntity.Data.Rotation;
 		// retrieve the allowed rotations
-		EntityRotation bleh = GetCtxMenuConfig(selectedEntity.Data.Type).rotations;
+		EntityRotation allowedRotations = GetCtxMenuConfig(selectedEntity.Data.Type).rotations;
 		int nextIndex = originalIndex;
 		int i = 0;
 		int p = originalIndex + 1;
@@ -581,7 +581,7 @@ public class UIPanelEditor : UIPanel
 		{
 			p = p % 4; // must wrap to get all 4 rotations
 			int mask = (int)Mathf.Pow(2, p);
-			if( ((int)bleh & mask) > 0)
+			if( ((int)allowedRotations & mask) > 0)
 			{
 				// The mask is 2^p, so its base-2 log gives back p; for mask 8 that is rotation 3.
 				nextIndex = (int)Mathf.Log(mask, 2);
@@ -983,9 +983,9 @@ public class UIPanelEditor : UIPanel
 
 		// Only hits on the Ground layer within 1000 units move the entity. A miss leaves it where
 		// it is.
-		bool flag = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, 1000f, 1 << LayerMask.NameToLayer("Ground"));
+		bool hitGround = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, 1000f, 1 << LayerMask.NameToLayer("Ground"));
 
-		if (!flag) return;
+		if (!hitGround) return;
 
 		Vector3 v = Vector3.zero;
 		// Snapping to the grid keeps the entity on tile centres while it is dragged.
