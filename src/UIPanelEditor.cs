@@ -175,7 +175,7 @@ public class UIPanelEditor : UIPanel
 
 		for (int i = 0; i < buttons.Length; i++)
 		{
-			GameObject btnInstance = (GameObject)Instantiate(toolbarButtonPrefab);
+			GameObject btnInstance = Instantiate(toolbarButtonPrefab);
 			ToolbarButton btn = btnInstance.GetComponent<ToolbarButton>();
 			btnInstance.transform.SetParent(containerToolbar, false);
 			btn.type = buttons[i];
