@@ -189,7 +189,7 @@ public class UIPanelEditor : UIPanel
 				SpawnEntity(btn.type);
 				lifted = true;
 				Messenger.Dispatch(new Zalvivo.CDeselectEntity());
-				selectedEntity.transform.position += Vector3.up * 0.2f;
+				selectedEntity.transform.position += liftOffset;
 				EntityContextMenuConfig config = GetCtxMenuConfig(selectedEntity.Data.Type);
 				contextMenu.Show(config, selectedEntity.transform.position + Vector3.up);
 				OnBeginDrag();
