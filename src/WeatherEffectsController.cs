@@ -179,12 +179,12 @@ public class WeatherEffectsController : MonoBehaviour
 		// Sun bands: below 0.5 gives rain or snow, 0.5 to 0.75 gives light sunshafts, and 0.75 or
 		// more gives heavy sunshafts. Below 0.5, temperature picks snow or rain and wind picks
 		// light or heavy, so exactly one of the four applies.
-		weatherEffects.lightSunEnabled = _sunNormalized >= 0.5f && _sunNormalized < 0.75f ? true : false;
-		weatherEffects.heavySunEnabled = _sunNormalized >= 0.75f ? true : false;
-		weatherEffects.lightSnowEnabled = _temperatureNormalized < 0.5f && _sunNormalized < 0.5f && _windNormalized <= 0.5f ? true : false;
-		weatherEffects.heavySnowEnabled = _temperatureNormalized < 0.5f && _sunNormalized < 0.5f && _windNormalized > 0.5f ? true : false;
-		weatherEffects.lightRainEnabled = _temperatureNormalized >= 0.5f && _sunNormalized < 0.5f && _windNormalized <= 0.5f ? true : false;
-		weatherEffects.heavyRainEnabled = _temperatureNormalized >= 0.5f && _sunNormalized < 0.5f && _windNormalized > 0.5f ? true : false;
+		weatherEffects.lightSunEnabled = _sunNormalized >= 0.5f && _sunNormalized < 0.75f;
+		weatherEffects.heavySunEnabled = _sunNormalized >= 0.75f;
+		weatherEffects.lightSnowEnabled = _temperatureNormalized < 0.5f && _sunNormalized < 0.5f && _windNormalized <= 0.5f;
+		weatherEffects.heavySnowEnabled = _temperatureNormalized < 0.5f && _sunNormalized < 0.5f && _windNormalized > 0.5f;
+		weatherEffects.lightRainEnabled = _temperatureNormalized >= 0.5f && _sunNormalized < 0.5f && _windNormalized <= 0.5f;
+		weatherEffects.heavyRainEnabled = _temperatureNormalized >= 0.5f && _sunNormalized < 0.5f && _windNormalized > 0.5f;
 		weatherEffects.windEnabled = (_windNormalized > 0.25f && _sunNormalized >= 0.5f);
 		weatherEffects.glowdotEnabled = ((_sunNormalized > 0.75) && (_temperatureNormalized > .75f));
 
