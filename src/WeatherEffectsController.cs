@@ -100,7 +100,7 @@ public class WeatherEffectsController : MonoBehaviour
 			_temperatureNormalized = msg.weatherData.temperature / 40.0f + 0.5f;
 			// Maps 0..20 onto 0..1. For example, 10 gives 0.5, the heavy/light precipitation
 			// threshold.
-			_windNormalized = msg.weatherData.wind / 20.0f;
+			_windNormalized = msg.weatherData.wind / WIND_MAX;
 			StartCoroutine(updateWeather(UPDATE_DURATION));
 		}
 
