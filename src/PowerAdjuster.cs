@@ -427,14 +427,14 @@ public class PowerAdjuster : MonoBehaviour
 
     private void SetValues(string[] labels, bool snap)
     {
-        var fullprod = labels.Length;
-        var guiprod = _labels.Count;
+        var labelCount = labels.Length;
+        var pooledCount = _labels.Count;
         // Only OnOff mode snaps, to labels.Length - 1 steps (1 for On/Off); -1 means free
         // scrolling.
-        _snap = snapper.snapSteps = snap ? fullprod - 1 : -1;
+        _snap = snapper.snapSteps = snap ? labelCount - 1 : -1;
 
         //Pool of gui labels
-        var upper = fullprod <= guiprod ? fullprod : guiprod;
+        var upper = labelCount <= pooledCount ? labelCount : pooledCount;
         int j;
         for (j = 0; j < upper; j++) //Use existing labels
         {
@@ -444,7 +444,7 @@ public class PowerAdjuster : MonoBehaviour
             _labels[j].transform.SetAsLastSibling();
             _labels[j].gameObject.SetActive(true);
         }
-        for (; j < fullprod; j++) //Need more labels: create more
+        for (; j < labelCount; j++) //Need more labels: create more
         {
             // New labels are created only when the pool is too small; surplus labels are hidden,
             // never destroyed.
@@ -455,7 +455,7 @@ public class PowerAdjuster : MonoBehaviour
             _labels[j].transform.SetAsFirstSibling();
             _labels[j].gameObject.SetActive(true);
         }
-        for (; j < guiprod; j++) //Too many labels: hide excess
+        for (; j < pooledCount; j++) //Too many labels: hide excess
         {
             _labels[j].gameObject.SetActive(false);
         }
