@@ -298,7 +298,7 @@ public class PowerAdjuster : MonoBehaviour
                 glow.enabled = false;
             }
 
-            if (currentFlashState == true)
+            if (currentFlashState)
                 hzDisplay.color = ColorManager.instance.redFlash;
             else
                 hzDisplay.color = hzColor;
