@@ -110,8 +110,8 @@ public class Tutorial07 : TutorialBase {
     /// Returns true for an empty list, so no circuits counts as all connected.
     /// </summary>
     bool AllConsumersConnected() {
-        foreach(var consumer in consumerCircuits) {
-            if(consumer.producers == 0) return false;
+        foreach(var circuit in consumerCircuits) {
+            if(circuit.producers == 0) return false;
         }
         return true;
     }
