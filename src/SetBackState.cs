@@ -9,17 +9,17 @@ using Zalvivo.Utils;
 public class SetBackState : MonoBehaviour 
 {
 	public BackButtonManager.State state;
-	Canvas c;
+	Canvas canvas;
 	
 	void Start() 
 	{
-		c = GetComponent<Canvas>();
+		canvas = GetComponent<Canvas>();
 	}
 
    private void Update()
    {
 		// An inactive canvas leaves the state to whichever active one writes it.
-		if(c != null && !c.isActiveAndEnabled)
+		if(canvas != null && !canvas.isActiveAndEnabled)
 			return;
 
 		BackButtonManager.state = state;
