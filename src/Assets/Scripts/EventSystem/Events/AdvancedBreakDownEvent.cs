@@ -90,14 +90,14 @@ namespace Assets.Scripts.EventSystem.Events
             if (cableCandidates.Count < 1)
                 return;
             
-            ICircuitEntityBehaviour entity2 = cableCandidates[0].Key;
+            ICircuitEntityBehaviour cableToBreak = cableCandidates[0].Key;
             
-            entity2.Data.Tags = TagsUtil.AddTag(entity2.Data.Tags, EntityTags.BROKEN);
+            cableToBreak.Data.Tags = TagsUtil.AddTag(cableToBreak.Data.Tags, EntityTags.BROKEN);
 
-            var req2 = new Zalvivo.QRepairRequest();
-            req2.entity = entity2;
-            req2.duration = duration;
-            Messenger.Dispatch(req2);
+            var repairRequest = new Zalvivo.QRepairRequest();
+            repairRequest.entity = cableToBreak;
+            repairRequest.duration = duration;
+            Messenger.Dispatch(repairRequest);
         }
     }
 }
