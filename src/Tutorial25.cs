@@ -18,11 +18,11 @@ public class Tutorial25 : TutorialBase {
 	List<IConsumer> consumers = new List<IConsumer>(5);
 	TextboxEvent textboxEvent = new TextboxEvent();
 
-	string testTutorialbox;
+	string transformerInfoText;
 	string continueBtn;
 	
 	protected override void Begin() {
-		Loc.Get(3006, (str) => { testTutorialbox = str; });
+		Loc.Get(3006, (str) => { transformerInfoText = str; });
 		Loc.Get(3001, (str) => { continueBtn = str; });
 		
 		producers.Clear();
@@ -84,7 +84,7 @@ public class Tutorial25 : TutorialBase {
 			// Adds to the current offset rather than setting it, moving the textbox 0.05 up from
 			// wherever it was.
 			textboxEvent.ScreenOffset += new Vector2(0, 0.05f);
-	        textboxEvent.text = testTutorialbox;
+	        textboxEvent.text = transformerInfoText;
 	        textboxEvent.showButton = true;
 	        textboxEvent.buttonLabel = continueBtn;
 	        // Assumes the board holds at least one producer.
