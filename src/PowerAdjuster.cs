@@ -67,7 +67,7 @@ public class PowerAdjuster : MonoBehaviour
     /// </summary>
     private static string[] onOff = new[] { "Off", "On" };
     private static string[] defaults = { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" };
-    private bool fistTime;
+    private bool firstTime;
 
     public bool isOpen { get; set; }
 
@@ -298,7 +298,7 @@ public class PowerAdjuster : MonoBehaviour
                 glow.enabled = false;
             }
 
-            if (currentFlashState == true)
+            if (currentFlashState)
                 hzDisplay.color = ColorManager.instance.redFlash;
             else
                 hzDisplay.color = hzColor;
@@ -376,7 +376,7 @@ public class PowerAdjuster : MonoBehaviour
             UpdateProduction(Mathf.Clamp01(1 - value.y));
         });
 
-        fistTime = true;
+        firstTime = true;
 
         // The object is toggled off and on once during Awake.
         gameObject.SetActive(false);
@@ -427,14 +427,14 @@ public class PowerAdjuster : MonoBehaviour
 
     private void SetValues(string[] labels, bool snap)
     {
-        var fullprod = labels.Length;
-        var guiprod = _labels.Count;
+        var labelCount = labels.Length;
+        var pooledCount = _labels.Count;
         // Only OnOff mode snaps, to labels.Length - 1 steps (1 for On/Off); -1 means free
         // scrolling.
-        _snap = snapper.snapSteps = snap ? fullprod - 1 : -1;
+        _snap = snapper.snapSteps = snap ? labelCount - 1 : -1;
 
         //Pool of gui labels
-        var upper = fullprod <= guiprod ? fullprod : guiprod;
+        var upper = labelCount <= pooledCount ? labelCount : pooledCount;
         int j;
         for (j = 0; j < upper; j++) //Use existing labels
         {
@@ -444,7 +444,7 @@ public class PowerAdjuster : MonoBehaviour
             _labels[j].transform.SetAsLastSibling();
             _labels[j].gameObject.SetActive(true);
         }
-        for (; j < fullprod; j++) //Need more labels: create more
+        for (; j < labelCount; j++) //Need more labels: create more
         {
             // New labels are created only when the pool is too small; surplus labels are hidden,
             // never destroyed.
@@ -455,7 +455,7 @@ public class PowerAdjuster : MonoBehaviour
             _labels[j].transform.SetAsFirstSibling();
             _labels[j].gameObject.SetActive(true);
         }
-        for (; j < guiprod; j++) //Too many labels: hide excess
+        for (; j < pooledCount; j++) //Too many labels: hide excess
         {
             _labels[j].gameObject.SetActive(false);
         }
@@ -468,10 +468,10 @@ public class PowerAdjuster : MonoBehaviour
     {
         // The first placement waits a frame, since the layout may not be ready for a normalized
         // position yet.
-        if (fistTime)
+        if (firstTime)
         {
             StartCoroutine(SetPosition(1 - value));
-            fistTime = false;
+            firstTime = false;
         }
         else
             scrolRect.verticalNormalizedPosition = 1 - value;

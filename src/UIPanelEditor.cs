@@ -175,7 +175,7 @@ public class UIPanelEditor : UIPanel
 
 		for (int i = 0; i < buttons.Length; i++)
 		{
-			GameObject btnInstance = (GameObject)Instantiate(toolbarButtonPrefab);
+			GameObject btnInstance = Instantiate(toolbarButtonPrefab);
 			ToolbarButton btn = btnInstance.GetComponent<ToolbarButton>();
 			btnInstance.transform.SetParent(containerToolbar, false);
 			btn.type = buttons[i];
@@ -189,7 +189,7 @@ public class UIPanelEditor : UIPanel
 				SpawnEntity(btn.type);
 				lifted = true;
 				Messenger.Dispatch(new Zalvivo.CDeselectEntity());
-				selectedEntity.transform.position += Vector3.up * 0.2f;
+				selectedEntity.transform.position += liftOffset;
 				EntityContextMenuConfig config = GetCtxMenuConfig(selectedEntity.Data.Type);
 				contextMenu.Show(config, selectedEntity.transform.position + Vector3.up);
 				OnBeginDrag();
@@ -573,7 +573,7 @@ public class UIPanelEditor : UIPanel
 		Point[] tiles = selectedEntity.Data.Tiles;
 		int originalIndex = selectedEntity.Data.Rotation;
 		// retrieve the allowed rotations
-		EntityRotation bleh = GetCtxMenuConfig(selectedEntity.Data.Type).rotations;
+		EntityRotation allowedRotations = GetCtxMenuConfig(selectedEntity.Data.Type).rotations;
 		int nextIndex = originalIndex;
 		int i = 0;
 		int p = originalIndex + 1;
@@ -581,7 +581,7 @@ public class UIPanelEditor : UIPanel
 		{
 			p = p % 4; // must wrap to get all 4 rotations
 			int mask = (int)Mathf.Pow(2, p);
-			if( ((int)bleh & mask) > 0)
+			if( ((int)allowedRotations & mask) > 0)
 			{
 				// The mask is 2^p, so its base-2 log gives back p; for mask 8 that is rotation 3.
 				nextIndex = (int)Mathf.Log(mask, 2);
@@ -648,7 +648,7 @@ public class UIPanelEditor : UIPanel
 	/// Clears the selection only at the end of the frame, so a deselect followed by a select in the
 	/// same frame keeps the delete panel from closing and reopening.
 	/// </summary>
-	IEnumerator DelesectDelayed()
+	IEnumerator DeselectDelayed()
 	{
 		yield return new WaitForEndOfFrame();
 		if(selectedEntity != null)
@@ -670,7 +670,7 @@ public class UIPanelEditor : UIPanel
 			HideEntityMovers();
 			// Only one deferred deselect runs at a time. A later non-null selection stops it.
 			if(deselectEntityRoutine == null)
-				deselectEntityRoutine = StartCoroutine(DelesectDelayed());
+				deselectEntityRoutine = StartCoroutine(DeselectDelayed());
 			return;
 		} else
 		{
@@ -983,9 +983,9 @@ public class UIPanelEditor : UIPanel
 
 		// Only hits on the Ground layer within 1000 units move the entity. A miss leaves it where
 		// it is.
-		bool flag = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, 1000f, 1 << LayerMask.NameToLayer("Ground"));
+		bool hitGround = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, 1000f, 1 << LayerMask.NameToLayer("Ground"));
 
-		if (!flag) return;
+		if (!hitGround) return;
 
 		Vector3 v = Vector3.zero;
 		// Snapping to the grid keeps the entity on tile centres while it is dragged.
