@@ -268,7 +268,7 @@ public class UIPanelEditor : UIPanel
 		Messenger.AddListener<Zalvivo.NSpawnedEntity>(OnEntitySpawned);
 		Messenger.AddListener<Zalvivo.NDeselectedEntity>(OnDeselectedEntity);
 		Messenger.AddListener<Zalvivo.QCurrencyAvailable>(OnCurrencyAvailable);
-		Messenger.AddListener<Zalvivo.CLoadCommunityLevel>(OnLoadComunityLevel);
+		Messenger.AddListener<Zalvivo.CLoadCommunityLevel>(OnLoadCommunityLevel);
 		Messenger.AddListener<Zalvivo.COpenLevelEditor>(OnOpenEditor);
 		Messenger.AddListener<Zalvivo.NSetupComplete>(OnSetupComplete);
 		Messenger.AddListener<Zalvivo.NDefaultDataLoaded>(OnDefaultsLoaded);
@@ -279,7 +279,7 @@ public class UIPanelEditor : UIPanel
 		base.Hide();
 	}
 
-	void OnLoadComunityLevel(Zalvivo.CLoadCommunityLevel msg)
+	void OnLoadCommunityLevel(Zalvivo.CLoadCommunityLevel msg)
 	{
 		if (!inEditor)
 			return;
