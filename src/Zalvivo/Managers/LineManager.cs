@@ -188,7 +188,7 @@ namespace Zalvivo.Managers
                     {
                         // Flags cables on the line before its links are cut, using the old segment
                         // list.
-                        CheckForLineDistruption(lineData.segments);
+                        CheckForLineDisruption(lineData.segments);
 
                         LinkedListNode<ICircuitEntityBehaviour> node = lineData.segments.First;
 
@@ -200,36 +200,36 @@ namespace Zalvivo.Managers
                                 // Only the two nodes directly adjacent to this entity in the line
                                 // are unlinked; cables further along are rebuilt through the
                                 // recursive ConnectEntity of the adjacent cable.
-                                List<LinkedListNode<ICircuitEntityBehaviour>> ListNeightbours = new List<LinkedListNode<ICircuitEntityBehaviour>> {
+                                List<LinkedListNode<ICircuitEntityBehaviour>> listNeighbours = new List<LinkedListNode<ICircuitEntityBehaviour>> {
                                     node.Previous,
                                     node.Next
                                 };
 
-                                Int32 count = ListNeightbours.Count;
+                                Int32 count = listNeighbours.Count;
                                 for (Int32 i = 0; i < count; i++)
                                 {
-                                    LinkedListNode<ICircuitEntityBehaviour> tempNode = ListNeightbours[i];
+                                    LinkedListNode<ICircuitEntityBehaviour> tempNode = listNeighbours[i];
                                     if (tempNode != null)
                                     {
-                                        ICircuitEntityBehaviour neighBour = tempNode.Value;
+                                        ICircuitEntityBehaviour neighbour = tempNode.Value;
 
-                                        if (!EntityTypeHelper.HasTag(neighBour.Data.Type, EntityType.CABLE))
+                                        if (!EntityTypeHelper.HasTag(neighbour.Data.Type, EntityType.CABLE))
                                         {
 
                                             // if neighbour is non-cable entity, save what line index is used for this cable
                                             // and clear that line on the entity
-                                            Int32 lineIndex = GetLineIndex(neighBour, circuitEntity);
-                                            neighBour.ClearLine(lineIndex);
+                                            Int32 lineIndex = GetLineIndex(neighbour, circuitEntity);
+                                            neighbour.ClearLine(lineIndex);
 
                                         }
                                         else
                                         {
 
                                             // if neighbour is a cable, clear its line data and recalculate lines
-                                            neighBour.SetLine(0, new LineData());
+                                            neighbour.SetLine(0, new LineData());
                                             // isLoading is true so the network pass runs once at
                                             // the end of this method rather than per neighbour.
-                                            ConnectEntity(neighBour, false, true);
+                                            ConnectEntity(neighbour, false, true);
                                         }
                                     }
                                 }
@@ -301,7 +301,7 @@ namespace Zalvivo.Managers
                         continue;
                     }
 
-                    CheckForLineDistruption(lineData.segments);
+                    CheckForLineDisruption(lineData.segments);
 
                     LinkedListNode<ICircuitEntityBehaviour> node = lineData.segments.First;
                     while (node != null)
@@ -309,34 +309,34 @@ namespace Zalvivo.Managers
                         if (node.Value == circuitEntity)
                         {
 
-                            List<LinkedListNode<ICircuitEntityBehaviour>> ListNeightbours = new List<LinkedListNode<ICircuitEntityBehaviour>> {
+                            List<LinkedListNode<ICircuitEntityBehaviour>> listNeighbours = new List<LinkedListNode<ICircuitEntityBehaviour>> {
                                     node.Previous,
                                     node.Next
                                 };
 
-                            Int32 count = ListNeightbours.Count;
+                            Int32 count = listNeighbours.Count;
                             for (Int32 h = 0; h < count; h++)
                             {
-                                LinkedListNode<ICircuitEntityBehaviour> tempNode = ListNeightbours[h];
+                                LinkedListNode<ICircuitEntityBehaviour> tempNode = listNeighbours[h];
                                 if (tempNode != null)
                                 {
-                                    ICircuitEntityBehaviour neighBour = tempNode.Value;
+                                    ICircuitEntityBehaviour neighbour = tempNode.Value;
 
-                                    if (!EntityTypeHelper.HasTag(neighBour.Data.Type, EntityType.CABLE))
+                                    if (!EntityTypeHelper.HasTag(neighbour.Data.Type, EntityType.CABLE))
                                     {
 
                                         // if neighbour is non-cable entity, save what line index is used for this cable
                                         // and clear that line on the entity
-                                        Int32 lineIndex = GetLineIndex(neighBour, circuitEntity);
-                                        neighBour.ClearLine(lineIndex);
+                                        Int32 lineIndex = GetLineIndex(neighbour, circuitEntity);
+                                        neighbour.ClearLine(lineIndex);
 
                                     }
                                     else
                                     {
 
                                         // if neighbour is a cable, clear its line data and recalculate lines
-                                        neighBour.SetLine(0, new LineData());
-                                        ConnectEntity(neighBour, false, true);
+                                        neighbour.SetLine(0, new LineData());
+                                        ConnectEntity(neighbour, false, true);
                                     }
                                 }
                             }
@@ -371,16 +371,16 @@ namespace Zalvivo.Managers
         /// </summary>
         public void CheckConnections()
         {
-            List<ICircuitEntityBehaviour> AllEntites = new List<ICircuitEntityBehaviour>();
+            List<ICircuitEntityBehaviour> AllEntities = new List<ICircuitEntityBehaviour>();
             List<ICircuitEntityBehaviour> AllButCables = new List<ICircuitEntityBehaviour>();
 
-            entities.GetEntitiesOnBoard(ref AllEntites);
+            entities.GetEntitiesOnBoard(ref AllEntities);
 
             // Reset connection data and get all the non-cables
-            Int32 count = AllEntites.Count;
+            Int32 count = AllEntities.Count;
             for (Int32 i = 0; i < count; i++)
             {
-                ICircuitEntityBehaviour entity = AllEntites[i];
+                ICircuitEntityBehaviour entity = AllEntities[i];
                 if (_connectionData.ContainsKey(entity))
                 {
                     _connectionData[entity].Reset();
@@ -449,7 +449,7 @@ namespace Zalvivo.Managers
         /// Only acts on entities already marked connected; for each of their lines, every cable is
         /// flagged disrupted when any cable on that line is off.
         /// </summary>
-        public void CheckForLineDistruption(ICircuitEntityBehaviour circuitEntity)
+        public void CheckForLineDisruption(ICircuitEntityBehaviour circuitEntity)
         {
             if (circuitEntity.isConnected)
             {
@@ -537,7 +537,7 @@ namespace Zalvivo.Managers
 
                     Transform mesh = cable.transform.Find("Mesh");
 
-                    CheckForWireAdjustements(cable, mesh);
+                    CheckForWireAdjustments(cable, mesh);
                 }
             }
         }
@@ -642,7 +642,7 @@ namespace Zalvivo.Managers
             }
 
             // The neighbour's cables are re-flagged only if it is already connected.
-            CheckForLineDistruption(sourceNeighbour);
+            CheckForLineDisruption(sourceNeighbour);
 
             CableBehaviour cable = circuitEntity as CableBehaviour;
             CableBehaviour prevCable = sourceNeighbour as CableBehaviour;
@@ -896,7 +896,7 @@ namespace Zalvivo.Managers
             // rotation before new ones are added.
             if (_cableRotation.ContainsKey(cable))
             {
-                CheckForWireAdjustements(cable, mesh);
+                CheckForWireAdjustments(cable, mesh);
             }
 
             if (!_cableRotation.ContainsKey(cable))
@@ -923,7 +923,7 @@ namespace Zalvivo.Managers
 
                     if (_cableRotation.ContainsKey(targetAsCable))
                     {
-                        CheckForWireAdjustements(targetAsCable, targetMesh);
+                        CheckForWireAdjustments(targetAsCable, targetMesh);
                     }
                     else
                     {
@@ -1335,7 +1335,7 @@ namespace Zalvivo.Managers
             return arrayIndex;
         }
 
-        private void CheckForWireAdjustements(CableBehaviour cable, Transform mesh)
+        private void CheckForWireAdjustments(CableBehaviour cable, Transform mesh)
         {
             Vector3 meshEulerAngles = mesh.localEulerAngles;
             Single newRotation = meshEulerAngles.y;
@@ -1529,7 +1529,7 @@ namespace Zalvivo.Managers
         /// Returns whether any cable on the line is off, after setting that flag on every cable in
         /// it.
         /// </summary>
-        private Boolean CheckForLineDistruption(LinkedList<ICircuitEntityBehaviour> segments)
+        private Boolean CheckForLineDisruption(LinkedList<ICircuitEntityBehaviour> segments)
         {
 
             Boolean isDisrupted = false;
