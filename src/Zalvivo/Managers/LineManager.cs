@@ -286,9 +286,9 @@ namespace Zalvivo.Managers
             {
                 // Non-cables drop themselves from each neighbour's Connections before lines are
                 // cleared.
-                foreach (ICircuitEntityBehaviour CircuitEntity in circuitEntity.Connections)
+                foreach (ICircuitEntityBehaviour connection in circuitEntity.Connections)
                 {
-                    CircuitEntity.Connections.Remove(circuitEntity);
+                    connection.Connections.Remove(circuitEntity);
                 }
 
                 //loop through lines
@@ -1156,16 +1156,16 @@ namespace Zalvivo.Managers
         {
             // Each cable is expected to hold at least three wire points, with index 1 in the
             // middle; the two vectors point from the outer points towards it.
-            Vector3 firstCableNorm = (list1[1].position - list1[0].position).normalized;
-            Vector3 secondCableNorm = (list1[1].position - list1[2].position).normalized;
+            Vector3 firstMiddleWith0Norm = (list1[1].position - list1[0].position).normalized;
+            Vector3 firstMiddleWith2Norm = (list1[1].position - list1[2].position).normalized;
 
-            Vector3 middle1With0Norm = (list2[1].position - list2[0].position).normalized;
-            Vector3 middle1With2Norm = (list2[1].position - list2[2].position).normalized;
+            Vector3 secondMiddleWith0Norm = (list2[1].position - list2[0].position).normalized;
+            Vector3 secondMiddleWith2Norm = (list2[1].position - list2[2].position).normalized;
 
             // checks for x axis align wires
-            if (Mathf.Abs(firstCableNorm.x) == 1 || Mathf.Abs(middle1With0Norm.x) == 1)
+            if (Mathf.Abs(firstMiddleWith0Norm.x) == 1 || Mathf.Abs(secondMiddleWith0Norm.x) == 1)
             {
-                if (firstCableNorm.x > secondCableNorm.x)
+                if (firstMiddleWith0Norm.x > firstMiddleWith2Norm.x)
                 {
                     sortedList1.Add(list1[0]);
                     sortedList1.Add(list1[1]);
@@ -1178,7 +1178,7 @@ namespace Zalvivo.Managers
                     sortedList1.Add(list1[0]);
                 }
 
-                if (middle1With0Norm.x > middle1With2Norm.x)
+                if (secondMiddleWith0Norm.x > secondMiddleWith2Norm.x)
                 {
                     sortedList2.Add(list2[0]);
                     sortedList2.Add(list2[1]);
@@ -1196,9 +1196,9 @@ namespace Zalvivo.Managers
 
 
             // checks for z axis align wires
-            if (Mathf.Abs(firstCableNorm.z) == 1 || Mathf.Abs(middle1With0Norm.z) == 1)
+            if (Mathf.Abs(firstMiddleWith0Norm.z) == 1 || Mathf.Abs(secondMiddleWith0Norm.z) == 1)
             {
-                if (firstCableNorm.z > secondCableNorm.z)
+                if (firstMiddleWith0Norm.z > firstMiddleWith2Norm.z)
                 {
                     sortedList1.Add(list1[0]);
                     sortedList1.Add(list1[1]);
@@ -1211,7 +1211,7 @@ namespace Zalvivo.Managers
                     sortedList1.Add(list1[0]);
                 }
 
-                if (middle1With0Norm.z > middle1With2Norm.z)
+                if (secondMiddleWith0Norm.z > secondMiddleWith2Norm.z)
                 {
                     sortedList2.Add(list2[0]);
                     sortedList2.Add(list2[1]);
@@ -1230,7 +1230,7 @@ namespace Zalvivo.Managers
 
             // Reached only when neither cable's points are axis-aligned, i.e. a component strictly
             // between 0 and 1 on both.
-            if (Mathf.Abs(firstCableNorm.z) < 1 && Mathf.Abs(firstCableNorm.z) > 0 && Mathf.Abs(middle1With0Norm.z) < 1 && Mathf.Abs(middle1With0Norm.z) > 0)
+            if (Mathf.Abs(firstMiddleWith0Norm.z) < 1 && Mathf.Abs(firstMiddleWith0Norm.z) > 0 && Mathf.Abs(secondMiddleWith0Norm.z) < 1 && Mathf.Abs(secondMiddleWith0Norm.z) > 0)
             {
                 Vector3 first0Pos = list1[0].position;
                 Vector3 first2Pos = list1[2].position;
@@ -1359,24 +1359,24 @@ namespace Zalvivo.Managers
                         if (connection != cable)
                         {
 
-                            GameObject temp = SearchForWire(cable, connection.gameObject.name);
-                            if (temp != null)
+                            GameObject wire = SearchForWire(cable, connection.gameObject.name);
+                            if (wire != null)
                             {
-                                temp.transform.DOKill(false);
-                                cable.Wires.Remove(temp);
-                                GameObject.DestroyImmediate(temp);
+                                wire.transform.DOKill(false);
+                                cable.Wires.Remove(wire);
+                                GameObject.DestroyImmediate(wire);
                                 DrawWires(mesh, cable, connection, true);
 
 
                             }
-                            temp = SearchForWire(connection, cable.gameObject.name);
-                            if (temp != null)
+                            wire = SearchForWire(connection, cable.gameObject.name);
+                            if (wire != null)
                             {
                                 Transform connectionMesh = connection.transform.Find("Mesh");
 
-                                temp.transform.DOKill(false);
-                                connection.Wires.Remove(temp);
-                                GameObject.DestroyImmediate(temp);
+                                wire.transform.DOKill(false);
+                                connection.Wires.Remove(wire);
+                                GameObject.DestroyImmediate(wire);
                                 DrawWires(connectionMesh, connection, cable, true);
                             }
                         }
@@ -1439,14 +1439,14 @@ namespace Zalvivo.Managers
         /// </summary>
         private void RemoveWires(ICircuitEntityBehaviour source, Boolean isRemoved)
         {
-            List<ICircuitEntityBehaviour> tempNeighbours = GetNeighbours(source);
-            Int32 len = tempNeighbours.Count;
+            List<ICircuitEntityBehaviour> currentNeighbours = GetNeighbours(source);
+            Int32 len = currentNeighbours.Count;
             for (Int32 i = 0; i < len; i++)
             {
-                ICircuitEntityBehaviour rm = tempNeighbours[i];
-                if (!isRemoved && _tempOldNeighbours.Contains(rm))
+                ICircuitEntityBehaviour neighbour = currentNeighbours[i];
+                if (!isRemoved && _tempOldNeighbours.Contains(neighbour))
                 {
-                    _tempOldNeighbours.Remove(rm);
+                    _tempOldNeighbours.Remove(neighbour);
                 }
             }
 
@@ -1478,24 +1478,24 @@ namespace Zalvivo.Managers
             Int32 count = _tempOldNeighbours.Count;
             for (Int32 i = count - 1; i >= 0; i--)
             {
-                ICircuitEntityBehaviour dangerousNeighbour = _tempOldNeighbours[i];
+                ICircuitEntityBehaviour oldNeighbour = _tempOldNeighbours[i];
 
                 GameObject wire = null;
                 // A cable neighbour owns the holder pointing at this entity; for a non-cable
                 // neighbour the holder lives under this entity.
-                if (dangerousNeighbour is CableBehaviour)
+                if (oldNeighbour is CableBehaviour)
                 {
-                    wire = SearchForWire(dangerousNeighbour, source.gameObject.name);
+                    wire = SearchForWire(oldNeighbour, source.gameObject.name);
                 }
                 else
                 {
-                    wire = SearchForWire(source, dangerousNeighbour.gameObject.name);
+                    wire = SearchForWire(source, oldNeighbour.gameObject.name);
                 }
 
                 if (wire != null)
                 {
                     wire.transform.DOKill(false);
-                    dangerousNeighbour.Wires.Remove(wire);
+                    oldNeighbour.Wires.Remove(wire);
                     GameObject.DestroyImmediate(wire.gameObject);
                 }
             }
