@@ -1397,7 +1397,7 @@ namespace Zalvivo.Managers
                             // recorded rotation, not since the last one, so repeated quarter turns
                             // do not add up; e.g. start 0 and mesh 180 gives a holder angle of
                             // 180.
-                            childLocalEuler.y = (Single)(meshLocalEuler.y - _cableStartRotation[cable]);
+                            childLocalEuler.y = meshLocalEuler.y - _cableStartRotation[cable];
                             child.transform.localEulerAngles = childLocalEuler;
                         }
                     }
@@ -1496,7 +1496,7 @@ namespace Zalvivo.Managers
                 {
                     wire.transform.DOKill(false);
                     oldNeighbour.Wires.Remove(wire);
-                    GameObject.DestroyImmediate(wire.gameObject);
+                    GameObject.DestroyImmediate(wire);
                 }
             }
 
