@@ -340,7 +340,7 @@ namespace Zalvivo.Managers
             _prevCableCurrent = _cable.Current;
         }
 
-        public void UpdateHouse(Behaviours.Entities.ConsumerBehaviour data)
+        public void UpdateHouse(Behaviours.Entities.ConsumerBehaviour house)
         {
             if (_prevData != null) {
                 Data prevData = _prevData;
@@ -392,7 +392,7 @@ namespace Zalvivo.Managers
             /**
              * Stream
              */
-            if (data.Data.On && data.isConnected)
+            if (house.Data.On && house.isConnected)
             {
                 // Both values are checked before dividing, so the ratio below never divides by
                 // zero.
@@ -1037,7 +1037,7 @@ namespace Zalvivo.Managers
 
         private static Mesh CreateCircleMesh(float diameter, int numOfPoints)
         {
-            float segementSize = 360f / numOfPoints;
+            float segmentSize = 360f / numOfPoints;
             float radius = diameter * 0.5f;
 
             Vector3[] vertices = new Vector3[numOfPoints + 1];
@@ -1045,7 +1045,7 @@ namespace Zalvivo.Managers
 
             // Each step turns the previous rim point by 360/numOfPoints degrees around y. With 20
             // points that is 18 degrees.
-            Quaternion quat = Quaternion.Euler(0, segementSize, 0);
+            Quaternion quat = Quaternion.Euler(0, segmentSize, 0);
 
             vertices[0] = new Vector3(0, 0, 0);
             vertices[1] = new Vector3(0, 0, radius);
