@@ -236,14 +236,14 @@ namespace Zalvivo.Managers
                         // current width each time.
                         if (meshIndex == 3 || meshIndex == 6 || meshIndex == 12 || meshIndex == 9)
                         {
-                            // The corner stream is stored under key 3, which is also
-                            // (int)PowerVizType.CableStream. Removing that key here drops the
+                            // The corner stream is stored under the CableStream key, the same
+                            // key as the straight stream mesh. Removing that key here drops the
                             // straight stream mesh as well.
-                            if (_meshes.ContainsKey(3))
+                            if (_meshes.ContainsKey((int)PowerVizType.CableStream))
                             {
-                                Mesh oldMesh = _meshes[3];
+                                Mesh oldMesh = _meshes[(int)PowerVizType.CableStream];
                                 Destroy(oldMesh);
-                                _meshes.Remove(3);
+                                _meshes.Remove((int)PowerVizType.CableStream);
                             }
 
                             // The corner width follows the large-cable width (CABLE_LARGE_SCALE *
@@ -258,7 +258,7 @@ namespace Zalvivo.Managers
                             AddMesh(PowerVizType.CableStream, mesh);
                             // The key must be removed before this Add, or Dictionary.Add throws on
                             // the duplicate key.
-                            _meshes.Add(3, mesh);
+                            _meshes.Add((int)PowerVizType.CableStream, mesh);
                         }
                         else
                         {
@@ -296,7 +296,7 @@ namespace Zalvivo.Managers
                     // the pressured colour.
                     if (_cable.LoadTension.Tension == 0.0f) {
                         SetMeshColour(PowerVizType.Ground, GROUND_ACTIVE);
-                        if (_meshes.ContainsKey(3))
+                        if (_meshes.ContainsKey((int)PowerVizType.CableStream))
                             SetMeshColour(PowerVizType.CableStream, CABLE_ACTIVE);
 
                         SetMeshColour(PowerVizType.BuildingStream, CABLE_ACTIVE);
@@ -309,7 +309,7 @@ namespace Zalvivo.Managers
                         Color32 cableColour = _cableGradient.Evaluate(_cable.LoadTension.Tension);
                         SetMeshColour(PowerVizType.Ground, _groundGradient.Evaluate(_cable.LoadTension.Tension));
 
-                        if (_meshes.ContainsKey(3))
+                        if (_meshes.ContainsKey((int)PowerVizType.CableStream))
                             SetMeshColour(PowerVizType.CableStream, cableColour);
 
                         SetMeshColour(PowerVizType.BuildingStream, cableColour);
@@ -376,11 +376,11 @@ namespace Zalvivo.Managers
                         _children[(int)PowerVizType.BuildingOutline].SetActive(true);
 
                         // modify mesh
-                        if (_meshes.ContainsKey(5))
+                        if (_meshes.ContainsKey((int)PowerVizType.BuildingStream))
                         {
-                            Mesh oldMesh = _meshes[5];
+                            Mesh oldMesh = _meshes[(int)PowerVizType.BuildingStream];
                             GameObject.Destroy(oldMesh);
-                            _meshes.Remove(5);
+                            _meshes.Remove((int)PowerVizType.BuildingStream);
                         }
 
                         CreateMesh(PowerVizType.BuildingStream, MeshType.Circle, scale, scale);
@@ -787,7 +787,7 @@ namespace Zalvivo.Managers
             // 1/4 for large. Any other type gets width 0.
             _cableScale = entityTypeHash == CABLE_SMALL_TYPE ? 0.083333336f:
                           entityTypeHash == CABLE_MEDIUM_TYPE ? 0.16666667f :
-                          entityTypeHash == CABLE_LARGE_TYPE ? 0.25f : 0.0f;
+                          entityTypeHash == CABLE_LARGE_TYPE ? CABLE_LARGE_SCALE : 0.0f;
 
             if (meshName == "FlowHalf")
             {
