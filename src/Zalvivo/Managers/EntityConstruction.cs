@@ -69,7 +69,7 @@ namespace Zalvivo.Managers
 				.SetParent(parent)
 				.SetActive(false)
 				.SetLayer("Default")
-				.AddComponent<CableConnector>() as GOAssembler;
+				.AddComponent<CableConnector>();
 
 			addMaterial = ResourceManager.LoadMaterial("CableAdd");
 			connectMaterial = ResourceManager.LoadMaterial("CableConnect");
@@ -499,7 +499,7 @@ namespace Zalvivo.Managers
 					return;
 
 				// BUILD
-				addEntity.type = (EntityType)(EntitySize.GetBaseType() == EntityType.TRANSFORMER ? EntityType.TRANSFORMER : EntityType.CABLE.SetSizeType(EntitySize));
+				addEntity.type = EntitySize.GetBaseType() == EntityType.TRANSFORMER ? EntityType.TRANSFORMER : EntityType.CABLE.SetSizeType(EntitySize);
 				addEntity.coord = msg.coord;
 				addEntity.neighbour = msg.entity;
 				Messenger.Dispatch(addEntity);
@@ -592,15 +592,12 @@ namespace Zalvivo.Managers
 
 		private bool CanAfford()
 		{
-			int canAfford = 0;
-			
 			currencyAvailable.type = CurrencyType.DEFAULT.SetSameSizeAs(EntitySize);
 			// The amount is reset before the query so that a result left over from an earlier
 			// query is never read back.
 			currencyAvailable.amount = 0;
 			Messenger.Dispatch<QCurrencyAvailable>(currencyAvailable);
-			canAfford += currencyAvailable.amount;
-			return canAfford > 0;
+			return currencyAvailable.amount > 0;
 		}
 
 		private void UpdateCurrency(int amount, GenericStatus status, EntityType entityType)
@@ -914,7 +911,7 @@ namespace Zalvivo.Managers
 			IGameEntityBehaviour e;
 			bool freeCoord = modules.entities.GetEntityAt(realCoord.x, realCoord.y, out e);
 			// The check passes when the cell is free or is held by the piece being moved.
-			return (freeCoord && e != entity) ? false : true;
+			return !(freeCoord && e != entity);
 		}
 
 		private bool VerifyCableCoord(Point realCoord)
@@ -943,8 +940,7 @@ namespace Zalvivo.Managers
 		{
 			System.Collections.Generic.List<ICircuitEntityBehaviour> neighbours = new System.Collections.Generic.List<ICircuitEntityBehaviour>(4);
 			modules.entities.GetNeighbours(coord, ref neighbours);
-			System.Collections.Generic.List<ICircuitEntityBehaviour> sortedNeighbours = modules.entities.SortEntities(neighbours);
-			return sortedNeighbours;
+			return modules.entities.SortEntities(neighbours);
 		}
 
 		public void AutoTile(Point entityCoord, int meshIndex)
