@@ -42,7 +42,7 @@ namespace Zalvivo.Managers
 		{
 			Messenger.AddListener<NSelectedEntity>(OnSelectedEntity);
 			Messenger.AddListener<NDeselectedEntity>(OnDeselectedEntity);
-			Messenger.AddListener<NLevelLoading>(OnLevelLoaded);
+			Messenger.AddListener<NLevelLoading>(OnLevelLoading);
 			Messenger.AddListener<NLevelUnloading>(OnLevelUnloading);
 			Messenger.AddListener<CConnectCable>(OnConnectCable);
 			Messenger.AddListener<CSetEntityBuildSize>(OnSetEntitySize);
@@ -63,7 +63,7 @@ namespace Zalvivo.Managers
 			meshRotationIndex.Add(3, -45);
 			meshRotationIndex.Add(6, 45);
 
-			Transform p = GOAssembler.Create().SetName("EditButtons").SetParent(parent).transform;
+			Transform editButtonsParent = GOAssembler.Create().SetName("EditButtons").SetParent(parent).transform;
 			editBtnPrefab = GOAssembler.Create()
 				.SetName("EditButton")
 				.SetParent(parent)
@@ -76,7 +76,7 @@ namespace Zalvivo.Managers
 			connectDisabledMat = ResourceManager.LoadMaterial("CableConnectDisabled");
 			connectGlowMaterial = ResourceManager.LoadMaterial("CableConnectGlow");
 			noResourcesMaterial = ResourceManager.LoadMaterial("CableEmpty");
-			editButtons = new ObjectPool<GameObject>(p);
+			editButtons = new ObjectPool<GameObject>(editButtonsParent);
 		}
 
 		private Zalvivo.Grids.Grid Grid() { return modules.level.Grid; }
@@ -347,13 +347,13 @@ namespace Zalvivo.Managers
 
 		private int NumConnections(ICircuitEntityBehaviour entity)
 		{
-			int num = 0;
+			int count = 0;
 			foreach (var c in entity.Data.Connections)
 			{
 				// A zero offset marks an unused connection slot and is not counted.
-				num += c != Point.zero ? 1 : 0;
+				count += c != Point.zero ? 1 : 0;
 			}
-			return num;
+			return count;
 		}
 
 		public void ShowCableConnectButton(Point coord, GenericStatus mode, ICircuitEntityBehaviour entity, ICircuitEntityBehaviour owner)
@@ -551,40 +551,40 @@ namespace Zalvivo.Managers
 
 		private void OnAddEntity(CAddEntity msg)
 		{
-			var a = modules.entities.Spawn(msg.type);
-			modules.entities.SetPosition(a, msg.coord);
+			var spawned = modules.entities.Spawn(msg.type);
+			modules.entities.SetPosition(spawned, msg.coord);
 
-			if (a is ICircuitEntityBehaviour && msg.neighbour != null)
+			if (spawned is ICircuitEntityBehaviour && msg.neighbour != null)
 			{
 				// A new piece built beside a neighbour is linked both ways before auto-tiling, so
 				// the tiling sees the final connections.
-				connectionMan.AddRelativeCoord((a as ICircuitEntityBehaviour), msg.neighbour.Data.Coord);
+				connectionMan.AddRelativeCoord((spawned as ICircuitEntityBehaviour), msg.neighbour.Data.Coord);
 				connectionMan.AddRelativeCoord(msg.neighbour, msg.coord);
 			}
 
-			modules.level.CurrentLevel.stage.Add(a.Data);
+			modules.level.CurrentLevel.stage.Add(spawned.Data);
 			modules.entities.AutoTile();
-			modules.entities.PlaceOnBoard(a, msg.coord);
+			modules.entities.PlaceOnBoard(spawned, msg.coord);
 
-			entity = a;
+			entity = spawned;
 		}
 
-		private bool ValidBuildTypes(EntityType a, EntityType b)
+		private bool ValidBuildTypes(EntityType entityType, EntityType buildSize)
 		{
 			// The build size maps to a target piece: the default size gives a transformer, any
 			// other size gives a cable of that size. The build is refused if the clicked piece has
 			// the same base type and is either a default-size transformer or a piece whose
 			// non-default size differs. For example, a large cable clicked while the build size is
 			// small returns false.
-			var size = b.GetSizeType() == EntityType.SIZE_DEFAULT ? EntityType.TRANSFORMER :
-				b.SetBaseType(EntityType.CABLE);
+			var buildType = buildSize.GetSizeType() == EntityType.SIZE_DEFAULT ? EntityType.TRANSFORMER :
+				buildSize.SetBaseType(EntityType.CABLE);
 
-			if (a.GetBaseType() == size.GetBaseType())
-				if (a.GetSizeType() == EntityType.SIZE_DEFAULT
-					&& (size.GetBaseType() == EntityType.TRANSFORMER))
+			if (entityType.GetBaseType() == buildType.GetBaseType())
+				if (entityType.GetSizeType() == EntityType.SIZE_DEFAULT
+					&& (buildType.GetBaseType() == EntityType.TRANSFORMER))
 					return false;
-				else if (a.GetSizeType() != EntityType.SIZE_DEFAULT
-					&& a.GetSizeType() != size.GetSizeType())
+				else if (entityType.GetSizeType() != EntityType.SIZE_DEFAULT
+					&& entityType.GetSizeType() != buildType.GetSizeType())
 					return false;
 
 			return true;
@@ -704,7 +704,7 @@ namespace Zalvivo.Managers
 			}
 		}
 
-		private void OnLevelLoaded(NLevelLoading msg)
+		private void OnLevelLoading(NLevelLoading msg)
 		{
 			// The button prefab is built only once, sized from the cell width and height of the
 			// first level loaded. Later levels reuse that size.
@@ -909,9 +909,9 @@ namespace Zalvivo.Managers
 		private bool VerifyProdConCoord(Point realCoord)
 		{
 			IGameEntityBehaviour e;
-			bool freeCoord = modules.entities.GetEntityAt(realCoord.x, realCoord.y, out e);
+			bool isOccupied = modules.entities.GetEntityAt(realCoord.x, realCoord.y, out e);
 			// The check passes when the cell is free or is held by the piece being moved.
-			return !(freeCoord && e != entity);
+			return !(isOccupied && e != entity);
 		}
 
 		private bool VerifyCableCoord(Point realCoord)
@@ -961,10 +961,10 @@ namespace Zalvivo.Managers
 			// to -45 degrees.
 			meshRotationIndex.TryGetValue(meshIndex, out rot);
 
-			var a = entity.gameObject.GetComponent<MastAnimationBehaviour>();
-			if (a != null)
+			var mast = entity.gameObject.GetComponent<MastAnimationBehaviour>();
+			if (mast != null)
 			{
-				GOAssembler.Modify(a.mesh).SetRotation(0f, rot, 0f);
+				GOAssembler.Modify(mast.mesh).SetRotation(0f, rot, 0f);
 				GOAssembler.Modify(entity.WireHolder.gameObject).SetRotation(0f, rot, 0f);
 			}
 			else
