@@ -588,10 +588,10 @@ namespace Zalvivo.Managers
         {
             // The ground is also tracked in the grounds list, so RemoveGround by coordinate can
             // find it later.
-            Ground toRet = AddCircuitElement<Ground>(entity.Data.VirtualCoord + offset, dir, entity);
-            grounds.Add(toRet);
+            Ground ground = AddCircuitElement<Ground>(entity.Data.VirtualCoord + offset, dir, entity);
+            grounds.Add(ground);
 
-            return toRet;
+            return ground;
         }
 
         private void RemoveGround(Ground g)
@@ -602,7 +602,7 @@ namespace Zalvivo.Managers
 
         private void RemoveGround(ICircuitEntityBehaviour entity, Point offset)
         {
-            Point coordnates = entity.Data.VirtualCoord + offset;
+            Point coordinates = entity.Data.VirtualCoord + offset;
 
             // Walks backwards so RemoveAt does not skip entries; null entries are pruned along the
             // way.
@@ -618,7 +618,7 @@ namespace Zalvivo.Managers
 
                 // Matches every tracked ground at the target point, so all grounds stacked there
                 // are removed.
-                if (ground.XFromUnMult == coordnates.x && ground.YFromUnMult == coordnates.y)
+                if (ground.XFromUnMult == coordinates.x && ground.YFromUnMult == coordinates.y)
                 {
                     circuit.RemoveElement(ground);
                     grounds.RemoveAt(i);
@@ -627,11 +627,11 @@ namespace Zalvivo.Managers
         }
 
         //Proxy for added monitoring
-        private DummyGround AddDummySource(ICircuitEntityBehaviour p)
+        private DummyGround AddDummySource(ICircuitEntityBehaviour entity)
         {
             // Tells listeners the entity has been cut off before the temporary source is built.
             NEntityDisconnectedFromCircuit msg = new NEntityDisconnectedFromCircuit();
-            msg.entity = p;
+            msg.entity = entity;
             Messenger.Dispatch(msg);
 
             DummyGround ground;
@@ -639,44 +639,44 @@ namespace Zalvivo.Managers
             // Consumers get a current source beside them at VirtualCoord + (1,0) with its own
             // ground, so a lone consumer still sees a solvable circuit. Other entities only get a
             // ground at their own point.
-            if (EntityTypeHelper.HasTag(p.Data.Type, EntityType.CONSUMER))
+            if (EntityTypeHelper.HasTag(entity.Data.Type, EntityType.CONSUMER))
             {
                 ground = new DummyGround();
 
-                ground.source = AddCircuitElement<Current>(p.Data.VirtualCoord + Point.right, Point.left, p);
-                ground.ground = AddGround(p, Point.right, Point.one);
+                ground.source = AddCircuitElement<Current>(entity.Data.VirtualCoord + Point.right, Point.left, entity);
+                ground.ground = AddGround(entity, Point.right, Point.one);
             }
             else
             {
                 ground = new DummyGround();
                 ground.source = null;
-                ground.ground = AddGround(p, Point.zero, Point.right);
+                ground.ground = AddGround(entity, Point.zero, Point.right);
             }
 
             return ground;
         }
 
-        private void RemoveDummySource(ICircuitEntityBehaviour p)
+        private void RemoveDummySource(ICircuitEntityBehaviour entity)
         {
             // Entities without a temporary source are skipped, so this is safe to call whenever
             // the entity is powered on or off.
-            if (p.Ground == null)
+            if (entity.Ground == null)
             {
                 return;
             }
 
             NEntityConnectedToCircuit msg = new NEntityConnectedToCircuit();
-            msg.entity = p;
+            msg.entity = entity;
             Messenger.Dispatch(msg);
 
-            if (p.Ground.source != null)
+            if (entity.Ground.source != null)
             {
-                RemoveCircuitElement<Current>(p.Ground.source);
+                RemoveCircuitElement<Current>(entity.Ground.source);
             }
 
-            RemoveGround(p.Ground.ground);
+            RemoveGround(entity.Ground.ground);
 
-            p.Ground = null;
+            entity.Ground = null;
         }
 
         private void RemoveEntity(ICircuitEntityBehaviour circuitEntity, bool isRemoved = false)
