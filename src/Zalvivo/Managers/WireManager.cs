@@ -194,7 +194,7 @@ namespace Zalvivo.Managers
         /// </summary>
         private void EvaluateCircuits()
         {
-            if (_isUnloading == true)
+            if (_isUnloading)
                 return;
 
             List<CircuitData> circuits = circuitMonitor.GetCircuits();
@@ -540,11 +540,9 @@ namespace Zalvivo.Managers
 
             circuit.RemoveElement(element);
 
-            ICircuitEntityBehaviour neighbour1 = neighbour;
-            CableBehaviour entity = cable;
             List<CircuitElement> elements = new List<CircuitElement>();
             elements.Add(element);
-            DisconnectNeighbour(neighbour1, entity, elements);
+            DisconnectNeighbour(neighbour, cable, elements);
 
             if (element is Resistor)
             {
@@ -705,7 +703,7 @@ namespace Zalvivo.Managers
 
                 // Offsets are applied to Coord on the board, while the circuit elements use
                 // VirtualCoord.
-                if (entityManager.GetEntityOnBoardAt((circuitEntity as ICircuitEntityBehaviour).Data.Coord + p, out neighbour))
+                if (entityManager.GetEntityOnBoardAt(circuitEntity.Data.Coord + p, out neighbour))
                 {
                     neighbours.Add(neighbour);
                 }
@@ -818,20 +816,18 @@ namespace Zalvivo.Managers
             }
         }
 
-        private void ConnectNeighbour(ICircuitEntityBehaviour neighbour, ICircuitEntityBehaviour entity)
+        private void ConnectNeighbour(ICircuitEntityBehaviour other, ICircuitEntityBehaviour entity)
         {
-            ICircuitEntityBehaviour other = neighbour;
-
             // AddWire returns null when a wire already joins the two points, so reconnecting never
             // duplicates a wire; the connection lists are still kept in step.
             Resistor resistor = AddWire(other.Data.VirtualCoord, entity.Data.VirtualCoord, entity);
 
-            if (entity.Connections.Contains(other) == false)
+            if (!entity.Connections.Contains(other))
             {
                 entity.Connections.Add(other);
             }
 
-            if (other.Connections.Contains(entity) == false)
+            if (!other.Connections.Contains(entity))
             {
                 other.Connections.Add(entity);
             }
@@ -858,16 +854,14 @@ namespace Zalvivo.Managers
             }
         }
 
-        private void DisconnectNeighbour(ICircuitEntityBehaviour neighbour, ICircuitEntityBehaviour entity, List<CircuitElement> elements)
+        private void DisconnectNeighbour(ICircuitEntityBehaviour other, ICircuitEntityBehaviour entity, List<CircuitElement> elements)
         {
-            ICircuitEntityBehaviour other = neighbour;
-
-            if (entity.Connections.Contains(other) == true)
+            if (entity.Connections.Contains(other))
             {
                 entity.Connections.Remove(other);
             }
 
-            if (other.Connections.Contains(entity) == true)
+            if (other.Connections.Contains(entity))
             {
                 other.Connections.Remove(entity);
             }
