@@ -450,9 +450,8 @@ namespace Zalvivo.Managers
 		
 		private void OnProductionChanged(NProductionChanged msg)
 		{
-			// AudioHolder must be a Component, because the cast throws otherwise. This handler
-			// plays even outside a level.
-			GameObject audioHolderGo = ((Component)msg.entity.AudioHolder).gameObject;
+			// This handler plays even outside a level.
+			GameObject audioHolderGo = msg.entity.AudioHolder.gameObject;
 
 			// Production is scaled per generator: a production of 50 sets Hydro to 0.5, Solar to 5
 			// and Wind to 50.
@@ -482,7 +481,7 @@ namespace Zalvivo.Managers
 
 		private void OnConsumerHappynessChanged(NConsumerHappynessChanged msg)
 		{
-			GameObject audioHolderGo = ((Component)msg.entity.AudioHolder).gameObject;
+			GameObject audioHolderGo = msg.entity.AudioHolder.gameObject;
 
 			Fabric.EventManager.Instance.SetParameter("SFX/UI/Notification/City-Status", "Happiness", msg.value, audioHolderGo);
 		}
