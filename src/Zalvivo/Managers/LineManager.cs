@@ -188,7 +188,7 @@ namespace Zalvivo.Managers
                     {
                         // Flags cables on the line before its links are cut, using the old segment
                         // list.
-                        CheckForLineDistruption(lineData.segments);
+                        CheckForLineDisruption(lineData.segments);
 
                         LinkedListNode<ICircuitEntityBehaviour> node = lineData.segments.First;
 
@@ -200,36 +200,36 @@ namespace Zalvivo.Managers
                                 // Only the two nodes directly adjacent to this entity in the line
                                 // are unlinked; cables further along are rebuilt through the
                                 // recursive ConnectEntity of the adjacent cable.
-                                List<LinkedListNode<ICircuitEntityBehaviour>> ListNeightbours = new List<LinkedListNode<ICircuitEntityBehaviour>> {
+                                List<LinkedListNode<ICircuitEntityBehaviour>> listNeighbours = new List<LinkedListNode<ICircuitEntityBehaviour>> {
                                     node.Previous,
                                     node.Next
                                 };
 
-                                Int32 count = ListNeightbours.Count;
+                                Int32 count = listNeighbours.Count;
                                 for (Int32 i = 0; i < count; i++)
                                 {
-                                    LinkedListNode<ICircuitEntityBehaviour> tempNode = ListNeightbours[i];
+                                    LinkedListNode<ICircuitEntityBehaviour> tempNode = listNeighbours[i];
                                     if (tempNode != null)
                                     {
-                                        ICircuitEntityBehaviour neighBour = tempNode.Value;
+                                        ICircuitEntityBehaviour neighbour = tempNode.Value;
 
-                                        if (!EntityTypeHelper.HasTag(neighBour.Data.Type, EntityType.CABLE))
+                                        if (!EntityTypeHelper.HasTag(neighbour.Data.Type, EntityType.CABLE))
                                         {
 
                                             // if neighbour is non-cable entity, save what line index is used for this cable
                                             // and clear that line on the entity
-                                            Int32 lineIndex = GetLineIndex(neighBour, circuitEntity);
-                                            neighBour.ClearLine(lineIndex);
+                                            Int32 lineIndex = GetLineIndex(neighbour, circuitEntity);
+                                            neighbour.ClearLine(lineIndex);
 
                                         }
                                         else
                                         {
 
                                             // if neighbour is a cable, clear its line data and recalculate lines
-                                            neighBour.SetLine(0, new LineData());
+                                            neighbour.SetLine(0, new LineData());
                                             // isLoading is true so the network pass runs once at
                                             // the end of this method rather than per neighbour.
-                                            ConnectEntity(neighBour, false, true);
+                                            ConnectEntity(neighbour, false, true);
                                         }
                                     }
                                 }
@@ -286,9 +286,9 @@ namespace Zalvivo.Managers
             {
                 // Non-cables drop themselves from each neighbour's Connections before lines are
                 // cleared.
-                foreach (ICircuitEntityBehaviour CircuitEntity in circuitEntity.Connections)
+                foreach (ICircuitEntityBehaviour connection in circuitEntity.Connections)
                 {
-                    CircuitEntity.Connections.Remove(circuitEntity);
+                    connection.Connections.Remove(circuitEntity);
                 }
 
                 //loop through lines
@@ -301,7 +301,7 @@ namespace Zalvivo.Managers
                         continue;
                     }
 
-                    CheckForLineDistruption(lineData.segments);
+                    CheckForLineDisruption(lineData.segments);
 
                     LinkedListNode<ICircuitEntityBehaviour> node = lineData.segments.First;
                     while (node != null)
@@ -309,34 +309,34 @@ namespace Zalvivo.Managers
                         if (node.Value == circuitEntity)
                         {
 
-                            List<LinkedListNode<ICircuitEntityBehaviour>> ListNeightbours = new List<LinkedListNode<ICircuitEntityBehaviour>> {
+                            List<LinkedListNode<ICircuitEntityBehaviour>> listNeighbours = new List<LinkedListNode<ICircuitEntityBehaviour>> {
                                     node.Previous,
                                     node.Next
                                 };
 
-                            Int32 count = ListNeightbours.Count;
+                            Int32 count = listNeighbours.Count;
                             for (Int32 h = 0; h < count; h++)
                             {
-                                LinkedListNode<ICircuitEntityBehaviour> tempNode = ListNeightbours[h];
+                                LinkedListNode<ICircuitEntityBehaviour> tempNode = listNeighbours[h];
                                 if (tempNode != null)
                                 {
-                                    ICircuitEntityBehaviour neighBour = tempNode.Value;
+                                    ICircuitEntityBehaviour neighbour = tempNode.Value;
 
-                                    if (!EntityTypeHelper.HasTag(neighBour.Data.Type, EntityType.CABLE))
+                                    if (!EntityTypeHelper.HasTag(neighbour.Data.Type, EntityType.CABLE))
                                     {
 
                                         // if neighbour is non-cable entity, save what line index is used for this cable
                                         // and clear that line on the entity
-                                        Int32 lineIndex = GetLineIndex(neighBour, circuitEntity);
-                                        neighBour.ClearLine(lineIndex);
+                                        Int32 lineIndex = GetLineIndex(neighbour, circuitEntity);
+                                        neighbour.ClearLine(lineIndex);
 
                                     }
                                     else
                                     {
 
                                         // if neighbour is a cable, clear its line data and recalculate lines
-                                        neighBour.SetLine(0, new LineData());
-                                        ConnectEntity(neighBour, false, true);
+                                        neighbour.SetLine(0, new LineData());
+                                        ConnectEntity(neighbour, false, true);
                                     }
                                 }
                             }
@@ -371,16 +371,16 @@ namespace Zalvivo.Managers
         /// </summary>
         public void CheckConnections()
         {
-            List<ICircuitEntityBehaviour> AllEntites = new List<ICircuitEntityBehaviour>();
+            List<ICircuitEntityBehaviour> AllEntities = new List<ICircuitEntityBehaviour>();
             List<ICircuitEntityBehaviour> AllButCables = new List<ICircuitEntityBehaviour>();
 
-            entities.GetEntitiesOnBoard(ref AllEntites);
+            entities.GetEntitiesOnBoard(ref AllEntities);
 
             // Reset connection data and get all the non-cables
-            Int32 count = AllEntites.Count;
+            Int32 count = AllEntities.Count;
             for (Int32 i = 0; i < count; i++)
             {
-                ICircuitEntityBehaviour entity = AllEntites[i];
+                ICircuitEntityBehaviour entity = AllEntities[i];
                 if (_connectionData.ContainsKey(entity))
                 {
                     _connectionData[entity].Reset();
@@ -449,7 +449,7 @@ namespace Zalvivo.Managers
         /// Only acts on entities already marked connected; for each of their lines, every cable is
         /// flagged disrupted when any cable on that line is off.
         /// </summary>
-        public void CheckForLineDistruption(ICircuitEntityBehaviour circuitEntity)
+        public void CheckForLineDisruption(ICircuitEntityBehaviour circuitEntity)
         {
             if (circuitEntity.isConnected)
             {
@@ -537,7 +537,7 @@ namespace Zalvivo.Managers
 
                     Transform mesh = cable.transform.Find("Mesh");
 
-                    CheckForWireAdjustements(cable, mesh);
+                    CheckForWireAdjustments(cable, mesh);
                 }
             }
         }
@@ -642,7 +642,7 @@ namespace Zalvivo.Managers
             }
 
             // The neighbour's cables are re-flagged only if it is already connected.
-            CheckForLineDistruption(sourceNeighbour);
+            CheckForLineDisruption(sourceNeighbour);
 
             CableBehaviour cable = circuitEntity as CableBehaviour;
             CableBehaviour prevCable = sourceNeighbour as CableBehaviour;
@@ -896,7 +896,7 @@ namespace Zalvivo.Managers
             // rotation before new ones are added.
             if (_cableRotation.ContainsKey(cable))
             {
-                CheckForWireAdjustements(cable, mesh);
+                CheckForWireAdjustments(cable, mesh);
             }
 
             if (!_cableRotation.ContainsKey(cable))
@@ -923,7 +923,7 @@ namespace Zalvivo.Managers
 
                     if (_cableRotation.ContainsKey(targetAsCable))
                     {
-                        CheckForWireAdjustements(targetAsCable, targetMesh);
+                        CheckForWireAdjustments(targetAsCable, targetMesh);
                     }
                     else
                     {
@@ -1156,16 +1156,16 @@ namespace Zalvivo.Managers
         {
             // Each cable is expected to hold at least three wire points, with index 1 in the
             // middle; the two vectors point from the outer points towards it.
-            Vector3 firstCableNorm = (list1[1].position - list1[0].position).normalized;
-            Vector3 secondCableNorm = (list1[1].position - list1[2].position).normalized;
+            Vector3 firstMiddleWith0Norm = (list1[1].position - list1[0].position).normalized;
+            Vector3 firstMiddleWith2Norm = (list1[1].position - list1[2].position).normalized;
 
-            Vector3 middle1With0Norm = (list2[1].position - list2[0].position).normalized;
-            Vector3 middle1With2Norm = (list2[1].position - list2[2].position).normalized;
+            Vector3 secondMiddleWith0Norm = (list2[1].position - list2[0].position).normalized;
+            Vector3 secondMiddleWith2Norm = (list2[1].position - list2[2].position).normalized;
 
             // checks for x axis align wires
-            if (Mathf.Abs(firstCableNorm.x) == 1 || Mathf.Abs(middle1With0Norm.x) == 1)
+            if (Mathf.Abs(firstMiddleWith0Norm.x) == 1 || Mathf.Abs(secondMiddleWith0Norm.x) == 1)
             {
-                if (firstCableNorm.x > secondCableNorm.x)
+                if (firstMiddleWith0Norm.x > firstMiddleWith2Norm.x)
                 {
                     sortedList1.Add(list1[0]);
                     sortedList1.Add(list1[1]);
@@ -1178,7 +1178,7 @@ namespace Zalvivo.Managers
                     sortedList1.Add(list1[0]);
                 }
 
-                if (middle1With0Norm.x > middle1With2Norm.x)
+                if (secondMiddleWith0Norm.x > secondMiddleWith2Norm.x)
                 {
                     sortedList2.Add(list2[0]);
                     sortedList2.Add(list2[1]);
@@ -1196,9 +1196,9 @@ namespace Zalvivo.Managers
 
 
             // checks for z axis align wires
-            if (Mathf.Abs(firstCableNorm.z) == 1 || Mathf.Abs(middle1With0Norm.z) == 1)
+            if (Mathf.Abs(firstMiddleWith0Norm.z) == 1 || Mathf.Abs(secondMiddleWith0Norm.z) == 1)
             {
-                if (firstCableNorm.z > secondCableNorm.z)
+                if (firstMiddleWith0Norm.z > firstMiddleWith2Norm.z)
                 {
                     sortedList1.Add(list1[0]);
                     sortedList1.Add(list1[1]);
@@ -1211,7 +1211,7 @@ namespace Zalvivo.Managers
                     sortedList1.Add(list1[0]);
                 }
 
-                if (middle1With0Norm.z > middle1With2Norm.z)
+                if (secondMiddleWith0Norm.z > secondMiddleWith2Norm.z)
                 {
                     sortedList2.Add(list2[0]);
                     sortedList2.Add(list2[1]);
@@ -1230,7 +1230,7 @@ namespace Zalvivo.Managers
 
             // Reached only when neither cable's points are axis-aligned, i.e. a component strictly
             // between 0 and 1 on both.
-            if (Mathf.Abs(firstCableNorm.z) < 1 && Mathf.Abs(firstCableNorm.z) > 0 && Mathf.Abs(middle1With0Norm.z) < 1 && Mathf.Abs(middle1With0Norm.z) > 0)
+            if (Mathf.Abs(firstMiddleWith0Norm.z) < 1 && Mathf.Abs(firstMiddleWith0Norm.z) > 0 && Mathf.Abs(secondMiddleWith0Norm.z) < 1 && Mathf.Abs(secondMiddleWith0Norm.z) > 0)
             {
                 Vector3 first0Pos = list1[0].position;
                 Vector3 first2Pos = list1[2].position;
@@ -1335,7 +1335,7 @@ namespace Zalvivo.Managers
             return arrayIndex;
         }
 
-        private void CheckForWireAdjustements(CableBehaviour cable, Transform mesh)
+        private void CheckForWireAdjustments(CableBehaviour cable, Transform mesh)
         {
             Vector3 meshEulerAngles = mesh.localEulerAngles;
             Single newRotation = meshEulerAngles.y;
@@ -1359,24 +1359,24 @@ namespace Zalvivo.Managers
                         if (connection != cable)
                         {
 
-                            GameObject temp = SearchForWire(cable, connection.gameObject.name);
-                            if (temp != null)
+                            GameObject wire = SearchForWire(cable, connection.gameObject.name);
+                            if (wire != null)
                             {
-                                temp.transform.DOKill(false);
-                                cable.Wires.Remove(temp);
-                                GameObject.DestroyImmediate(temp);
+                                wire.transform.DOKill(false);
+                                cable.Wires.Remove(wire);
+                                GameObject.DestroyImmediate(wire);
                                 DrawWires(mesh, cable, connection, true);
 
 
                             }
-                            temp = SearchForWire(connection, cable.gameObject.name);
-                            if (temp != null)
+                            wire = SearchForWire(connection, cable.gameObject.name);
+                            if (wire != null)
                             {
                                 Transform connectionMesh = connection.transform.Find("Mesh");
 
-                                temp.transform.DOKill(false);
-                                connection.Wires.Remove(temp);
-                                GameObject.DestroyImmediate(temp);
+                                wire.transform.DOKill(false);
+                                connection.Wires.Remove(wire);
+                                GameObject.DestroyImmediate(wire);
                                 DrawWires(connectionMesh, connection, cable, true);
                             }
                         }
@@ -1397,7 +1397,7 @@ namespace Zalvivo.Managers
                             // recorded rotation, not since the last one, so repeated quarter turns
                             // do not add up; e.g. start 0 and mesh 180 gives a holder angle of
                             // 180.
-                            childLocalEuler.y = (Single)(meshLocalEuler.y - _cableStartRotation[cable]);
+                            childLocalEuler.y = meshLocalEuler.y - _cableStartRotation[cable];
                             child.transform.localEulerAngles = childLocalEuler;
                         }
                     }
@@ -1439,14 +1439,14 @@ namespace Zalvivo.Managers
         /// </summary>
         private void RemoveWires(ICircuitEntityBehaviour source, Boolean isRemoved)
         {
-            List<ICircuitEntityBehaviour> tempNeighbours = GetNeighbours(source);
-            Int32 len = tempNeighbours.Count;
+            List<ICircuitEntityBehaviour> currentNeighbours = GetNeighbours(source);
+            Int32 len = currentNeighbours.Count;
             for (Int32 i = 0; i < len; i++)
             {
-                ICircuitEntityBehaviour rm = tempNeighbours[i];
-                if (!isRemoved && _tempOldNeighbours.Contains(rm))
+                ICircuitEntityBehaviour neighbour = currentNeighbours[i];
+                if (!isRemoved && _tempOldNeighbours.Contains(neighbour))
                 {
-                    _tempOldNeighbours.Remove(rm);
+                    _tempOldNeighbours.Remove(neighbour);
                 }
             }
 
@@ -1478,25 +1478,25 @@ namespace Zalvivo.Managers
             Int32 count = _tempOldNeighbours.Count;
             for (Int32 i = count - 1; i >= 0; i--)
             {
-                ICircuitEntityBehaviour dangerousNeighbour = _tempOldNeighbours[i];
+                ICircuitEntityBehaviour oldNeighbour = _tempOldNeighbours[i];
 
                 GameObject wire = null;
                 // A cable neighbour owns the holder pointing at this entity; for a non-cable
                 // neighbour the holder lives under this entity.
-                if (dangerousNeighbour is CableBehaviour)
+                if (oldNeighbour is CableBehaviour)
                 {
-                    wire = SearchForWire(dangerousNeighbour, source.gameObject.name);
+                    wire = SearchForWire(oldNeighbour, source.gameObject.name);
                 }
                 else
                 {
-                    wire = SearchForWire(source, dangerousNeighbour.gameObject.name);
+                    wire = SearchForWire(source, oldNeighbour.gameObject.name);
                 }
 
                 if (wire != null)
                 {
                     wire.transform.DOKill(false);
-                    dangerousNeighbour.Wires.Remove(wire);
-                    GameObject.DestroyImmediate(wire.gameObject);
+                    oldNeighbour.Wires.Remove(wire);
+                    GameObject.DestroyImmediate(wire);
                 }
             }
 
@@ -1529,7 +1529,7 @@ namespace Zalvivo.Managers
         /// Returns whether any cable on the line is off, after setting that flag on every cable in
         /// it.
         /// </summary>
-        private Boolean CheckForLineDistruption(LinkedList<ICircuitEntityBehaviour> segments)
+        private Boolean CheckForLineDisruption(LinkedList<ICircuitEntityBehaviour> segments)
         {
 
             Boolean isDisrupted = false;

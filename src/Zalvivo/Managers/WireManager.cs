@@ -194,7 +194,7 @@ namespace Zalvivo.Managers
         /// </summary>
         private void EvaluateCircuits()
         {
-            if (_isUnloading == true)
+            if (_isUnloading)
                 return;
 
             List<CircuitData> circuits = circuitMonitor.GetCircuits();
@@ -540,11 +540,9 @@ namespace Zalvivo.Managers
 
             circuit.RemoveElement(element);
 
-            ICircuitEntityBehaviour neighbour1 = neighbour;
-            CableBehaviour entity = cable;
             List<CircuitElement> elements = new List<CircuitElement>();
             elements.Add(element);
-            DisconnectNeighbour(neighbour1, entity, elements);
+            DisconnectNeighbour(neighbour, cable, elements);
 
             if (element is Resistor)
             {
@@ -588,10 +586,10 @@ namespace Zalvivo.Managers
         {
             // The ground is also tracked in the grounds list, so RemoveGround by coordinate can
             // find it later.
-            Ground toRet = AddCircuitElement<Ground>(entity.Data.VirtualCoord + offset, dir, entity);
-            grounds.Add(toRet);
+            Ground ground = AddCircuitElement<Ground>(entity.Data.VirtualCoord + offset, dir, entity);
+            grounds.Add(ground);
 
-            return toRet;
+            return ground;
         }
 
         private void RemoveGround(Ground g)
@@ -602,7 +600,7 @@ namespace Zalvivo.Managers
 
         private void RemoveGround(ICircuitEntityBehaviour entity, Point offset)
         {
-            Point coordnates = entity.Data.VirtualCoord + offset;
+            Point coordinates = entity.Data.VirtualCoord + offset;
 
             // Walks backwards so RemoveAt does not skip entries; null entries are pruned along the
             // way.
@@ -618,7 +616,7 @@ namespace Zalvivo.Managers
 
                 // Matches every tracked ground at the target point, so all grounds stacked there
                 // are removed.
-                if (ground.XFromUnMult == coordnates.x && ground.YFromUnMult == coordnates.y)
+                if (ground.XFromUnMult == coordinates.x && ground.YFromUnMult == coordinates.y)
                 {
                     circuit.RemoveElement(ground);
                     grounds.RemoveAt(i);
@@ -627,11 +625,11 @@ namespace Zalvivo.Managers
         }
 
         //Proxy for added monitoring
-        private DummyGround AddDummySource(ICircuitEntityBehaviour p)
+        private DummyGround AddDummySource(ICircuitEntityBehaviour entity)
         {
             // Tells listeners the entity has been cut off before the temporary source is built.
             NEntityDisconnectedFromCircuit msg = new NEntityDisconnectedFromCircuit();
-            msg.entity = p;
+            msg.entity = entity;
             Messenger.Dispatch(msg);
 
             DummyGround ground;
@@ -639,44 +637,44 @@ namespace Zalvivo.Managers
             // Consumers get a current source beside them at VirtualCoord + (1,0) with its own
             // ground, so a lone consumer still sees a solvable circuit. Other entities only get a
             // ground at their own point.
-            if (EntityTypeHelper.HasTag(p.Data.Type, EntityType.CONSUMER))
+            if (EntityTypeHelper.HasTag(entity.Data.Type, EntityType.CONSUMER))
             {
                 ground = new DummyGround();
 
-                ground.source = AddCircuitElement<Current>(p.Data.VirtualCoord + Point.right, Point.left, p);
-                ground.ground = AddGround(p, Point.right, Point.one);
+                ground.source = AddCircuitElement<Current>(entity.Data.VirtualCoord + Point.right, Point.left, entity);
+                ground.ground = AddGround(entity, Point.right, Point.one);
             }
             else
             {
                 ground = new DummyGround();
                 ground.source = null;
-                ground.ground = AddGround(p, Point.zero, Point.right);
+                ground.ground = AddGround(entity, Point.zero, Point.right);
             }
 
             return ground;
         }
 
-        private void RemoveDummySource(ICircuitEntityBehaviour p)
+        private void RemoveDummySource(ICircuitEntityBehaviour entity)
         {
             // Entities without a temporary source are skipped, so this is safe to call whenever
             // the entity is powered on or off.
-            if (p.Ground == null)
+            if (entity.Ground == null)
             {
                 return;
             }
 
             NEntityConnectedToCircuit msg = new NEntityConnectedToCircuit();
-            msg.entity = p;
+            msg.entity = entity;
             Messenger.Dispatch(msg);
 
-            if (p.Ground.source != null)
+            if (entity.Ground.source != null)
             {
-                RemoveCircuitElement<Current>(p.Ground.source);
+                RemoveCircuitElement<Current>(entity.Ground.source);
             }
 
-            RemoveGround(p.Ground.ground);
+            RemoveGround(entity.Ground.ground);
 
-            p.Ground = null;
+            entity.Ground = null;
         }
 
         private void RemoveEntity(ICircuitEntityBehaviour circuitEntity, bool isRemoved = false)
@@ -705,7 +703,7 @@ namespace Zalvivo.Managers
 
                 // Offsets are applied to Coord on the board, while the circuit elements use
                 // VirtualCoord.
-                if (entityManager.GetEntityOnBoardAt((circuitEntity as ICircuitEntityBehaviour).Data.Coord + p, out neighbour))
+                if (entityManager.GetEntityOnBoardAt(circuitEntity.Data.Coord + p, out neighbour))
                 {
                     neighbours.Add(neighbour);
                 }
@@ -818,20 +816,18 @@ namespace Zalvivo.Managers
             }
         }
 
-        private void ConnectNeighbour(ICircuitEntityBehaviour neighbour, ICircuitEntityBehaviour entity)
+        private void ConnectNeighbour(ICircuitEntityBehaviour other, ICircuitEntityBehaviour entity)
         {
-            ICircuitEntityBehaviour other = neighbour;
-
             // AddWire returns null when a wire already joins the two points, so reconnecting never
             // duplicates a wire; the connection lists are still kept in step.
             Resistor resistor = AddWire(other.Data.VirtualCoord, entity.Data.VirtualCoord, entity);
 
-            if (entity.Connections.Contains(other) == false)
+            if (!entity.Connections.Contains(other))
             {
                 entity.Connections.Add(other);
             }
 
-            if (other.Connections.Contains(entity) == false)
+            if (!other.Connections.Contains(entity))
             {
                 other.Connections.Add(entity);
             }
@@ -858,16 +854,14 @@ namespace Zalvivo.Managers
             }
         }
 
-        private void DisconnectNeighbour(ICircuitEntityBehaviour neighbour, ICircuitEntityBehaviour entity, List<CircuitElement> elements)
+        private void DisconnectNeighbour(ICircuitEntityBehaviour other, ICircuitEntityBehaviour entity, List<CircuitElement> elements)
         {
-            ICircuitEntityBehaviour other = neighbour;
-
-            if (entity.Connections.Contains(other) == true)
+            if (entity.Connections.Contains(other))
             {
                 entity.Connections.Remove(other);
             }
 
-            if (other.Connections.Contains(entity) == true)
+            if (other.Connections.Contains(entity))
             {
                 other.Connections.Remove(entity);
             }
