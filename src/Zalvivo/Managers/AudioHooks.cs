@@ -68,7 +68,7 @@ namespace Zalvivo.Managers
 			Messenger.AddListener<CSelectEntity>(OnSelectEntity);
 			
 			Messenger.AddListener<NProductionChanged>(OnProductionChanged);
-			Messenger.AddListener<NConsumerHappinessChanged>(OnConsumerHappynessChanged);
+			Messenger.AddListener<NConsumerHappinessChanged>(OnConsumerHappinessChanged);
 
 			Messenger.AddListener<NLevelLoaded>(OnLevelLoaded);
 			Messenger.AddListener<NLevelBeforeUnloading>(OnLevelUnload);
@@ -479,7 +479,7 @@ namespace Zalvivo.Managers
 			);
 		}
 
-		private void OnConsumerHappynessChanged(NConsumerHappinessChanged msg)
+		private void OnConsumerHappinessChanged(NConsumerHappinessChanged msg)
 		{
 			GameObject audioHolderGo = msg.entity.AudioHolder.gameObject;
 
